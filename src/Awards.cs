@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Menu with no behaviour of its own beyond Menu.
+/// </summary>
+public class Awards : Menu
+{
+}

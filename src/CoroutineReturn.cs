@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CoroutineReturn {
+	virtual public bool finished { get; set; }
+	virtual public bool cancel { get; set; }
+}
