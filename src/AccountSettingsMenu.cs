@@ -238,6 +238,6 @@ public class AccountSettingsMenu : Menu
 	
 	void OnClickDisconnect()
 	{
-		Alert.Show ("Disconnecting is disabled.", Alert.Type.Ok, null);
+		Alert.Show ("Disconnecting is disabled.", Alert.Type.Ok, (Alert.Delegate)null);
 	}
 }

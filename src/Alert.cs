@@ -58,7 +58,9 @@ public static class Alert
 	{
 		Ok,
 		OkCancel,
-		YesNo
+		YesNo,
+		Popup,
+		PopupWithImage
 	}
 
 	/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Drasania.Net.JSON;
 using UnityEngine;
 
 public sealed class Analytics : MonoSingleton<Analytics>

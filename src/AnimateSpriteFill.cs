@@ -9,7 +9,7 @@ public class AnimateSpriteFill : MonoBehaviour
 {
 	private UISprite uiSprite;
 
-	[Range(0f, 1f)]
+	[UnityEngine.Range(0f, 1f)]
 	public float fillAmount = 1f;
 
 	private void Awake()

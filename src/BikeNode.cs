@@ -52,13 +52,13 @@ public class BikeNode
 		plateCoordinates.y = -plateOffset.y * texScale - (bikeRect.height-plateTexture.height)/2f;
 
 		ColorUtil.AlphaBlend(
-			finalAlpha:		0.8f, 
-			renderBuffer:	plateBuffer, 
-			renderRect:		new Rect(0f, 0f, plateTexture.width, plateTexture.height), 
-			baseBuffer:		maintexBuffer, 
-			baseRect:		new Rect(0f, 0f, bikeTexture.width, bikeTexture.height), 
-			xOffset:		Mathf.RoundToInt(plateCoordinates.x), 
-			yOffset:		Mathf.RoundToInt(plateCoordinates.y));
+			alpha:			0.8f, 
+			overlay:		plateBuffer, 
+			overlayRect:	new Rect(0f, 0f, plateTexture.width, plateTexture.height), 
+			dst:			maintexBuffer, 
+			dstRect:		new Rect(0f, 0f, bikeTexture.width, bikeTexture.height), 
+			offset_x:		Mathf.RoundToInt(plateCoordinates.x), 
+			offset_y:		Mathf.RoundToInt(plateCoordinates.y));
 
 		bikeTexture.SetPixels32(maintexBuffer);
 		// Apply rebuilds mipmaps and makes the texture no longer readable, so the plate can be

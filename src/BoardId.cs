@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Drasania;
+using Net = Drasania.Net;
 
 /**
  * Determines leaderboard IDs in an standardized way

@@ -199,7 +199,7 @@ public class BuyRocketsPopup : Popup {
   public void ShowRocketCount() {
     Alert.Show(BuildHumanReadableRocketString(
           MonoSingleton<Purchases>.instance.GetNumberOfAvailableRockets()) + "!",
-        Alert.Type.Ok, null);
+        Alert.Type.Ok, (Alert.Delegate)null);
   }
 
   private string BuildHumanReadableRocketString(long numberOfRockets) {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using FacebookIntegration;
 
 #pragma warning disable 0162
 

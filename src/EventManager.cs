@@ -671,6 +671,88 @@ public class EventManager : Pollable
 		return texture;
 	}
 
+	/// <summary>
+	/// The event's atlas, made on first use from the atlas files BuildAtlas saved and kept until
+	/// the scene changes (see OnLoadNewScene). Returns null for an unknown event, and while the atlas
+	/// files are missing, in which case their download (or the build) is started; callers are
+	/// expected to ask again later. Unreadable atlas files are deleted and made again.
+	/// </summary>
+	public UIAtlas GetAtlas (Event evnt)
+	{
+		if (evnt == null || !evnt.exists) {
+			return null;
+		}
+
+		EventData eventData = null;
+
+		if (!eventDataDict.TryGetValue (evnt.id, out eventData)) {
+			return null;
+		}
+
+		if (eventData.atlas != null) {
+			return eventData.atlas;
+		}
+
+		if (!HasAtlasFile (evnt)) {
+			DownloadMissingFiles (evnt, false);
+			return null;
+		}
+
+		string directory = GetEventDirectory (evnt.id);
+		string imagePath = Path.Combine (directory, atlasFilename);
+		string jsonPath = Path.Combine (directory, atlasJsonFilename);
+
+		try {
+			var tex = new Texture2D (1, 1, TextureFormat.ARGB32, false);
+			if (!tex.LoadImage (File.ReadAllBytes (imagePath))) {
+				throw new Exception("Failed to load image " + imagePath);
+			}
+
+			MutableDictionary atlasInfo = new MutableDictionary (jsonPath);
+			MutableDictionary.Array sprites = (MutableDictionary.Array)atlasInfo ["sprites"];
+			List<UISpriteData> spriteList = new List<UISpriteData> ();
+
+			for (int i = 0; i < sprites.Count; i++) {
+				MutableDictionary sprite = (MutableDictionary)sprites [i];
+				UISpriteData spriteData = new UISpriteData ();
+
+				// The saved rects are fractions of the atlas measured from the top, as sprite data
+				// is, but sprite data is in pixels: x 0.25 on a 1024 wide atlas is pixel 256.
+				spriteData.name = sprite ["name"];
+				spriteData.x = Mathf.RoundToInt ((float)sprite ["x"] * tex.width);
+				spriteData.y = Mathf.RoundToInt ((float)sprite ["y"] * tex.height);
+				spriteData.width = Mathf.RoundToInt ((float)sprite ["w"] * tex.width);
+				spriteData.height = Mathf.RoundToInt ((float)sprite ["h"] * tex.height);
+
+				spriteList.Add (spriteData);
+			}
+
+			Material material = new Material (Shader.Find ("Unlit/Transparent Colored"));
+			material.mainTexture = tex;
+
+			// A scene object of its own, so that it goes with the scene unless KeepAtlasInNextScene
+			// is asked for.
+			GameObject atlasObject = new GameObject ("EventAtlas " + evnt.id);
+			UIAtlas atlas = atlasObject.AddComponent<UIAtlas> ();
+			atlas.spriteMaterial = material;
+			atlas.spriteList = spriteList;
+
+			eventData.atlas = atlas;
+			eventData.atlasSceneChangeAction = EventData.SceneChangeAction.UnitysDefault;
+
+			return atlas;
+		} catch (Exception e) {
+			Debug.LogException (e);
+
+			// Without the atlas files the sources are fetched again and the atlas is rebuilt.
+			Paths.DeleteSafely (imagePath);
+			Paths.DeleteSafely (jsonPath);
+			DownloadMissingFiles (evnt, true);
+
+			return null;
+		}
+	}
+
 	public UIAtlas GetCurrentAtlas ()
 	{
 		var currentEvent = cachedCurrentEvent.Get ();

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-public class FMOOD_EventSystem : FMOOD.Internal.MonoSingleton<FMOOD_EventSystem> {
+public class FMOOD_EventSystem : MonoSingleton<FMOOD_EventSystem> {
 	[NonSerialized]
 	private Dictionary<string, EventProject> loadedProjects = new Dictionary<string, EventProject>();
 	FMOOD.EventSystem m_eventSystem;
@@ -21,7 +21,7 @@ public class FMOOD_EventSystem : FMOOD.Internal.MonoSingleton<FMOOD_EventSystem>
 		// once.
 		filename = System.IO.Path.Combine(Paths.AppContentDataPath, filename);
 		
-		FMOOD.FMOOD_RESULT result;
+		FMOOD.Result result;
 		EventProject project = null;
 		if (loadedProjects.ContainsKey(filename)) {
 			project = loadedProjects[filename];
@@ -29,7 +29,7 @@ public class FMOOD_EventSystem : FMOOD.Internal.MonoSingleton<FMOOD_EventSystem>
 			result = this.m_eventSystem.Load(filename, out project);
 			// Only successful loads are cached; a failed load returns its out value and is retried
 			// on the next call.
-			if (result == FMOOD.FMOOD_RESULT.OK) {
+			if (result == FMOOD.Result.OK) {
 				loadedProjects[filename] = project;
 			}
 		}

@@ -77,8 +77,8 @@ public class FpsStats {
 			if(recording) {
 				if(numRecordedFrames >= 0) {
 					float fps = accum / frames;
-					minFps = Math.Min(minFps, fps);
-					maxFps = Math.Max(maxFps, fps);
+					minFps = System.Math.Min(minFps, fps);
+					maxFps = System.Math.Max(maxFps, fps);
 			
 					// Adds the window's per-frame fps sum, so GetAverageFps divides it by the
 					// frame count to get per-frame average fps.
@@ -87,7 +87,7 @@ public class FpsStats {
 				
 				if(numRecordedFrames < 0) {
 					// ignore the first 120 frames.
-					numRecordedFrames += Math.Min(frames, -numRecordedFrames);
+					numRecordedFrames += System.Math.Min(frames, -numRecordedFrames);
 				} else {
 					numRecordedFrames += frames;
 				}

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Drasania.Net.RestServices.User;
 
 /// <summary>
 /// Stores the UTC day of year of the last daily and win rockets in a zip in the documents folder. A

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Drasania.Net;
-using Drasania.GameKit;
 
 /// <summary>
 /// Static helpers that gather career, jam rank, rocket, social and streak figures into string-keyed

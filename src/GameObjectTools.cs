@@ -1,13 +1,13 @@
 using UnityEngine;
 
-public class GameObjectTools
+public static class GameObjectTools
 {
 	
 	/// <summary>
 	/// Reparents while keeping the child's local position, scale and rotation instead of its world
 	/// placement.
 	/// </summary>
-	public static void AddChild( Transform parent, Transform child )
+	public static void AddChild( this Transform parent, Transform child )
 	{
 		Vector3 localPosition = child.localPosition;
 		Vector3 localScale = child.localScale;

@@ -697,7 +697,7 @@ public class GameSystem : MonoSingleton<GameSystem> {
 				SceneLoader.Load(Scenes.menuScene, delegate {
 					if (gameMode != GameMode.Challenge) {
 						MenuSystem.instance.StashPop();
-						Alert.Show("Unable to load track", e.Message, Alert.Type.Ok, null);
+						Alert.Show("Unable to load track", e.Message, Alert.Type.Ok, (Alert.Delegate)null);
 					}
 				}, null);
 			}
@@ -735,7 +735,7 @@ public class GameSystem : MonoSingleton<GameSystem> {
 					String.Format("You have {0} ", timeStr), 
 					middle, 
 					Alert.Type.Ok, 
-					null
+					(Alert.Delegate)null
 				);
 			}
 		}
@@ -1230,7 +1230,7 @@ public class GameSystem : MonoSingleton<GameSystem> {
 		}
 		if (gameMode == GameMode.Career || gameMode == GameMode.ReplayAttack) {
 			preloadedTrackLeaderboard = menuSystem.CreateMenu<TrackLeaderboard>("TrackLeaderboard", false);
-			preloadedTrackLeaderboard.Init(track);
+			preloadedTrackLeaderboard.Init(track, true);
 			preloadedTrackLeaderboard.gameObject.SetActive(false);
 		}
 	}
@@ -1312,7 +1312,7 @@ public class GameSystem : MonoSingleton<GameSystem> {
 			bool wonAsAce = aceTime != null && playerTime != null && aceTime > playerTime;
 			
 			Divisions.Unlocks unlocks = divisions.CheckDivisionUnlocked(
-					currentTrackDescriptor, didPlayerWin, wonAsAce, startNextDivision: true, isRacingAce);
+					currentTrackDescriptor, didPlayerWin, wonAsAce, isRacing: true, isRacingAce);
 			Debug.Log("___________CurrentTrackDescriptor Name = "+currentTrackDescriptor.name + "  TIME = " + logicSystem.playerTime);
 			Debug.Log("____SHOW RACE RESULTS____  GAMEMOD 2");
 			

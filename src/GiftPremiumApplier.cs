@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 
 using Drasania.Net;
-using Drasania.Net.PremiumJam;
+using static Drasania.Net.PremiumJam;
 
 class GiftPremiumApplier : MonoBehaviour {
     PurchaseApplyActivity applyActivity;

@@ -39,7 +39,7 @@ public class GoldenFrameUnlock : Popup
 				instance.SetVariable(text, true);
 				// Persisted with Max so a merge keeps true once any copy has it set.
 				instance.MarkVariableAsPersisting(text, MergeOperator.Max);
-				GoldenFrameUnlock goldenFrameUnlock = MonoSingleton<PopupSystem>.instance.CreatePopup<GoldenFrameUnlock>("GoldenFrameUnlocked", null, null);
+				GoldenFrameUnlock goldenFrameUnlock = MonoSingleton<PopupSystem>.instance.CreatePopup<GoldenFrameUnlock>("GoldenFrameUnlocked");
 				MonoSingleton<PopupSystem>.instance.Push(goldenFrameUnlock);
 			}
 		}

@@ -1,5 +1,5 @@
 using System.Linq;
-using Controls;
+using static Controls;
 using System;
 using System.Text;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using System;
-using Controls;
+using static Controls;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 
 using Drasania;
-using Drasania.ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 using UnityEngine;
 
@@ -52,7 +52,7 @@ public class InstallAssets : MonoBehaviour
         {
             Debug.Log("InstallAssets is waking up!");
 
-            Drasania.Platform.Awake();
+            Platform.Awake();
 
             skipButton.gameObject.SetActive(false);
             descLabel.text = string.Empty;
@@ -291,7 +291,7 @@ public class InstallAssets : MonoBehaviour
         
         bool inEditor = false;
         
-        if (inEditor && !DebugSettings.instance.debugAssetBundleLoading || Drasania.Platform.device.wantedQuality != Drasania.Config.QualityLevel.high_res)
+        if (inEditor && !DebugSettings.instance.debugAssetBundleLoading || Platform.device.wantedQuality != Platform.Unity_HighQuality)
         {
             progressBar.fill = progressOffset + 1 * progressScale;
 
@@ -383,7 +383,7 @@ public class InstallAssets : MonoBehaviour
             attempt++;
         }
 
-        Drasania.Platform.Reset();
+        Platform.Reset();
     }
 
     private void LoadNextScene()

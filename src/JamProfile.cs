@@ -27,11 +27,11 @@ public class JamProfile : Menu
     /// </summary>
     private void OnClickTwitter()
     {
-        Alert.Show("NOT YET AVAILABLE", Alert.Type.Ok, null);
+        Alert.Show("NOT YET AVAILABLE", Alert.Type.Ok, (Alert.Delegate)null);
     }
 
     private void OnClickPremium()
     {
-        Alert.Show("NOT YET AVAILABLE", Alert.Type.Ok, null);
+        Alert.Show("NOT YET AVAILABLE", Alert.Type.Ok, (Alert.Delegate)null);
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using Drasania.Net;
-using Drasania.Net.Client;
+using static Drasania.Net.Client;
 using UnityEngine;
 
 /// <summary>

@@ -94,14 +94,14 @@ public class LoginFlowNation : Popup
 		
 		if (this.nation == null)
 		{
-			Alert.Show("Please select your nation.", Alert.Type.Ok, null);
+			Alert.Show("Please select your nation.", Alert.Type.Ok, (Alert.Delegate)null);
 			return;
 		}
 		
 		// A region is required only when the nation has regions.
 		if(region == null && nation.regions.Count > 0)
 		{
-			Alert.Show("Please select your region.", Alert.Type.Ok, null);
+			Alert.Show("Please select your region.", Alert.Type.Ok, (Alert.Delegate)null);
 			return;
 		}
 		

@@ -61,7 +61,7 @@ public class LoginFlowUsername : Popup
 			}
 			else
 			{
-				Alert.Show(@"Username is not valid", Alert.Type.Ok, null);
+				Alert.Show(@"Username is not valid", Alert.Type.Ok, (Alert.Delegate)null);
 			}
 		}, false);
 	}

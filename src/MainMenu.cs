@@ -148,7 +148,7 @@ public class MainMenu : Menu {
         // Asked once per profile. The flag is set before the alert, so either answer means the
         // player is never asked again.
         if (config.isJoystickConnected &&
-            config.joystickType == Config.JoystickType.OneActuator &&
+            config.joystickType == Config.JoystickType.Unknown &&
             !profile.HasSeen("hasAskedAboutGamepadConfigure")) {
             profile.DidSee("hasAskedAboutGamepadConfigure");
             Alert.Show("Game Controller", "I see that you have a game controller connected...\nDo you want to configure it now?",
@@ -330,7 +330,7 @@ public class MainMenu : Menu {
                 if (!PrivateProfile.instance.HasSeen(MainMenu.cancelJamTutorial)) {
                     PrivateProfile.instance.DidSee(MainMenu.cancelJamTutorial);
 
-                    MultiMessagePopup.Show(MainMenu.cancelJamTutorial);
+                    MultiMessagePopup.Show(MainMenu.cancelJamTutorial, null);
                 }
             });
             login.Start();

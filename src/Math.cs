@@ -1,8 +1,8 @@
 using UnityEngine;
 using System;
 
-public class Math {
-	public static Quaternion ToRotation(Vector2 direction) {
+public static class Math {
+	public static Quaternion ToRotation(this Vector2 direction) {
 		float r = Mathf.Atan2(direction.y,direction.x);
 		var q = new Quaternion(0,0,Mathf.Sin(r/2),Mathf.Cos(r/2));
 		return q;

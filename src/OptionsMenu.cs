@@ -218,7 +218,7 @@ public class OptionsMenu : Menu {
         // these four.
         var names = new List<string> { "Accelerate", "Brake", "UseRocket", "Restart" };
         switch (Config.instance.joystickType) {
-            case Config.JoystickType.OneActuator:
+            case Config.JoystickType.Unknown:
                 names.Add("Pause");
                 names.Add("Lean Left");
                 names.Add("Lean Right");

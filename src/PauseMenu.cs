@@ -57,7 +57,7 @@ public class PauseMenu : Menu
 		if (timeLeft.HasValue && timeLeft.Value <= 0f)
 		{
 			Alert.Show("Times up!", "You don't have any time left, you can complete the race but not restart."
-				, Alert.Type.Ok, null);
+				, Alert.Type.Ok, (Alert.Delegate)null);
 		}
 		else
 		{

@@ -22,5 +22,7 @@ public enum PhysicsPart : int
     LeftElbow = 39,
     BikeCenterOfMass = 46,
     RiderCenterOfMass = 47,
-    NumParticles = 48
+    NumParticles = 48,
+    Debug1,
+    Debug2
 }

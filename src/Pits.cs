@@ -231,7 +231,7 @@ public class Pits : Menu
 		{
 			flag = true;
 		}
-		MenuBike menuBike = MenuBike.Create(skin, isGhost: false, item.bikeNumber >= 2 && !flag, 60f);
+		MenuBike menuBike = MenuBike.Create(skin, showRider: false, item.bikeNumber >= 2 && !flag, 60f);
 		menuBike.SetPose(bikePose);
 		menuBike.transform.localPosition = new Vector3(-64f, 96f, 0f);
 		item.bike = menuBike;
@@ -454,11 +454,11 @@ public class Pits : Menu
 		BikeSkin bikeSkin = me.bikeSkin;
 		if (flag)
 		{
-			bikeSkin.SetColor(setBikeColorToo: false, null, null, new Color32(252, 213, 78, byte.MaxValue));
+			bikeSkin.SetColor(rider: false, null, null, new Color32(252, 213, 78, byte.MaxValue));
 		}
 		else
 		{
-			bikeSkin.SetColor(setBikeColorToo: false, null, null, new Color32(127, 127, 127, byte.MaxValue));
+			bikeSkin.SetColor(rider: false, null, null, new Color32(127, 127, 127, byte.MaxValue));
 		}
 		me.UpdateModificationDateAndSave();
 		StartCoroutine(UpdateBikeItems(bikeSkin));

@@ -117,7 +117,7 @@ public class PlayerBike : Bike {
 
                 var material = GameResources.LoadMaterial("Materials/Solid Color");
                 material = new Material( material );
-                material.renderQueue = (int)GameRenderQueue.ParticleSystem_OnTop;
+                material.renderQueue = (int)GameRenderQueue.DebugOverlay;
                 if( i == (int)PhysicsPart.Debug1 ) {
                     material.color = new Color( 1, 0, 0, 1 );
                 }

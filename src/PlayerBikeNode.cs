@@ -195,8 +195,8 @@ public class PlayerBikeNode: BikeNode
         }
         sprites = null;
 
-        // Assumes the rear wheel part is enabled; a null slot here would throw.
-        CreateRocket (bikeSprites[(int)BikePart.RearWheel].sprite.transform, BikeSkin.LoadSettingsDictionary(skin.bikeNumber, "bike"));
+        // Assumes the bike frame part is enabled; a null slot here would throw.
+        CreateRocket (bikeSprites[(int)BikePart.Bike].sprite.transform, BikeSkin.LoadSettingsDictionary(skin.bikeNumber, "bike"));
 	}
 
 	/// <summary>
@@ -208,14 +208,14 @@ public class PlayerBikeNode: BikeNode
 	{
 		BikePhysics physics = bike.physics;
 
-		PhysicsBikeSprite rearWheelSprite = bikeSprites [(int)BikePart.RearWheel];
-		PhysicsBikeSprite rearAxleSprite = bikeSprites [(int)BikePart.RearAxle];
-		PhysicsBikeSprite frontAxleSprite = bikeSprites [(int)BikePart.FrontAxle];
+		PhysicsBikeSprite rearWheelSprite = bikeSprites [(int)BikePart.Bike];
+		PhysicsBikeSprite rearAxleSprite = bikeSprites [(int)BikePart.RearWheel];
+		PhysicsBikeSprite frontAxleSprite = bikeSprites [(int)BikePart.FrontWheel];
 		PhysicsBikeSprite rearSuspensionSprite = bikeSprites [(int)BikePart.RearSuspension];
 		PhysicsBikeSprite frontSuspensionSprite = bikeSprites [(int)BikePart.FrontSuspension];
 		PhysicsBikeSprite frontSuspensionCoverSprite = bikeSprites [(int)BikePart.FrontSuspensionCover];
-		PhysicsBikeSprite assSprite = bikeSprites [(int)BikePart.Ass];
-		PhysicsBikeSprite bikeSprite = bikeSprites [(int)BikePart.Bike];
+		PhysicsBikeSprite assSprite = bikeSprites [(int)BikePart.Head];
+		PhysicsBikeSprite bikeSprite = bikeSprites [(int)BikePart.Body];
 		PhysicsBikeSprite rightShoulderSprite = bikeSprites [(int)BikePart.RightShoulder];
 		PhysicsBikeSprite rightHandSprite = bikeSprites [(int)BikePart.RightHand];
 		PhysicsBikeSprite rightLegSprite = bikeSprites [(int)BikePart.RightLeg];
@@ -296,14 +296,14 @@ public class PlayerBikeNode: BikeNode
 
 	public void UpdateGraphics ()
 	{
-		PhysicsBikeSprite rearWheelSprite = bikeSprites [(int)BikePart.RearWheel];
-		PhysicsBikeSprite rearAxleSprite = bikeSprites [(int)BikePart.RearAxle];
-		PhysicsBikeSprite frontAxleSprite = bikeSprites [(int)BikePart.FrontAxle];
+		PhysicsBikeSprite rearWheelSprite = bikeSprites [(int)BikePart.Bike];
+		PhysicsBikeSprite rearAxleSprite = bikeSprites [(int)BikePart.RearWheel];
+		PhysicsBikeSprite frontAxleSprite = bikeSprites [(int)BikePart.FrontWheel];
 		PhysicsBikeSprite rearSuspensionSprite = bikeSprites [(int)BikePart.RearSuspension];
 		PhysicsBikeSprite frontSuspensionSprite = bikeSprites [(int)BikePart.FrontSuspension];
 		PhysicsBikeSprite frontSuspensionCoverSprite = bikeSprites [(int)BikePart.FrontSuspensionCover];
-		PhysicsBikeSprite assSprite = bikeSprites [(int)BikePart.Ass];
-		PhysicsBikeSprite bikeSprite = bikeSprites [(int)BikePart.Bike];
+		PhysicsBikeSprite assSprite = bikeSprites [(int)BikePart.Head];
+		PhysicsBikeSprite bikeSprite = bikeSprites [(int)BikePart.Body];
 		PhysicsBikeSprite rightShoulderSprite = bikeSprites [(int)BikePart.RightShoulder];
 		PhysicsBikeSprite rightHandSprite = bikeSprites [(int)BikePart.RightHand];
 		PhysicsBikeSprite rightLegSprite = bikeSprites [(int)BikePart.RightLeg];

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Drasania.Net;
 
 public class PremiumButton : MenuButton
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using HT;
 
 public class PremiumTrackPreviewNag : Popup
 {

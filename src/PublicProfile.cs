@@ -1,6 +1,5 @@
 using UnityEngine;
 using Drasania.Net;
-using P31;
 using System.Collections.Generic;
 using System.IO;
 using System;

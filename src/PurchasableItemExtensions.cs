@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using Unibill.Impl;
-using SimpleJSON;
-using UnityConstorium;
 
 /// <summary>
 /// 	Convenience extension methods on PurchasableItem.

@@ -223,11 +223,11 @@ public class Purchases : MonoSingleton<Purchases>
     }
 
     if (purchaseStatus == PurchaseStatus.Initializing) {
-      Alert.Show("You need an Internet connection to access the store. Please make sure you have a connection and try again.", Alert.Type.Ok, null);
+      Alert.Show("You need an Internet connection to access the store. Please make sure you have a connection and try again.", Alert.Type.Ok, (Alert.Delegate)null);
       onFailure(null);
     } else if (purchaseStatus == PurchaseStatus.CriticalError) {
       string error = ArrayUtil.ToString(Unibiller.Errors);
-      Alert.ShowError("The store couldn't be initialized. Please restart the game and try again.", "Errors: " + error, Alert.Type.Ok, null);
+      Alert.ShowError("The store couldn't be initialized. Please restart the game and try again.", "Errors: " + error, Alert.Type.Ok, (Alert.Delegate)null);
       onFailure(null);
     } else {
       Unibiller.clearTransactions();
@@ -247,11 +247,11 @@ public class Purchases : MonoSingleton<Purchases>
     Debug.Log(" _________________ Restoring purchases.");
 
     if (purchaseStatus == PurchaseStatus.Initializing) {
-      Alert.Show("You need an Internet connection to access the store. Please make sure you have a connection and try again.", Alert.Type.Ok, null);
+      Alert.Show("You need an Internet connection to access the store. Please make sure you have a connection and try again.", Alert.Type.Ok, (Alert.Delegate)null);
       onRestore(false);
     } else if (purchaseStatus == PurchaseStatus.CriticalError) {
       string error = ArrayUtil.ToString(Unibiller.Errors);
-      Alert.ShowError("The store couldn't be initialized. Please restart the game and try again.", "Errors: " + error, Alert.Type.Ok, null);
+      Alert.ShowError("The store couldn't be initialized. Please restart the game and try again.", "Errors: " + error, Alert.Type.Ok, (Alert.Delegate)null);
       onRestore(false);
     } else {
       ActivityPopup.Show("清空中:...");
@@ -270,7 +270,7 @@ public class Purchases : MonoSingleton<Purchases>
       MonoSingleton<AchievementSystem>.instance.SaveIfDirty(); // Bike unlocks.
     } else {
       string error = ArrayUtil.ToString(Unibiller.Errors);
-      Alert.ShowError("Your purchases couldn't be restored. Please try again.", "Errors: " + error, Alert.Type.Ok, null);
+      Alert.ShowError("Your purchases couldn't be restored. Please try again.", "Errors: " + error, Alert.Type.Ok, (Alert.Delegate)null);
     }
 
     purchaseMode = PurchaseMode.Background;
@@ -342,9 +342,9 @@ public class Purchases : MonoSingleton<Purchases>
     string error = GetPurchaseErrors();
 
     if (string.IsNullOrEmpty(error)) {
-      Alert.Show(GetPurchaseFailedMessage(), Alert.Type.Ok, null);
+      Alert.Show(GetPurchaseFailedMessage(), Alert.Type.Ok, (Alert.Delegate)null);
     } else {  
-      Alert.ShowError("The purchase failed.", error, Alert.Type.Ok, null);
+      Alert.ShowError("The purchase failed.", error, Alert.Type.Ok, (Alert.Delegate)null);
     }
   }
   

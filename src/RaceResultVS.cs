@@ -396,7 +396,7 @@ public class RaceResultVS : Menu
 				// disabled/default (always hover) are white
 				// down/pressed (make it red)
 				button.defaultColor =button.disabledColor = button.hover = Color.white;
-				button.pressed = Drasania.Net.EventConstants.eventLogoPressedColor;
+				button.pressed = EventConstants.eventLogoPressedColor;
 				button.duration = 0.0f;
 
 				// The URL is read at click time, and nothing opens if "jam_url" is missing or

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using KnowledgeService.Types;
 using UnityEngine;
 
 /// <summary>

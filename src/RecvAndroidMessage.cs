@@ -171,7 +171,7 @@ public class RecvAndroidMessage : Popup
 			 for (int j = 0; j < 4; j++)
 				 {
 				TrackDescriptor track = division.tracks [i * 4 + j];
-				if (track.status == TrackDescriptor.Status.Unobtainable)
+				if (track.status == TrackDescriptor.Status.Locked)
 				 {
 					division.tracks [i * 4 + j].status = TrackDescriptor.Status.Unlocked;
 				 }

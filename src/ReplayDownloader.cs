@@ -5,7 +5,7 @@ using System.IO;
 using Debug = UnityEngine.Debug;
 using System.Text;
 using Drasania.Net;
-using Drasania.Net.LocalScores;
+using static Drasania.Net.LocalScores;
 using UnityEngine;
 
 /// <summary>Downloads and plays replays for new level.</summary>
@@ -23,7 +23,7 @@ public class ReplayDownloader : Pollable {
     /// entry in streams, success or failure.
     /// </summary>
     public void DownloadAndPlayReplays(TrackDescriptor track, string boardId, Profile[] profiles, GameSystemSettings settings) {
-        GameSystem.GameMode gameMode = track.isJamTrack ? GameSystem.GameMode.JamTrackRace : GameSystem.GameMode.Race;
+        GameSystem.GameMode gameMode = track.isJamTrack ? GameSystem.GameMode.Jam : GameSystem.GameMode.Career;
         ActivityPopup.Show(settings.isWatchingReplay ? "Downloading replays..." : "Downloading opponents...", delegate(ActivityPopup popup) {
             // Cancelling drops the client, so Poll stops and no callbacks are driven.
             client = null;

@@ -3,8 +3,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Drasania;
-using MenuTransitions;
-using Net;
 
 [RequireComponent(typeof(MeshRenderer))]
 [RequireComponent(typeof(MeshFilter))]

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.IO;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
-using Drasania.Net.JamRound;
+using Level = Drasania.Net.JamRound.Level;
 using Drasania.Net;
 
 /// <summary>

@@ -155,7 +155,7 @@ public class TrackSelect : Menu
         Divisions divisions = Divisions.instance;
 
         // check to make sure last track of any unlocked division has been unlocked
-        divisions.CheckDivisionUnlocked(null);
+        divisions.CheckDivisionUnlocked(null, false, false, false, false);
 
         foreach (TrackDescriptor trackDesc in divisions.currentDivision.tracks)
         {

@@ -9,6 +9,7 @@ public class TranlationStr : MonoBehaviour
 	public static string m_YouSelf = "自己";
 	public static string m_Ace = "游戏能手";
 	public static string m_YouFasterTime = "最快记录";
+	public static string m_WorldRecord = "世界纪录";
 	public static string m_BuyCar = "或者现在购买";
 	public static string m_lap = "圈";
 	public static string m_LeadName = "牛摩王";

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Drasania.Net;
-using Drasania.Debugging;
 
 /// <summary>
 /// Singleton that survives scene loads. It owns the signed-in user, the local scores and the lazily

@@ -249,7 +249,7 @@ public class TurboNetLoginFlow : Pollable
         // only after both succeed.
         client.UpdateUser(
             username,
-            successCallback: () =>
+            onSuccess: () =>
             {
                 client.SetUserData(
                     () =>
@@ -273,7 +273,7 @@ public class TurboNetLoginFlow : Pollable
                     profile
                 );
             },
-            errorCallback: (status, message) =>
+            onFail: (status, message) =>
             {
                 activityPopup.Hide();
                 client = null;

@@ -74,7 +74,7 @@ namespace Achievements
 			switch (type)
 			{
 			case "bool":
-				if (op == Operator.Unknown)
+				if (op == Operator.Invalid)
 				{
 					op = Operator.Equals;
 				}
@@ -82,7 +82,7 @@ namespace Achievements
 				requirement.type = type;
 				break;
 			case "int":
-				if (op == Operator.Unknown)
+				if (op == Operator.Invalid)
 				{
 					op = Operator.GreaterOrEquals;
 				}
@@ -90,7 +90,7 @@ namespace Achievements
 				requirement.type = type;
 				break;
 			case "float":
-				if (op == Operator.Unknown)
+				if (op == Operator.Invalid)
 				{
 					op = Operator.GreaterOrEquals;
 				}
@@ -98,7 +98,7 @@ namespace Achievements
 				requirement.type = type;
 				break;
 			case "string":
-				if (op == Operator.Unknown)
+				if (op == Operator.Invalid)
 				{
 					op = Operator.Equals;
 				}

@@ -165,7 +165,7 @@ namespace Drasania.Net
 						if (data.ContainsKey(synchronizable.identifier)) {
 							string val = data.GetRequiredValue<string>(synchronizable.identifier);
 							try {
-								synchronizable.FromDictionary((IDictionary<string, object>)JSON.DeserializeString(val));
+								synchronizable.FromDictionary(JSON.DeserializeString(val));
 							}
 							catch (Exception ex) {
 								UnityEngine.Debug.LogError("Failed to read synchronizable " + synchronizable.identifier + " from JSON:\n" + val);

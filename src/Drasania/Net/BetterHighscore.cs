@@ -1,5 +1,4 @@
 using UnityEngine;
-using BinaryWriterNoAlloc;
 
 namespace Drasania.Net
 {

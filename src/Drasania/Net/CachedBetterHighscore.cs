@@ -64,7 +64,7 @@ namespace Drasania.Net
                 firstName = responseData.GetValue<string>("firstName"),
                 lastName = responseData.GetValue<string>("lastName"),
                 score = responseData.GetValue("score", 0L),
-                secondaryScore = responseData.GetValue<long?>("secondaryScore"),
+                secondaryScore = responseData.GetValue<long?>("secondaryScore", null),
                 attempts = responseData.GetValue("attempts", 0L)
             };
 

@@ -78,7 +78,7 @@ namespace Drasania.Net
                     firstName = dBetterScore.GetValue<string>("firstName"),
                     lastName = dBetterScore.GetValue<string>("lastName"),
                     score = dBetterScore.GetValue("score", 0L),
-                    secondaryScore = dBetterScore.GetValue<long?>("secondaryScore"),
+                    secondaryScore = dBetterScore.GetValue<long?>("secondaryScore", null),
                     attempts = dBetterScore.GetValue("attempts", 0L)
                 };
 
@@ -102,7 +102,7 @@ namespace Drasania.Net
                     firstName = dWorseScore.GetValue<string>("firstName"),
                     lastName = dWorseScore.GetValue<string>("lastName"),
                     score = dWorseScore.GetValue("score", 0L),
-                    secondaryScore = dWorseScore.GetValue<long?>("secondaryScore"),
+                    secondaryScore = dWorseScore.GetValue<long?>("secondaryScore", null),
                     attempts = dWorseScore.GetValue("attempts", 0L),
                 };
 

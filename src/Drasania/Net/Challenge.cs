@@ -1,4 +1,3 @@
-using Gamification;
 using UnityEngine;
 
 

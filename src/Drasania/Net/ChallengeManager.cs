@@ -89,8 +89,8 @@ public class ChallengeManager : Pollable {
 		var opponentTwitterHandle = challengeDictionary.GetValue<string>("opponentTwitterHandle");
 		var opponentName = challengeDictionary.GetValue<string>("opponentName");
 		var opponentUsername = challengeDictionary.GetValue<string>("opponentUsername");
-		var opponentLevel = challengeDictionary.GetValue<long>("opponentLevel");
-		var opponentLevelProgress = challengeDictionary.GetValue<double>("opponentLevelProgress");
+		var opponentLevel = challengeDictionary.GetValue<long>("opponentLevel") ?? 0;
+		var opponentLevelProgress = challengeDictionary.GetValue<double>("opponentLevelProgress") ?? 0;
 		var wins = challengeDictionary.GetRequiredValue<long>("wins");
 		var draws = challengeDictionary.GetRequiredValue<long>("draws");
 		var losses = challengeDictionary.GetRequiredValue<long>("losses");

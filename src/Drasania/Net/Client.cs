@@ -46,7 +46,7 @@ public class Client : Pollable {
 		requestHandler.SendRequest("getbetapermission", input, (responseData, success, status) => {
 			// Checks the status too, so a transport success with a non-OK status still counts as
 			// failed.
-			if (!success || status != ResponseStatus.OK) {
+			if (!success || status != ResponseStatus.SUCCESS) {
 				if (onFailed != null) {
 					onFailed();
 				}
@@ -90,7 +90,7 @@ public class Client : Pollable {
 		input["userId"] = userId;
 		input["username"] = username;
 		requestHandler.SendRequest ("getuser", input, (IDictionary<string, object> responseData, bool success, ResponseStatus status) => {
-			if(!success || status != ResponseStatus.OK) {
+			if(!success || status != ResponseStatus.SUCCESS) {
 				if(onFailed != null) {
 					onFailed(status, responseData.GetValue<string>("errorMessage", "MISSING ERROR MESSAGE!"));
 				}
@@ -114,10 +114,10 @@ public class Client : Pollable {
 						u.gender = responseData.GetValue<string>("gender");
 
 						// jam
-						u.jamAttempts = responseData.GetValue<long>("jamAttempts");
-						u.jamStarStreak = responseData.GetValue<long>("jamStarStreak");
-						u.jamLongestStarStreak = responseData.GetValue<long>("jamLongestStarStreak");
-						u.jamWorldPlayerRanking = responseData.GetValue<double>("jamWorldPlayerRanking");
+						u.jamAttempts = responseData.GetValue<long>("jamAttempts") ?? 0;
+						u.jamStarStreak = responseData.GetValue<long>("jamStarStreak") ?? 0;
+						u.jamLongestStarStreak = responseData.GetValue<long>("jamLongestStarStreak") ?? 0;
+						u.jamWorldPlayerRanking = responseData.GetValue<double>("jamWorldPlayerRanking") ?? 0;
 
 						onSuccess(u);
 					}

@@ -1,5 +1,12 @@
 namespace Drasania.Net
 {
+	/// <summary>
+	/// What a user logs in with; a user holds at most one of each type.
+	/// </summary>
+	public interface Credentials
+	{
+	}
+
 	public abstract class IdProviderCredentials : Credentials
 	{
 		public IdProviderCredentials(string playerId, string name)

@@ -45,11 +45,11 @@ namespace Drasania.Net
 
 		public CachedEvent (string userCacheDirectory) : 
 			base(
-				cacheType: FileCacheType.JSON, 
-				cachePath: Path.Combine (userCacheDirectory, "current.msm2"),
-				doCache: true,
-				isDRMEnabled: false,
-                eventType: "getcurrentevent")
+				type: FileCacheType.JSON, 
+				filepath: Path.Combine (userCacheDirectory, "current.msm2"),
+				encrypted: true,
+				authenticated: false,
+                servletPath: "getcurrentevent")
 		{
 			// Cached data is refreshed after ten minutes.
 			staleAfterSeconds = 600f;
@@ -60,11 +60,11 @@ namespace Drasania.Net
 
 		public CachedEvent (string userCacheDirectory, string eventId) : 
 			base(
-				cacheType: FileCacheType.JSON, 
-				cachePath: Path.Combine (userCacheDirectory, "event-" + Paths.RemoveInvalidCharacters(eventId) + ".msm2"),
-				doCache: true,
-				isDRMEnabled: false,
-                eventType: "getevent")
+				type: FileCacheType.JSON, 
+				filepath: Path.Combine (userCacheDirectory, "event-" + Paths.RemoveInvalidCharacters(eventId) + ".msm2"),
+				encrypted: true,
+				authenticated: false,
+                servletPath: "getevent")
 		{
 			staleAfterSeconds = 600f;
 
@@ -93,7 +93,7 @@ namespace Drasania.Net
 			
 			return new Event () {
 				id = responseData.GetValue<string>("id"),
-				exists = responseData.GetValue<bool>("exists"),
+				exists = responseData.GetValue<bool>("exists") ?? false,
 
 				texts = responseData.GetValue<Dictionary<string, object>> ("texts", new Dictionary<string, object> ())
 					.ToDictionary(k => k.Key, k => k.Value.ToString()),

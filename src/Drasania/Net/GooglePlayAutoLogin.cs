@@ -19,12 +19,12 @@ namespace Drasania.Net {
 				// once and leaves nothing behind for the next one.
 				GameService.Manager.playerAuthenticated = null;
 				GameService.Manager.playerFailedToAuthenticate = null;
-				this.AuthenticationFinished(success: true);
+				this.AuthenticationFinished(loggedIn: true);
 			};
 			GameService.Manager.playerFailedToAuthenticate = (string str) => {
 				GameService.Manager.playerAuthenticated = null;
 				GameService.Manager.playerFailedToAuthenticate = null;
-				this.AuthenticationFinished(success: false);
+				this.AuthenticationFinished(loggedIn: false);
 			};
 			GameService.Binding.AuthenticateLocalPlayer();
 		}

@@ -82,7 +82,7 @@ namespace Drasania.Net
 						Highscore highscore = new Highscore {
 							boardId = highscoreData.GetRequiredValue<string>("boardId"),
 							score = highscoreData.GetValue<long>("score", 0L),
-							secondaryScore = highscoreData.GetValue<long?>("secondaryScore"),
+							secondaryScore = highscoreData.GetValue<long?>("secondaryScore", null),
 							attempts = highscoreData.GetValue<long>("attempts", 0L),
 						};
 

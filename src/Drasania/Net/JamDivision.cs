@@ -315,7 +315,7 @@ public class JamDivision : Synchronizable
     
     // Every round skipped between the stored round and the current one counts as a round with no
     // score, e.g. stored 3 and current 6 means rounds 4 and 5, so 2.
-    int numRoundsWithNoScore = Math.Max((int)(jamRound.roundNumber - this.roundNumber - 1), 0);
+    int numRoundsWithNoScore = System.Math.Max((int)(jamRound.roundNumber - this.roundNumber - 1), 0);
     
     // No score in the finished round adds one more round without a score.
     if (boardRank.rank == null || boardRank.numberOfScores == null)
@@ -334,7 +334,7 @@ public class JamDivision : Synchronizable
       {
         numPeoplePerDivision = 1;
       }
-      int idealDivision = (int)Math.Min(1 + rank / numPeoplePerDivision, NumDivisions);
+      int idealDivision = (int)System.Math.Min(1 + rank / numPeoplePerDivision, NumDivisions);
       
       // A qualifier jumps straight to its ideal division; a placed player moves at most one
       // division per round toward it.
@@ -358,7 +358,7 @@ public class JamDivision : Synchronizable
     // Each round without a score drops the player one division, and the result is kept within 1 to
     // 10, so the qualifier value can't come out of it.
     this.division += numRoundsWithNoScore;
-    this.division = Math.Min(Math.Max(this.division, 1), NumDivisions);
+    this.division = System.Math.Min(System.Math.Max(this.division, 1), NumDivisions);
     
     this.roundNumber = jamRound.roundNumber;
     this.boardId = jamRound.boardId.id;

@@ -118,9 +118,9 @@ namespace Drasania.Net
         {
             PurchasePremiumRoundsRequest req = new PurchasePremiumRoundsRequest();
             // With no receipt the store is Fake and every receipt field stays null.
-            Purchases.Store store = receipt == null ? Purchases.Store.Fake : receipt.store;
+            Purchases.Store store = receipt == null ? Purchases.Store.None : receipt.store;
             req.premiumRoundsPurchased = numRounds;
-            req.appleReceipt = store == Purchases.Store.AppleiOS ? receipt.unibillReceipt : null;
+            req.appleReceipt = store == Purchases.Store.Apple ? receipt.unibillReceipt : null;
             req.googleReceipt = store == Purchases.Store.Google ? receipt.unibillReceipt : null;
             req.amazonReceipt = store == Purchases.Store.Amazon ? receipt.unibillReceipt : null;
             req.giftCode = giftCode;

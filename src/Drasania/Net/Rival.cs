@@ -141,6 +141,15 @@ namespace Drasania.Net
             return defaultValue;
         }
 
+        /// <summary>
+        /// For strings and dictionaries: a missing or null entry returns null.
+        /// </summary>
+        internal static T GetValue<T>(this IDictionary<string, object> dictionary, string key)
+            where T : class
+        {
+            return dictionary.GetValue<T>(key, null);
+        }
+
         //same as above except can be used with strings and dictionaries
         internal static T GetValue<T>(this IDictionary<string, object> dictionary, string key, T defaultValue)
         {

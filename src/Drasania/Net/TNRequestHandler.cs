@@ -4,7 +4,6 @@ using System;
 using System.Security.Cryptography;
 using UnityEngine;
 using Drasania.Net;
-using Drasania.Debugging;
 
 namespace Drasania.Net
 {

@@ -1,0 +1,110 @@
+// The host's commands: run the player loop, tap and press objects as NGUI's UICamera would, set
+// the input stand-in, type into a UIInput, and print the screen (the active objects).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Host;
+
+static class Commands
+{
+	public static void Run(TextReader input)
+	{
+		string line;
+		while (!Application.quitRequested && (line = input.ReadLine()) != null)
+		{
+			string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#")) continue;
+			string rest = words.Length > 1 ? words[1].Trim() : "";
+			Console.Out.WriteLine("> " + line.Trim());
+			switch (words[0])
+			{
+				case "frames": Frames(int.Parse(rest)); break;
+				case "wait": Frames((int)System.Math.Ceiling(float.Parse(rest, CultureInfo.InvariantCulture) / Time.frameTime)); break;
+				case "click": Tap(rest, "OnPress", true, "OnPress", false, "OnClick", null); break;
+				case "press": Tap(rest, "OnPress", true); break;
+				case "release": Tap(rest, "OnPress", false); break;
+				case "key": Key(rest); break;
+				case "axis": Axis(rest); break;
+				case "tilt": Input.acceleration = Vector(rest); break;
+				case "type": TypeText(rest); break;
+				case "tree": foreach (GameObject root in PlayerLoop.Roots()) Print(root.transform, 0); break;
+				case "quit": return;
+				default: Console.Out.WriteLine("Unknown command: " + words[0]); break;
+			}
+		}
+	}
+
+	static void Frames(int count)
+	{
+		for (int i = 0; i < count && !Application.quitRequested; i++) PlayerLoop.Frame();
+	}
+
+	/// <summary>The active object named NAME; a path ("Menu/Play") picks among objects of the same name.</summary>
+	static GameObject Find(string path)
+	{
+		string[] parts = path.Split('/');
+		var found = PlayerLoop.liveObjects.Where(go => go.activeInHierarchy && Matches(go.transform, parts, parts.Length - 1)).ToList();
+		if (found.Count == 0) Console.Out.WriteLine("No active object " + path);
+		else if (found.Count > 1) Console.Out.WriteLine(found.Count + " objects named " + path + ", taking the last");
+		return found.LastOrDefault();
+	}
+
+	static bool Matches(Transform t, string[] parts, int index)
+	{
+		if (t == null || t.name != parts[index]) return false;
+		return index == 0 || Matches(t.parent, parts, index - 1);
+	}
+
+	/// <summary>Sends the messages (name, argument pairs) to the object, one after the other.</summary>
+	static void Tap(string path, params object[] messages)
+	{
+		GameObject go = Find(path);
+		for (int i = 0; go != null && i < messages.Length; i += 2)
+			if (go) go.SendMessage((string)messages[i], messages[i + 1], SendMessageOptions.DontRequireReceiver);
+	}
+
+	static void Key(string rest)
+	{
+		int space = rest.LastIndexOf(' ');
+		Input.SetKey(rest.Substring(0, space), rest.Substring(space + 1) == "down");
+	}
+
+	static void Axis(string rest)
+	{
+		int space = rest.LastIndexOf(' ');
+		Input.SetAxis(rest.Substring(0, space), float.Parse(rest.Substring(space + 1), CultureInfo.InvariantCulture));
+	}
+
+	static Vector3 Vector(string rest)
+	{
+		float[] v = rest.Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+		return new Vector3(v[0], v[1], v[2]);
+	}
+
+	static void TypeText(string rest)
+	{
+		int space = rest.IndexOf(' ');
+		GameObject go = Find(space < 0 ? rest : rest.Substring(0, space));
+		UIInput field = go != null ? go.GetComponent<UIInput>() : null;
+		if (field != null) field.Submit(space < 0 ? "" : rest.Substring(space + 1));
+	}
+
+	static void Print(Transform t, int depth)
+	{
+		if (!t.gameObject.activeSelf) return;
+		var parts = new List<string> { new string(' ', depth * 2) + t.name };
+		var components = t.gameObject.components.Where(c => !(c is Transform)).Select(c => c.GetType().Name).ToList();
+		if (components.Count > 0) parts.Add("[" + string.Join(", ", components) + "]");
+		UILabel label = t.GetComponent<UILabel>();
+		if (label != null) parts.Add("\"" + label.text + "\"");
+		UISprite sprite = t.GetComponent<UISprite>();
+		if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) parts.Add("sprite=" + sprite.spriteName);
+		UIToggle toggle = t.GetComponent<UIToggle>();
+		if (toggle != null) parts.Add("value=" + toggle.value);
+		Console.Out.WriteLine(string.Join(" ", parts));
+		foreach (Transform child in t.children.ToArray()) Print(child, depth + 1);
+	}
+}

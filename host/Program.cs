@@ -1,0 +1,34 @@
+// The start: does the Android host's part and no more. It points the engine stand-in at the data
+// folder and the APK stand-in, builds the first scene, runs the player loop and reads commands
+// (see README), one a line, from a file or standard input.
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.Host;
+
+static class Program
+{
+	static int Main(string[] args)
+	{
+		string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".motocross");
+		string server = null, script = null;
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--data") data = args[++i];
+			else if (args[i] == "--server") server = args[++i];
+			else script = args[i];
+		}
+		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "game.apk");
+		Application.persistentDataPath = Path.GetFullPath(data);
+		Application.temporaryCachePath = Path.Combine(Application.persistentDataPath, "temp");
+		Directory.CreateDirectory(Application.temporaryCachePath);
+		SceneTable.Register();
+		if (server != null) DebugSettings.instance.turbonetUrl = server;
+		PlayerLoop.LoadScene(Scenes.installAssets);
+		using (TextReader input = script != null ? new StreamReader(script) : Console.In)
+			Commands.Run(input);
+		PlayerLoop.SendApplicationMessage("OnApplicationQuit");
+		PlayerPrefs.Save();
+		return 0;
+	}
+}

@@ -1,0 +1,59 @@
+// The host's scene table: each scene's root objects (name, tag, layer, components, and the
+// designer's wiring of fields that hold the game's own classes). Engine scene files are not
+// written; null engine/NGUI fields are filled by the engine stand-in.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Host;
+
+static class SceneTable
+{
+	public static void Register()
+	{
+		PlayerLoop.scenes[Scenes.installAssets] = () => new[]
+		{
+			Obj("InstallAssets", C(typeof(InstallAssets), "progressBar", "@InstallAssets/progressBar"),
+				Obj("progressBar", C(typeof(UISprite), "width", 400), C(typeof(TweenSlicedDimension)))),
+		};
+		PlayerLoop.scenes[Scenes.menuScene] = () => new[]
+		{
+			Obj("Startup", C(typeof(Startup), "loadingScreen", "@LoadingScreen")),
+			LoadingScreen(),
+		};
+		PlayerLoop.scenes[Scenes.bailoutScene] = () => new[]
+		{
+			Obj("Bailout", C(typeof(UILabel), "text", "Something went wrong"), C(typeof(Bailout))),
+		};
+	}
+
+	static ObjectSpec LoadingScreen()
+	{
+		ObjectSpec screen = Obj("LoadingScreen", C(typeof(LoadingScreen),
+				"screenSingleplayer", "@LoadingScreen/Singleplayer",
+				"screenJamEvent", "@LoadingScreen/JamEvent",
+				"bikeRequirements", "@LoadingScreen/BikeRequirements"),
+			Obj("Singleplayer", C(typeof(SingleplayerLoading))),
+			Obj("JamEvent", C(typeof(JamEventLoading))),
+			Obj("BikeRequirements", C(typeof(BikeRequirements))));
+		screen.tag = "LoadingScreen";
+		return screen;
+	}
+
+	static ObjectSpec Obj(string name, params object[] parts)
+	{
+		var spec = new ObjectSpec { name = name };
+		foreach (object part in parts)
+		{
+			if (part is ComponentSpec c) spec.components.Add(c);
+			else spec.children.Add((ObjectSpec)part);
+		}
+		return spec;
+	}
+
+	/// <summary>A component with its fields, given as name, value pairs.</summary>
+	static ComponentSpec C(Type type, params object[] fields)
+	{
+		var spec = new ComponentSpec(type);
+		for (int i = 0; i < fields.Length; i += 2) spec.fields[(string)fields[i]] = fields[i + 1];
+		return spec;
+	}
+}
