@@ -54,5 +54,19 @@ public static class Extensions
 	return true;
 	}
 
-
+	/// <summary>
+	/// Gives the atlas the texture made for the current quality level: its texture's name with the
+	/// quality suffix (e.g. "stadium_medium"), as GameResources.LoadTexture resolves it.
+	/// </summary>
+	public static void SetTextureQuality(this UIAtlas atlas)
+	{
+		Material material = atlas.spriteMaterial;
+		string name = material.mainTexture != null ? material.mainTexture.name : atlas.name;
+		foreach (string suffix in Platform.scaleSuffixes) {
+			if (name.EndsWith("_" + suffix)) {
+				name = name.Substring(0, name.Length - suffix.Length - 1);
+			}
+		}
+		material.mainTexture = GameResources.LoadTexture(name);
+	}
 }

@@ -19,7 +19,7 @@ using UnityEngine;
 		{
 		  if (m_instance == null)
 		  {
-			  // Finds an existing scene instance before creating one; Init runs on whichever
+			  // Finds an existing scene instance before creating one; Init runs once on whichever
 			  // instance is adopted.
 			  m_instance = FindObjectOfType(typeof(T)) as T;
 			  
@@ -32,7 +32,11 @@ using UnityEngine;
 				Debug.LogError("Problem during the creation of " + typeof(T).ToString());
 				}
 			  }
-			  m_instance.Init();
+			  else
+			  {
+			    // A new instance has already run Init from its Awake.
+			    m_instance.Init();
+			  }
 		  }
 		  return m_instance;
 		}

@@ -7,9 +7,11 @@ namespace Motocross.Tests
 	/// <summary>Starts the game as README says (the built program with --data and a command script).</summary>
 	static class GameRun
 	{
+		public static readonly string Apk = Path.Combine(AppContext.BaseDirectory, "game.apk");
+
 		public static string Run(string data, params string[] commands)
 		{
-			string script = Path.Combine(data + ".script");
+			string script = data + ".script";
 			File.WriteAllLines(script, commands);
 			string program = Path.Combine(AppContext.BaseDirectory, "Game.dll");
 			var start = new ProcessStartInfo("dotnet", "exec \"" + program + "\" --data \"" + data + "\" \"" + script + "\"")

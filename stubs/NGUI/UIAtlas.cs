@@ -50,10 +50,6 @@ namespace NGUI
 			if (!blanks.TryGetValue(name, out blank)) blanks[name] = blank = new UISpriteData { name = name, width = BlankSize, height = BlankSize };
 			return blank;
 		}
-
-		/// <summary>The game's own addition to NGUI: picks the texture for the device's quality. Textures are
-		/// not shipped, so there is nothing to pick.</summary>
-		public void SetTextureQuality() { }
 	}
 
 	/// <summary>A sprite's rectangle and borders in its atlas, in pixels.</summary>

@@ -2,10 +2,14 @@
 // lifecycle messages (Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable,
 // OnDestroy), Destroy at frame end and scene loading from the host's scene table.
 using System;
+using System.Runtime.CompilerServices;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+
+// The build's pack step (tools/pack) sets the data folder the game's ZipUtil works in.
+[assembly: InternalsVisibleTo("Pack")]
 
 namespace UnityEngine.Host
 {
