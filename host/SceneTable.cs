@@ -18,11 +18,27 @@ static class SceneTable
 		{
 			Obj("Startup", C(typeof(Startup), "loadingScreen", "@LoadingScreen")),
 			LoadingScreen(),
+			MenuRoot(),
+			Obj("RecvAndroidMessage", C(typeof(RecvAndroidMessage), "addBackButton", false)),
 		};
 		PlayerLoop.scenes[Scenes.bailoutScene] = () => new[]
 		{
 			Obj("Bailout", C(typeof(UILabel), "text", "Something went wrong"), C(typeof(Bailout))),
 		};
+	}
+
+	/// <summary>The UI root with the menu and popup stacks, each on its own camera.</summary>
+	static ObjectSpec MenuRoot()
+	{
+		return Obj("MenuRoot", C(typeof(UIRoot)), C(typeof(MenuRoot)),
+			Obj("MenuCamera", C(typeof(UnityEngine.Camera)), C(typeof(UICamera)),
+				Obj("MenuSystem", C(typeof(MenuStack), "stashIdentifier", "menus", "backgrounds", new List<object> { "@MenuRoot/MenuCamera/MenuSystem/background" }),
+						C(typeof(MenuSystem), "menuCamera", "@MenuRoot/MenuCamera"),
+					Obj("background"),
+					Obj("backgroundTwo", C(typeof(UITexture)), C(typeof(UIStretch))))),
+			Obj("PopupCamera", C(typeof(UnityEngine.Camera)), C(typeof(UICamera)),
+				Obj("PopupSystem", C(typeof(MenuStack), "stashIdentifier", "popups", "backgrounds", new List<object>()),
+					C(typeof(PopupSystem), "popupCamera", "@MenuRoot/PopupCamera"))));
 	}
 
 	static ObjectSpec LoadingScreen()
