@@ -58,11 +58,21 @@ static class Commands
 		return index == 0 || Matches(t.parent, parts, index - 1);
 	}
 
-	/// <summary>Sends the messages (name, argument pairs) to the object, one after the other.</summary>
+	/// <summary>Sends the messages (name, argument pairs) to the object, one after the other, as
+	/// NGUI's UICamera would: not to a disabled button or collider, nor under a disabled camera.</summary>
 	static void Tap(string path, params object[] messages)
 	{
 		GameObject go = Find(path);
-		for (int i = 0; go != null && i < messages.Length; i += 2)
+		if (go == null) return;
+		Collider collider = go.GetComponent<Collider>();
+		UIButton button = go.GetComponent<UIButton>();
+		UICamera camera = go.GetComponentInParent<UICamera>();
+		if ((collider != null && !collider.enabled) || (button != null && !button.isEnabled) || (camera != null && !camera.enabled))
+		{
+			Console.Out.WriteLine(path + " takes no taps now");
+			return;
+		}
+		for (int i = 0; i < messages.Length; i += 2)
 			if (go) go.SendMessage((string)messages[i], messages[i + 1], SendMessageOptions.DontRequireReceiver);
 	}
 
@@ -89,7 +99,14 @@ static class Commands
 		int space = rest.IndexOf(' ');
 		GameObject go = Find(space < 0 ? rest : rest.Substring(0, space));
 		UIInput field = go != null ? go.GetComponent<UIInput>() : null;
-		if (field != null) field.Submit(space < 0 ? "" : rest.Substring(space + 1));
+		try
+		{
+			if (field != null) field.Submit(space < 0 ? "" : rest.Substring(space + 1));
+		}
+		catch (Exception e)
+		{
+			Debug.LogException(e);
+		}
 	}
 
 	static void Print(Transform t, int depth)

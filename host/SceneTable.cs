@@ -20,6 +20,7 @@ static class SceneTable
 			LoadingScreen(),
 			MenuRoot(),
 			Obj("RecvAndroidMessage", C(typeof(RecvAndroidMessage), "addBackButton", false)),
+			Obj("AchievementDisplay", C(typeof(UIPanel)), C(typeof(AchievementDisplay))),
 		};
 		PlayerLoop.scenes[Scenes.bailoutScene] = () => new[]
 		{

@@ -33,7 +33,7 @@ namespace UnityEngine
 	public static class Time
 	{
 		static readonly Stopwatch clock = Stopwatch.StartNew();
-		static float scaledDelta;
+		static float scaledDelta, unscaledTime;
 		internal static bool inFixedStep;
 		internal static float levelLoaded;
 		/// <summary>The host's fixed frame time, in seconds.</summary>
@@ -45,11 +45,13 @@ namespace UnityEngine
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
 		public static float timeSinceLevelLoad { get { return time - levelLoaded; } }
-		public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
+		/// <summary>Real time, but never behind the frames run (unscaled), so a host's wait also passes in real time.</summary>
+		public static float realtimeSinceStartup { get { return System.Math.Max((float)clock.Elapsed.TotalSeconds, unscaledTime); } }
 
 		internal static void BeginFrame()
 		{
 			frameCount++;
+			unscaledTime += frameTime;
 			scaledDelta = frameTime * timeScale;
 			time += scaledDelta;
 		}

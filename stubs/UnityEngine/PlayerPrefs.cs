@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's PlayerPrefs: kept in a JSON file in persistentDataPath, written
 // by Save() and when the application quits.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -17,7 +18,17 @@ namespace UnityEngine
 			get
 			{
 				if (values == null)
-					values = File.Exists(path) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(path)) : new Dictionary<string, JsonElement>();
+				{
+					try
+					{
+						values = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(path));
+					}
+					catch (Exception e) when (e is IOException || e is JsonException)
+					{
+						// A missing or unreadable file starts empty, as on the device.
+						values = new Dictionary<string, JsonElement>();
+					}
+				}
 				return values;
 			}
 		}
@@ -51,8 +62,5 @@ namespace UnityEngine
 			Directory.CreateDirectory(Application.persistentDataPath);
 			File.WriteAllText(path, JsonSerializer.Serialize(values));
 		}
-
-		/// <summary>Forgets the values read, so the next access reads the file of a new data folder.</summary>
-		internal static void Reset() { values = null; }
 	}
 }
