@@ -24,8 +24,8 @@ static class Commands
 				case "frames": Frames(int.Parse(rest)); break;
 				case "wait": Frames((int)System.Math.Ceiling(float.Parse(rest, CultureInfo.InvariantCulture) / Time.frameTime)); break;
 				case "click": Tap(rest, "OnPress", true, "OnPress", false, "OnClick", null); break;
-				case "press": Tap(rest, "OnPress", true); break;
-				case "release": Tap(rest, "OnPress", false); break;
+				case "press": Hold(rest, true); break;
+				case "release": Hold(rest, false); break;
 				case "key": Key(rest); break;
 				case "axis": Axis(rest); break;
 				case "tilt": Input.acceleration = Vector(rest); break;
@@ -58,22 +58,40 @@ static class Commands
 		return index == 0 || Matches(t.parent, parts, index - 1);
 	}
 
+	/// <summary>A press holds a touch on the object (seen through Input's touches and UICamera.Raycast)
+	/// until its release; both send OnPress.</summary>
+	static void Hold(string path, bool pressed)
+	{
+		GameObject go = pressed ? Tap(path, "OnPress", true) : Find(path);
+		if (go == null) return;
+		if (!pressed) go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		Collider collider = go.GetComponent<Collider>();
+		if (collider == null) return;
+		var position = new Vector2(collider.GetInstanceID(), 0f);
+		Input.touches.RemoveAll(t => t.position == position);
+		UICamera.held.Remove(position);
+		if (!pressed) return;
+		Input.touches.Add(new Touch { fingerId = Input.touches.Count, position = position, phase = TouchPhase.Stationary });
+		UICamera.held[position] = collider;
+	}
+
 	/// <summary>Sends the messages (name, argument pairs) to the object, one after the other, as
 	/// NGUI's UICamera would: not to a disabled button or collider, nor under a disabled camera.</summary>
-	static void Tap(string path, params object[] messages)
+	static GameObject Tap(string path, params object[] messages)
 	{
 		GameObject go = Find(path);
-		if (go == null) return;
+		if (go == null) return null;
 		Collider collider = go.GetComponent<Collider>();
 		UIButton button = go.GetComponent<UIButton>();
 		UICamera camera = go.GetComponentInParent<UICamera>();
 		if ((collider != null && !collider.enabled) || (button != null && !button.isEnabled) || (camera != null && !camera.enabled))
 		{
 			Console.Out.WriteLine(path + " takes no taps now");
-			return;
+			return null;
 		}
 		for (int i = 0; i < messages.Length; i += 2)
 			if (go) go.SendMessage((string)messages[i], messages[i + 1], SendMessageOptions.DontRequireReceiver);
+		return go;
 	}
 
 	static void Key(string rest)
@@ -113,7 +131,8 @@ static class Commands
 	{
 		if (!t.gameObject.activeSelf) return;
 		var parts = new List<string> { new string(' ', depth * 2) + t.name };
-		var components = t.gameObject.components.Where(c => !(c is Transform)).Select(c => c.GetType().Name).ToList();
+		var components = t.gameObject.components.Where(c => !(c is Transform))
+			.Select(c => c.GetType().Name + (c is Behaviour b && !b.enabled ? "(off)" : "")).ToList();
 		if (components.Count > 0) parts.Add("[" + string.Join(", ", components) + "]");
 		UILabel label = t.GetComponent<UILabel>();
 		if (label != null) parts.Add("\"" + label.text + "\"");

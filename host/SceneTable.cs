@@ -22,6 +22,20 @@ static class SceneTable
 			Obj("RecvAndroidMessage", C(typeof(RecvAndroidMessage), "addBackButton", false)),
 			Obj("AchievementDisplay", C(typeof(UIPanel)), C(typeof(AchievementDisplay))),
 		};
+		PlayerLoop.scenes[Scenes.gameScene] = () => new[]
+		{
+			Obj("LogicSystem", C(typeof(LogicSystem), "startGate", "@StartGate")),
+			Obj("GameSystem", C(typeof(GameSystem),
+				"trackLayerPrefab", View("TrackLayer"), "parallaxPrefab", View("ParallaxLayer"),
+				"bikePrefab", View("PlayerBike"), "replayBikePrefab", View("ReplayBike"),
+				"bikeCamera", "@BikeCamera", "hud", "@HUD", "bikeStartX", 38, "volume", 1)),
+			Obj("StartGate", C(typeof(StartGate), "gatePrefab", View("StartGateGate"))),
+			BikeCamera(),
+			new ObjectSpec { view = "HUD", name = "HUD" },
+			LoadingScreen(),
+			MenuRoot(),
+			Obj("AchievementDisplay", C(typeof(UIPanel)), C(typeof(AchievementDisplay))),
+		};
 		PlayerLoop.scenes[Scenes.bailoutScene] = () => new[]
 		{
 			Obj("Bailout", C(typeof(UILabel), "text", "Something went wrong"), C(typeof(Bailout))),
@@ -40,6 +54,22 @@ static class SceneTable
 			Obj("PopupCamera", C(typeof(UnityEngine.Camera)), C(typeof(UICamera)),
 				Obj("PopupSystem", C(typeof(MenuStack), "stashIdentifier", "popups", "backgrounds", new List<object>()),
 					C(typeof(PopupSystem), "popupCamera", "@MenuRoot/PopupCamera"))));
+	}
+
+	/// <summary>The race camera, looking down +z at the track from in front of it.</summary>
+	static ObjectSpec BikeCamera()
+	{
+		ObjectSpec camera = Obj("BikeCamera", C(typeof(UnityEngine.Camera)), C(typeof(BikeCamera),
+			"cameraStartTime", 1f,
+			"cameraOffsetStandard", new List<object> { 0, 2, -60 }, "cameraOffsetWidescreen", new List<object> { 0, 2, -60 },
+			"zoomOffsetStandard", new List<object> { 0, 1, -40 }, "zoomOffsetWidescreen", new List<object> { 0, 1, -40 }));
+		camera.tag = "MainCamera";
+		return camera;
+	}
+
+	static Dictionary<string, object> View(string path)
+	{
+		return new Dictionary<string, object> { ["view"] = path };
 	}
 
 	static ObjectSpec LoadingScreen()

@@ -33,9 +33,10 @@ public class BikeSprite {
 										 skinPart.scale * scaledHeadScale);
 
 		if (playerNode != null) {
-			// With a player node the sprite is reused from it, and colour, decals and sizing are
-			// skipped.
+			// With a player node the sprite is reused from it with its size, and colour, decals and
+			// sizing are skipped.
 			sprite = Sprite.Create(playerNode[skinPart.part].sprite);
+			size = playerNode[skinPart.part].size;
 		}
 		else {
 			sprite = Sprite.Create(imageName);

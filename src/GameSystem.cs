@@ -685,7 +685,7 @@ public class GameSystem : MonoSingleton<GameSystem> {
 
 			BugReportUtil.SendReport(
 				"LoadLevel",
-				"Something went wrong when loading " + gameMode + " level " + track.name + ".",
+				"Something went wrong when loading " + gameMode + " level " + trackDesc.name + ".",
 				e.ToString()
 			);
 
@@ -1276,19 +1276,12 @@ public class GameSystem : MonoSingleton<GameSystem> {
 				float? time = replayBikes[i].replay.opponentFinishTime;
 				scores[1 + i] = new RaceResultVS.Score {name = opponent.name, time = time, profile = opponent.profile};
 			}
-			// The sort reads every time with .Value, so a player or opponent without a finish time
-			// throws here; the scores array only holds valid times when every rider finished.
+			// A rider without a finish time sorts last.
+			RaceResultVS.Score me = scores[0];
 			Array.Sort(scores, delegate(RaceResultVS.Score a, RaceResultVS.Score b) {
-				return a.time.Value.CompareTo(b.time.Value);
+				return (a.time ?? float.MaxValue).CompareTo(b.time ?? float.MaxValue);
 			});
-			// The player's entry is found by display name after sorting; if an opponent shares
-			// that name, the last match wins and meIndex may point at the opponent.
-			int meIndex = 0;
-			for (int i = 0; i < scores.Length; i++) {
-				if (scores[i].name == PublicProfile.GetMe().name) {
-					meIndex = i;
-				}
-			}
+			int meIndex = Array.IndexOf(scores, me);
 
 			preloadedRaceResultVS.Init(scores, meIndex);
 			Debug.Log("____SHOW RACE RESULTS____  Won/Lost Screen End meIndex=" + meIndex);

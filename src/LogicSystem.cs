@@ -810,7 +810,8 @@ public class LogicSystem : MonoSingleton<LogicSystem>
 				}
 			}
 		}
-		// Without a winTime any finish counts as a win; with one the player must cross within it.
-		return winTime != null ? crossedFinishLine && raceClock <= winTime : true;
+		// Without a winTime any finish counts as a win; with one the player's interpolated finish
+		// time must be within it.
+		return winTime != null ? crossedFinishLine && raceClock - interpolatedTimeToRemove <= winTime : true;
 	}
 }

@@ -222,6 +222,7 @@ public class ReplayRecorder
         {
             // Save at least an initial frame, in case the replay is VERY short
             replayFrame.SaveToFile(fileWriter, header);
+            header.numberOfFrames++;
             replayFrame.flags.Clear();
         }
         // Tick while recording only

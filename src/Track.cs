@@ -235,9 +235,8 @@ public void SetupLighting(TrackLight trackLight)
 		int maxColumn = curColumn + 15;
 		int minColumn = curColumn - 200;
 		ret = Vector3.zero;
-		// This replaces the value above, so the backward search always runs down to column 26 and
-		// may cover the whole track behind the car.
-		minColumn = 26;
+		// The backward search never goes behind column 26, just past the start.
+		minColumn = Mathf.Max(minColumn, 26);
 		
 		int length = (int)(flatLength / stepScale.x) + 1;
 		// The total allowed rise is split over the run; flatLength 9 at 1.8 per column gives 6
@@ -255,9 +254,9 @@ public void SetupLighting(TrackLight trackLight)
 		if(resva < 0) {
 			resva = 26; // Because we shifted it backwards 
 			// Take the maximum of several heights instead of just one.
-			float highest = GetHeightAt(minColumn);
+			float highest = GetHeightAt(resva);
 			for (int off=1; off < 8; off++) {
-				highest = Mathf.Max( highest, GetHeightAt(minColumn+off));
+				highest = Mathf.Max( highest, GetHeightAt(resva+off));
 			}
 			startHeight = 0.3f;
 			// Adds the highest point only when it is below -0.3, so the spawn height never rises

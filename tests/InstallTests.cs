@@ -35,7 +35,7 @@ namespace Motocross.Tests
 		public void SecondStartFindsTheVersionAndSkipsTheCopy()
 		{
 			string data = GameRun.NewDataFolder();
-			GameRun.Run(data, "frames 30", "quit");
+			GameRun.Run(data, "wait 3", "quit");
 			File.Delete(Path.Combine(data, Entry));
 
 			string output = GameRun.Run(data, "wait 3", "quit");
