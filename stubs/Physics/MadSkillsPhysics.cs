@@ -134,20 +134,24 @@ public static class MadSkillsPhysics
 			return 0f;
 		}
 		Vector2 rearWheel = Particle(PhysicsPart.RearWheelCenter), frontWheel = Particle(PhysicsPart.FrontWheelCenter);
-		bool touching = rearWheel.y - WheelRadius <= Ground(rearWheel.x) || frontWheel.y - WheelRadius <= Ground(frontWheel.x);
-		if (!touching) return 0f;
+		bool rearTouching = rearWheel.y - WheelRadius <= Ground(rearWheel.x);
+		bool frontTouching = frontWheel.y - WheelRadius <= Ground(frontWheel.x);
+		if (!rearTouching && !frontTouching) return 0f;
 
+		// The ground's slope under the touching wheel, or between the wheels when both touch.
 		float rear = Ground(center.x - WheelBase / 2), front = Ground(center.x + WheelBase / 2);
-		float groundAngle = Mathf.Atan2(front - rear, WheelBase);
+		float groundAngle = rearTouching && frontTouching ? Mathf.Atan2(front - rear, WheelBase)
+			: Slope(rearTouching ? rearWheel.x : frontWheel.x);
+		Vector2 along = new Vector2(Mathf.Cos(groundAngle), Mathf.Sin(groundAngle));
+		Vector2 normal = new Vector2(-along.y, along.x);
+		float impact = -Vector2.Dot(velocity, normal);
+		if (impact <= 0f) return 0f;
 		float tilt = Mathf.Repeat(angle - groundAngle + Mathf.PI, 2f * Mathf.PI) - Mathf.PI;
 		if (Mathf.Abs(tilt) > LandingTolerance)
 		{
 			Crash();
 			return 0f;
 		}
-		Vector2 along = new Vector2(Mathf.Cos(groundAngle), Mathf.Sin(groundAngle));
-		Vector2 normal = new Vector2(-along.y, along.x);
-		float impact = -Vector2.Dot(velocity, normal);
 		velocity = Vector2.Dot(velocity, along) * along;
 		angle = groundAngle;
 		angularVelocity = 0f;
@@ -192,6 +196,8 @@ public static class MadSkillsPhysics
 	}
 
 	static float Ground(float x) { return track.GetInterpolatedHeightAt(x); }
+
+	static float Slope(float x) { return Mathf.Atan2(Ground(x + 0.2f) - Ground(x - 0.2f), 0.4f); }
 
 	static bool PointBelowGround(Vector2 p) { return p.y < Ground(p.x); }
 
