@@ -58,11 +58,15 @@ static class Commands
 		return index == 0 || Matches(t.parent, parts, index - 1);
 	}
 
+	static readonly Dictionary<string, GameObject> pressedObjects = new Dictionary<string, GameObject>();
+
 	/// <summary>A press holds a touch on the object (seen through Input's touches and UICamera.Raycast)
-	/// until its release; both send OnPress.</summary>
+	/// until the release of the same NAME; both send OnPress.</summary>
 	static void Hold(string path, bool pressed)
 	{
-		GameObject go = pressed ? Tap(path, "OnPress", true) : Find(path);
+		GameObject go;
+		if (pressed) pressedObjects[path] = go = Tap(path, "OnPress", true);
+		else if (!pressedObjects.Remove(path, out go)) go = Find(path);
 		if (go == null) return;
 		if (!pressed) go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		Collider collider = go.GetComponent<Collider>();
