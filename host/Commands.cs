@@ -42,7 +42,8 @@ static class Commands
 		for (int i = 0; i < count && !Application.quitRequested; i++) PlayerLoop.Frame();
 	}
 
-	/// <summary>The active object named NAME; a path ("Menu/Play") picks among objects of the same name.</summary>
+	/// <summary>The active object named NAME; a path ("Menu/Play") picks among objects of the same name
+	/// by the names of their ancestors, in order.</summary>
 	static GameObject Find(string path)
 	{
 		string[] parts = path.Split('/');
@@ -54,8 +55,11 @@ static class Commands
 
 	static bool Matches(Transform t, string[] parts, int index)
 	{
-		if (t == null || t.name != parts[index]) return false;
-		return index == 0 || Matches(t.parent, parts, index - 1);
+		if (t.name != parts[index]) return false;
+		if (index == 0) return true;
+		for (Transform p = t.parent; p != null; p = p.parent)
+			if (Matches(p, parts, index - 1)) return true;
+		return false;
 	}
 
 	static readonly Dictionary<string, GameObject> pressedObjects = new Dictionary<string, GameObject>();

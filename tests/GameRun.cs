@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace Motocross.Tests
 {
@@ -34,6 +36,22 @@ namespace Motocross.Tests
 			string dir = Path.Combine(Path.GetTempPath(), "moto-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.GetDirectoryName(dir));
 			return dir;
+		}
+
+		/// <summary>From the start to the novice division's track button BUTTON, then the commands.</summary>
+		public static string[] ToTrack(string button, params string[] then)
+		{
+			return new[] { "wait 3", "click MainMenu/Play", "wait 3", "click Novice", "wait 3", "click " + button, "wait 6" }
+				.Concat(then).ToArray();
+		}
+
+		/// <summary>Throttle held to the finish, then the results.</summary>
+		public static readonly string[] FullThrottle = { "press Accelerate", "wait 14", "release Accelerate", "wait 6" };
+
+		/// <summary>The text printed by the last tree command, from its line on.</summary>
+		public static string LastTree(string output)
+		{
+			return output.Substring(output.LastIndexOf("> tree"));
 		}
 	}
 }

@@ -8,8 +8,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-// The build's pack step (tools/pack) sets the data folder the game's ZipUtil works in.
+// The build's pack step (tools/pack) and the tests set the folders the game works in.
 [assembly: InternalsVisibleTo("Pack")]
+[assembly: InternalsVisibleTo("Game.Tests")]
 
 namespace UnityEngine.Host
 {
