@@ -3,6 +3,7 @@
 // written; null engine/NGUI fields are filled by the engine stand-in.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Host;
 
 static class SceneTable
@@ -36,19 +37,28 @@ static class SceneTable
 			MenuRoot(),
 			Obj("AchievementDisplay", C(typeof(UIPanel)), C(typeof(AchievementDisplay))),
 		};
+		PlayerLoop.scenes[Scenes.trackPreview] = () => new[]
+		{
+			Obj("TrackPreview", C(typeof(TrackPreview), "annotations", "@TrackPreview/Annotations", "trackLayer", "@TrackLayer"),
+				Obj("Annotations", C(typeof(Annotations)))),
+			new ObjectSpec { view = "TrackLayer", name = "TrackLayer" },
+			MenuRoot(Menu("PreviewTrackMenu", C(typeof(UIPanel)), C(typeof(PreviewTrackMenu)))),
+		};
 		PlayerLoop.scenes[Scenes.bailoutScene] = () => new[]
 		{
 			Obj("Bailout", C(typeof(UILabel), "text", "Something went wrong"), C(typeof(Bailout))),
 		};
 	}
 
-	/// <summary>The UI root with the menu and popup stacks, each on its own camera.</summary>
-	static ObjectSpec MenuRoot()
+	/// <summary>The UI root with the menu and popup stacks, each on its own camera, and the scene's
+	/// own menus under the menu stack's anchor.</summary>
+	static ObjectSpec MenuRoot(params ObjectSpec[] menus)
 	{
 		return Obj("MenuRoot", C(typeof(UIRoot)), C(typeof(MenuRoot)),
 			Obj("MenuCamera", C(typeof(UnityEngine.Camera)), C(typeof(UICamera)),
 				Obj("MenuSystem", C(typeof(MenuStack), "stashIdentifier", "menus", "backgrounds", new List<object> { "@MenuRoot/MenuCamera/MenuSystem/background" }),
 						C(typeof(MenuSystem), "menuCamera", "@MenuRoot/MenuCamera"),
+					Obj("anchor", new object[] { C(typeof(UIAnchor)) }.Concat(menus).ToArray()),
 					Obj("background"),
 					Obj("backgroundTwo", C(typeof(UITexture)), C(typeof(UIStretch))))),
 			Obj("PopupCamera", C(typeof(UnityEngine.Camera)), C(typeof(UICamera)),
@@ -65,6 +75,13 @@ static class SceneTable
 			"zoomOffsetStandard", new List<object> { 0, 1, -40 }, "zoomOffsetWidescreen", new List<object> { 0, 1, -40 }));
 		camera.tag = "MainCamera";
 		return camera;
+	}
+
+	static ObjectSpec Menu(string name, params object[] parts)
+	{
+		ObjectSpec menu = Obj(name, parts);
+		menu.tag = "Menu";
+		return menu;
 	}
 
 	static Dictionary<string, object> View(string path)
