@@ -1,4 +1,4 @@
-// Stands in for the Input.Touches gesture library (Gesture's events, DragInfo, PinchInfo): events fire only when something calls the raisers.
+// Stands in for the Input.Touches gesture library (Gesture's events, DragInfo, PinchInfo): the host does not gesture, so the events never fire.
 using System;
 using UnityEngine;
 
@@ -23,12 +23,4 @@ public static class Gesture
 	public static event Action<Vector2> onTouchDownE;
 	public static event Action<Vector2> onTouchE;
 	public static event Action<Vector2> onTouchUpE;
-
-	public static void DraggingStart(DragInfo info) { onDraggingStartE?.Invoke(info); }
-	public static void Dragging(DragInfo info) { onDraggingE?.Invoke(info); }
-	public static void DraggingEnd(DragInfo info) { onDraggingEndE?.Invoke(info); }
-	public static void Pinch(PinchInfo info) { onPinchE?.Invoke(info); }
-	public static void TouchDown(Vector2 pos) { onTouchDownE?.Invoke(pos); }
-	public static void Touch(Vector2 pos) { onTouchE?.Invoke(pos); }
-	public static void TouchUp(Vector2 pos) { onTouchUpE?.Invoke(pos); }
 }

@@ -10,7 +10,7 @@ namespace NGUI
 
 	public class UIAnchor : MonoBehaviour
 	{
-		public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
+		public enum Side { BottomLeft, BottomRight, Center }
 
 		public Camera uiCamera;
 		public Side side = Side.Center;

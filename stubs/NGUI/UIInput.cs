@@ -7,7 +7,7 @@ namespace NGUI
 
 	public class UIInput : MonoBehaviour
 	{
-		public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+		public enum KeyboardType { Default }
 
 		/// <summary>Answers the character to add at charIndex of text, or '\0' to drop it.</summary>
 		public delegate char OnValidate(string text, int charIndex, char addedChar);

@@ -55,6 +55,6 @@ namespace NGUI
 
 	public static class NGUIText
 	{
-		public enum Alignment { Automatic, Left, Center, Right, Justified }
+		public enum Alignment { Automatic }
 	}
 }

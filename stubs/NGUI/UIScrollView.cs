@@ -6,7 +6,7 @@ namespace NGUI
 	[RequireComponent(typeof(UIPanel))]
 	public class UIScrollView : MonoBehaviour
 	{
-		public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
+		public enum Movement { Horizontal, Vertical }
 
 		public Movement movement = Movement.Horizontal;
 

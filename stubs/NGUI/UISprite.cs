@@ -25,7 +25,7 @@ namespace NGUI
 		public string spriteName { get { return mSpriteName; } set { mSpriteName = value ?? ""; } }
 		public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
 		public bool invert { get { return mInvert; } set { mInvert = value; } }
-		public override Material material { get { return mAtlas != null ? mAtlas.spriteMaterial : null; } }
+		public Material material { get { return mAtlas != null ? mAtlas.spriteMaterial : null; } }
 
 		/// <summary>The sprite's borders from its atlas data: left, bottom, right, top.</summary>
 		public Vector4 border

@@ -10,7 +10,7 @@ namespace NGUI
 		[SerializeField] Material mMat;
 
 		public Rect uvRect { get { return mRect; } set { mRect = value; } }
-		public override Material material { get { return mMat; } set { mMat = value; } }
+		public Material material { get { return mMat; } set { mMat = value; } }
 
 		/// <summary>Its own texture, else its material's.</summary>
 		public Texture mainTexture

@@ -5,7 +5,7 @@ namespace NGUI
 
 	public class UIWidget : MonoBehaviour
 	{
-		public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+		public enum Pivot { TopRight = 2, Center = 4, Bottom = 7 }
 		public enum AspectRatioSource { Free, BasedOnWidth, BasedOnHeight }
 
 		[SerializeField] protected Color mColor = Color.white;
@@ -28,12 +28,6 @@ namespace NGUI
 
 		/// <summary>Nothing is drawn, so no widget has a draw call.</summary>
 		public UIDrawCall drawCall { get { return null; } }
-
-		public virtual Material material
-		{
-			get { return null; }
-			set { throw new System.NotImplementedException(GetType() + " has no material setter"); }
-		}
 
 		/// <summary>At least minWidth; ignored while the height drives the width, as in NGUI.</summary>
 		public int width

@@ -18,7 +18,6 @@ public static class GPGManager
 	public static event Action<string, string> unlockAchievementFailedEvent;
 
 	internal static void RaiseAuthenticationSucceeded(string playerId) { authenticationSucceededEvent?.Invoke(playerId); }
-	internal static void RaiseAuthenticationFailed(string error) { authenticationFailedEvent?.Invoke(error); }
 	internal static void RaiseUnlockAchievementSucceeded(string id, bool newlyUnlocked) { unlockAchievementSucceededEvent?.Invoke(id, newlyUnlocked); }
 	internal static void RaiseUnlockAchievementFailed(string id, string error) { unlockAchievementFailedEvent?.Invoke(id, error); }
 }

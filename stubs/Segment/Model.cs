@@ -5,10 +5,7 @@ namespace Segmentio.Model
 {
 	public abstract class BaseAction { }
 
-	public class Batch
-	{
-		public List<BaseAction> batch = new List<BaseAction>();
-	}
+	public class Batch { }
 
 	public class Properties : Dictionary<string, object>
 	{

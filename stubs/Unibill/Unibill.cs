@@ -1,5 +1,5 @@
 // Stands in for the Unibill purchase library (Unibiller and its types): the inventory comes from
-// Resources/unibillInventory.json; billing answers unpaid, so nothing is ever owned unless a test grants it.
+// Resources/unibillInventory.json; billing answers unpaid, so nothing is ever owned.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -98,16 +98,6 @@ public static class Unibiller
 
 	/// <summary>Succeeds with nothing to restore: nothing was ever bought.</summary>
 	public static void restoreTransactions() { onTransactionsRestored?.Invoke(true); }
-
-	/// <summary>For tests only: completes a purchase of a configured item, as the store would once paid.</summary>
-	public static void GrantForTest(string purchasableId)
-	{
-		PurchasableItem item = GetPurchasableItemById(purchasableId) ?? throw new ArgumentException("Not in the inventory: " + purchasableId);
-		string json = JsonSerializer.Serialize(new Dictionary<string, object> { ["productId"] = purchasableId, ["purchaseState"] = 0 });
-		if (!receipts.ContainsKey(purchasableId)) receipts[purchasableId] = new List<string>();
-		receipts[purchasableId].Add(JsonSerializer.Serialize(new Dictionary<string, string> { ["json"] = json, ["signature"] = "" }));
-		onPurchaseComplete?.Invoke(item);
-	}
 }
 
 namespace Unibill.Impl

@@ -7,9 +7,9 @@ using UnityEngine.Host;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
-	public enum SystemLanguage { English = 10, Portuguese = 28, Spanish = 34, Unknown = 42 }
-	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+	public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
+	public enum SystemLanguage { English = 10, Portuguese = 28, Spanish = 34 }
+	public enum ScreenOrientation { Unknown = 0, LandscapeLeft = 3, AutoRotation = 5 }
 
 	public static class Application
 	{

@@ -9,10 +9,10 @@ using BigGustave;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-	public enum TextureWrapMode { Repeat, Clamp }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
+	public enum TextureFormat { ARGB32 = 5 }
+	public enum TextureWrapMode { Repeat }
+	public enum FilterMode { Bilinear = 1 }
+	public enum RenderTextureFormat { ARGB32 = 0 }
 
 	public class Texture : Object
 	{
@@ -241,7 +241,6 @@ namespace UnityEngine
 	{
 		readonly byte[] data;
 		internal TextAsset(byte[] data) { this.data = data; }
-		public byte[] bytes { get { return data; } }
 		public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
 	}
 

@@ -4,7 +4,6 @@ namespace UnityEngine
 {
 	// Inside the namespace, so that System.Math wins over the game's global Math class.
 	using System;
-	using System.Globalization;
 
 	public struct Color
 	{
@@ -31,9 +30,6 @@ namespace UnityEngine
 		public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
 		public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
 		public static Color operator *(Color a, float b) => new Color(a.r * b, a.g * b, a.b * b, a.a * b);
-
-		public override string ToString() =>
-			string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 	}
 
 	public struct Color32
@@ -46,7 +42,5 @@ namespace UnityEngine
 		public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
 
 		static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-
-		public override string ToString() => string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a);
 	}
 }

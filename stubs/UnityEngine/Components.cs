@@ -10,7 +10,7 @@ using UnityEngine.Host;
 
 namespace UnityEngine
 {
-	public enum TransparencySortMode { Default, Perspective, Orthographic }
+	public enum TransparencySortMode { Orthographic = 2 }
 
 	public static class SleepTimeout
 	{
@@ -202,7 +202,6 @@ namespace UnityEngine
 
 	public class AnimationState
 	{
-		public string name { get; internal set; }
 		public float length { get; internal set; }
 		public bool enabled { get; set; }
 		public float speed { get; set; } = 1f;
@@ -238,7 +237,7 @@ namespace UnityEngine
 				if (!states.TryGetValue(name, out AnimationState state))
 				{
 					AnimationClip clip = GetClip(name);
-					states[name] = state = new AnimationState { name = name, length = clip != null ? clip.length : 0f };
+					states[name] = state = new AnimationState { length = clip != null ? clip.length : 0f };
 				}
 				return state;
 			}

@@ -14,7 +14,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string methodName;
 		internal bool done;
 		internal object waitingOn;
 		internal float resumeTime = -1f;
@@ -33,8 +32,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 }
 
@@ -53,7 +50,7 @@ namespace UnityEngine.Host
 			public float due, repeat;
 		}
 
-		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (!owner.gameObject.activeInHierarchy)
@@ -61,7 +58,7 @@ namespace UnityEngine.Host
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+			var c = new Coroutine { owner = owner, routine = routine };
 			running.Add(c);
 			Advance(c);
 			return c;
@@ -92,7 +89,7 @@ namespace UnityEngine.Host
 			c.yieldFrame = Time.frameCount;
 			if (current is WaitForSeconds wait) c.resumeTime = Time.time + wait.seconds;
 			else if (current is WaitForEndOfFrame) c.endOfFrame = inEndOfFrame ? Time.frameCount + 1 : Time.frameCount;
-			else if (current is IEnumerator nested) c.waitingOn = Start(c.owner, nested, null);
+			else if (current is IEnumerator nested) c.waitingOn = Start(c.owner, nested);
 			else if (current is Coroutine || current is WWW || current is AsyncOperation) c.waitingOn = current;
 		}
 
@@ -139,11 +136,6 @@ namespace UnityEngine.Host
 		{
 			if (ReferenceEquals(owner, null)) return;
 			invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (name == null || i.name == name));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string name)
-		{
-			return invokes.Exists(i => ReferenceEquals(i.owner, owner) && i.name == name);
 		}
 
 		internal static void RunInvokes()

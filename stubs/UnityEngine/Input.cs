@@ -4,8 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum KeyCode { None = 0, Escape = 27, Menu = 319 }
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum KeyCode { Escape = 27, Menu = 319 }
+	public enum TouchPhase { Began, Moved, Stationary }
 
 	public struct Touch
 	{
@@ -26,9 +26,7 @@ namespace UnityEngine
 		public static int touchCount { get { return touches.Count; } }
 		public static Touch GetTouch(int index) { return touches[index]; }
 
-		public static bool GetKey(KeyCode key) { return held.Contains(key.ToString()); }
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key.ToString()); }
-		public static bool GetKeyDown(KeyCode key) { return down.Contains(key.ToString()); }
 		public static bool GetButton(string name) { return held.Contains(name); }
 		public static bool GetButtonUp(string name) { return up.Contains(name); }
 		public static bool GetButtonDown(string name) { return down.Contains(name); }

@@ -15,7 +15,6 @@ namespace UnityEngine
 		public static int Abs(int value) => Math.Abs(value);
 		public static float Sqrt(float f) => (float)Math.Sqrt(f);
 		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-		public static float Log(float f) => (float)Math.Log(f);
 		public static float Log(float f, float p) => (float)Math.Log(f, p);
 		public static float Sin(float f) => (float)Math.Sin(f);
 		public static float Cos(float f) => (float)Math.Cos(f);

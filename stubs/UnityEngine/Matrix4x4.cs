@@ -45,19 +45,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			var m = new Matrix4x4();
-			m.m00 = 2f / (right - left);
-			m.m11 = 2f / (top - bottom);
-			m.m22 = -2f / (zFar - zNear);
-			m.m03 = -(right + left) / (right - left);
-			m.m13 = -(top + bottom) / (top - bottom);
-			m.m23 = -(zFar + zNear) / (zFar - zNear);
-			m.m33 = 1f;
-			return m;
-		}
-
 		float this[int r, int c]
 		{
 			get
@@ -133,12 +120,6 @@ namespace UnityEngine
 			m00 * p.x + m01 * p.y + m02 * p.z + m03,
 			m10 * p.x + m11 * p.y + m12 * p.z + m13,
 			m20 * p.x + m21 * p.y + m22 * p.z + m23);
-
-		// Direction transform (no translation).
-		public Vector3 MultiplyVector(Vector3 v) => new Vector3(
-			m00 * v.x + m01 * v.y + m02 * v.z,
-			m10 * v.x + m11 * v.y + m12 * v.z,
-			m20 * v.x + m21 * v.y + m22 * v.z);
 
 		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
 		{

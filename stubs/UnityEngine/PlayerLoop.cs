@@ -45,8 +45,7 @@ namespace UnityEngine.Host
 				return null;
 			}
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type t in new[] { req.m_Type0, req.m_Type1 })
-					if (t != null && go.GetComponent(t) == null) AddComponent(go, t);
+				if (req.m_Type0 != null && go.GetComponent(req.m_Type0) == null) AddComponent(go, req.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.owner = go;
 			go.components.Add(c);
@@ -220,7 +219,7 @@ namespace UnityEngine.Host
 			{
 				if (b.m_Started || !b.m_EnabledCalled || b.destroyed) continue;
 				b.m_Started = true;
-				if (Send(b, "Start") is IEnumerator routine) Coroutines.Start((MonoBehaviour)b, routine, null);
+				if (Send(b, "Start") is IEnumerator routine) Coroutines.Start((MonoBehaviour)b, routine);
 			}
 			fixedAccumulator += Time.deltaTime;
 			while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)

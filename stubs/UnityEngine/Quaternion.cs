@@ -4,7 +4,6 @@ namespace UnityEngine
 {
 	// Inside the namespace, so that System.Math wins over the game's global Math class.
 	using System;
-	using System.Globalization;
 
 	public struct Quaternion : IEquatable<Quaternion>
 	{
@@ -182,7 +181,5 @@ namespace UnityEngine
 		public override bool Equals(object o) => o is Quaternion q && Equals(q);
 		public override int GetHashCode() =>
 			x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-		public override string ToString() =>
-			string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
 	}
 }

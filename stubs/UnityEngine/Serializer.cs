@@ -21,13 +21,6 @@ namespace UnityEngine.Host
 		public bool active = true;
 		public List<ComponentSpec> components = new List<ComponentSpec>();
 		public List<ObjectSpec> children = new List<ObjectSpec>();
-
-		public ObjectSpec() { }
-		public ObjectSpec(string name, params Type[] types)
-		{
-			this.name = name;
-			foreach (Type t in types) components.Add(new ComponentSpec(t));
-		}
 	}
 
 	/// <summary>A component and its field values: numbers, strings, bools, lists, dictionaries,
