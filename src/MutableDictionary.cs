@@ -358,8 +358,6 @@ public class MutableDictionary
 			if (value is int) return (int)value;
 			if (value is double) return unchecked((long)(double)value);
 			if (value is float) return unchecked((long)(float)value);
-			if (value is ulong) return unchecked((long)(ulong)value);
-			if (value is decimal) return (long)decimal.Truncate((decimal)value);
 			if (IsNumber(value)) return Convert.ToInt64(value, CultureInfo.InvariantCulture);
 			throw CastError(value, target);
 		}

@@ -38,7 +38,6 @@ public static class Unibiller
 
 	static PurchasableItem[] items = new PurchasableItem[0];
 	static readonly List<UnibillError> errors = new List<UnibillError>();
-	static readonly Dictionary<string, List<string>> receipts = new Dictionary<string, List<string>>();
 
 	public static PurchasableItem[] AllPurchasableItems { get { return items; } }
 	public static UnibillError[] Errors { get { return errors.ToArray(); } }
@@ -83,12 +82,10 @@ public static class Unibiller
 		return items.FirstOrDefault(i => i.Id == id);
 	}
 
-	public static string[] GetAllPurchaseReceipts(PurchasableItem item)
-	{
-		return receipts.TryGetValue(item.Id, out List<string> list) ? list.ToArray() : new string[0];
-	}
+	/// <summary>None: nothing was ever bought.</summary>
+	public static string[] GetAllPurchaseReceipts(PurchasableItem item) { return new string[0]; }
 
-	public static void clearTransactions() { receipts.Clear(); }
+	public static void clearTransactions() { }
 
 	/// <summary>Nobody pays: the purchase fails at once (unknown ids fail too, with no item).</summary>
 	public static void initiatePurchase(string purchasableId, string developerPayload)

@@ -61,7 +61,7 @@ namespace UnityEngine
 
 		public void StopAllCoroutines() { Coroutines.Stop(this, c => true); }
 
-		public void Invoke(string methodName, float time) { Coroutines.Invoke(this, methodName, time, -1f); }
+		public void Invoke(string methodName, float time) { Coroutines.Invoke(this, methodName, time); }
 		public void CancelInvoke(string methodName) { Coroutines.CancelInvoke(this, methodName); }
 
 		public static void print(object message) { Debug.Log(message); }

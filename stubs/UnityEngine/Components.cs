@@ -271,11 +271,10 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Keeps the parameters set on it; there is no state machine.</summary>
+	/// <summary>There is no state machine, so its parameters drive nothing.</summary>
 	public class Animator : Behaviour
 	{
-		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-		public void SetBool(string name, bool value) { bools[name] = value; }
+		public void SetBool(string name, bool value) { }
 	}
 
 	public class ParticleSystem : Component

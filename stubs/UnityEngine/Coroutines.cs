@@ -47,7 +47,7 @@ namespace UnityEngine.Host
 		{
 			public MonoBehaviour owner;
 			public string name;
-			public float due, repeat;
+			public float due;
 		}
 
 		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
@@ -127,9 +127,9 @@ namespace UnityEngine.Host
 			}
 		}
 
-		internal static void Invoke(MonoBehaviour owner, string name, float time, float repeat)
+		internal static void Invoke(MonoBehaviour owner, string name, float time)
 		{
-			invokes.Add(new Invocation { owner = owner, name = name, due = Time.time + time, repeat = repeat });
+			invokes.Add(new Invocation { owner = owner, name = name, due = Time.time + time });
 		}
 
 		internal static void CancelInvoke(MonoBehaviour owner, string name)
@@ -143,9 +143,9 @@ namespace UnityEngine.Host
 			foreach (Invocation i in invokes.ToArray())
 			{
 				if (i.due > Time.time || !invokes.Contains(i)) continue;
-				if (i.repeat > 0f) i.due += i.repeat;
-				else invokes.Remove(i);
-				if (i.owner) PlayerLoop.Call(i.owner, i.name, null);
+				invokes.Remove(i);
+				if (i.owner && !PlayerLoop.CallMessage(i.owner, i.name, null))
+					Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.name + " couldn't be called.");
 			}
 		}
 	}

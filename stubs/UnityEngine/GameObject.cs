@@ -107,7 +107,7 @@ namespace UnityEngine
 			foreach (Component c in components.ToArray())
 			{
 				if (!(c is MonoBehaviour) || c.destroyed) continue;
-				received |= PlayerLoop.CallMessage(c, methodName, value, true);
+				received |= PlayerLoop.CallMessage(c, methodName, value);
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");

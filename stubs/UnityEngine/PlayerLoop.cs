@@ -87,12 +87,6 @@ namespace UnityEngine.Host
 			foreach (Transform child in go.transform.children.ToArray()) RefreshActivation(child.gameObject);
 		}
 
-		/// <summary>Runs the lifecycle for a tree built with Awake suspended.</summary>
-		internal static void Awaken(GameObject root)
-		{
-			if (suspendAwake == 0) RefreshActivation(root);
-		}
-
 		internal static void ScheduleDestroy(Object obj, float when)
 		{
 			destroyQueue.Add(new KeyValuePair<Object, float>(obj, when));
@@ -165,7 +159,7 @@ namespace UnityEngine.Host
 		}
 
 		/// <summary>SendMessage: the method with one argument when one is given, else with none.</summary>
-		internal static bool CallMessage(Component c, string name, object value, bool log)
+		internal static bool CallMessage(Component c, string name, object value)
 		{
 			MethodInfo m = null;
 			if (value != null) m = FindMethod(c.GetType(), name, 1);
@@ -182,25 +176,6 @@ namespace UnityEngine.Host
 				Debug.LogException(e.InnerException);
 			}
 			return true;
-		}
-
-		internal static object Call(Component c, string name, object value)
-		{
-			MethodInfo m = FindMethod(c.GetType(), name, value == null ? 0 : 1) ?? FindMethod(c.GetType(), name, -1);
-			if (m == null)
-			{
-				Debug.LogError("Trying to call method " + c.GetType().Name + "." + name + " but it does not exist");
-				return null;
-			}
-			try
-			{
-				return m.Invoke(c, m.GetParameters().Length == 1 ? new[] { value } : new object[0]);
-			}
-			catch (TargetInvocationException e)
-			{
-				Debug.LogException(e.InnerException);
-				return null;
-			}
 		}
 
 		static IEnumerable<Behaviour> Behaviours()
@@ -288,7 +263,7 @@ namespace UnityEngine.Host
 					if (c is MonoBehaviour && !c.destroyed && c.m_Awoken) Send(c, message, args);
 		}
 
-		/// <summary>The active objects, indented, for the host's tree command.</summary>
+		/// <summary>The active root objects, for the host's tree command.</summary>
 		public static IEnumerable<GameObject> Roots() { return liveObjects.Where(go => go.transform.parent == null && go.activeSelf).ToArray(); }
 	}
 }

@@ -78,7 +78,7 @@ namespace UnityEngine.Host
 			{
 				PlayerLoop.suspendAwake--;
 			}
-			foreach (GameObject root in rootObjects) PlayerLoop.Awaken(root);
+			foreach (GameObject root in rootObjects) PlayerLoop.RefreshActivation(root);
 		}
 
 		/// <summary>A view's tree as a prefab asset: fields set and filled, no lifecycle.</summary>
@@ -112,23 +112,13 @@ namespace UnityEngine.Host
 				if (spec.name != null) go.name = spec.name;
 			}
 			else go = new GameObject(spec.name ?? "GameObject");
-			if (spec.tag != null) go.tag = spec.tag;
-			if (spec.layer.HasValue) go.layer = spec.layer.Value;
-			go.activeSelfFlag = spec.active;
 			if (parent != null) go.transform.SetParent(parent, false);
-			foreach (ComponentSpec c in spec.components)
-				if (go.GetComponent(c.type) == null || c.type == typeof(Transform)) { if (c.type != typeof(Transform)) go.AddComponent(c.type); }
-			built.Add(new KeyValuePair<GameObject, ObjectSpec>(go, spec));
-			foreach (ObjectSpec child in spec.children)
-			{
-				Transform existing = child.view == null && child.name != null ? go.transform.Find(child.name) : null;
-				if (existing != null) Merge(existing.gameObject, child, built);
-				else Build(child, go.transform, built);
-			}
+			Merge(go, spec, built);
 			return go;
 		}
 
-		/// <summary>A view entry naming a child that is already there (from a nested view) adds to it.</summary>
+		/// <summary>Applies the spec to the object; a view entry naming a child that is already there
+		/// (from a nested view) adds to it.</summary>
 		static void Merge(GameObject go, ObjectSpec spec, List<KeyValuePair<GameObject, ObjectSpec>> built)
 		{
 			if (spec.tag != null) go.tag = spec.tag;
@@ -277,7 +267,7 @@ namespace UnityEngine.Host
 			Object clone = Clone(original, true);
 			GameObject root = clone as GameObject ?? ((Component)clone).gameObject;
 			root.name = (original as GameObject ?? ((Component)original).gameObject).name + "(Clone)";
-			PlayerLoop.Awaken(root);
+			PlayerLoop.RefreshActivation(root);
 			return clone;
 		}
 

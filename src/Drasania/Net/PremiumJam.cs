@@ -117,7 +117,7 @@ namespace Drasania.Net
         public PurchaseListener SavePurchase(long numRounds, PurchaseReceipt receipt, string giftCode)
         {
             PurchasePremiumRoundsRequest req = new PurchasePremiumRoundsRequest();
-            // With no receipt the store is Fake and every receipt field stays null.
+            // With no receipt the store is None and every receipt field stays null.
             Purchases.Store store = receipt == null ? Purchases.Store.None : receipt.store;
             req.premiumRoundsPurchased = numRounds;
             req.appleReceipt = store == Purchases.Store.Apple ? receipt.unibillReceipt : null;
