@@ -93,6 +93,7 @@ namespace Achievements
             if (ShownByExternalService != null)
             {
                 Debug.Log(" __________________ Unlock 1111");
+                sentToExternalService = ShownByExternalService(this, displayMode);
             }
             
             Debug.Log(" __________________ Unlock 222");
