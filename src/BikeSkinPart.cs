@@ -328,8 +328,8 @@ public class BikeSkinPart
 				Debug.LogError("part (" + text + ") : " + forPart + " could not be parsed");
 				return null;
 			}
-			MutableDictionary.Wrapper_DoNotUseDirectly wrapper_DoNotUseDirectly = decalDict["x"];
-			MutableDictionary.Wrapper_DoNotUseDirectly wrapper_DoNotUseDirectly2 = decalDict["y"];
+			MutableDictionary.Wrapper_DoNotUseDirectly wrapper_DoNotUseDirectly = decalDict["offset"]["x"];
+			MutableDictionary.Wrapper_DoNotUseDirectly wrapper_DoNotUseDirectly2 = decalDict["offset"]["y"];
 			return new BikeSkinPart.Decal(text, new Vector2((float)wrapper_DoNotUseDirectly, (float)wrapper_DoNotUseDirectly2), forPart);
 		}
 
