@@ -208,6 +208,8 @@ namespace UnityEngine.Host
 			Coroutines.RunInvokes();
 			Coroutines.Resume(false);
 			foreach (Behaviour b in Behaviours()) if (b.m_Started && b.m_EnabledCalled && !b.destroyed) Send(b, "LateUpdate");
+			// Rendering: each enabled camera renders (nothing is drawn), then its object's scripts get OnPostRender.
+			foreach (Behaviour b in Behaviours()) if (b.m_Started && b.m_EnabledCalled && !b.destroyed && b.GetComponent<Camera>() is Camera c && c.enabled) Send(b, "OnPostRender");
 			Coroutines.Resume(true);
 			EndOfFrame();
 		}
