@@ -131,6 +131,8 @@ namespace UnityEngine
 		public bool useMipMap { get; set; }
 		public int antiAliasing { get; set; } = 1;
 
+		internal RenderTexture() { }
+
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			this.width = width;
