@@ -30,11 +30,22 @@ static class Commands
 				case "axis": Axis(rest); break;
 				case "tilt": Input.acceleration = Vector(rest); break;
 				case "type": TypeText(rest); break;
+				case "sendmessage": SendMessage(rest); break;
 				case "tree": foreach (GameObject root in PlayerLoop.Roots()) Print(root.transform, 0); break;
 				case "quit": return;
 				default: Console.Out.WriteLine("Unknown command: " + words[0]); break;
 			}
 		}
+	}
+
+	/// <summary>`sendmessage OBJECT METHOD [ARG]`: the Android host's UnityPlayer.UnitySendMessage, e.g. a
+	/// carrier's billing answer to RecvAndroidMessage.OnCallback; only tests send it.</summary>
+	static void SendMessage(string rest)
+	{
+		string[] words = rest.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+		GameObject target = words.Length > 1 ? GameObject.Find(words[0]) : null;
+		if (target == null) Console.Out.WriteLine("No active object " + rest);
+		else target.SendMessage(words[1], words.Length > 2 ? words[2] : "", SendMessageOptions.RequireReceiver);
 	}
 
 	static void Frames(int count)
