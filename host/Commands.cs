@@ -31,6 +31,7 @@ static class Commands
 				case "tilt": Input.acceleration = Vector(rest); break;
 				case "type": TypeText(rest); break;
 				case "sendmessage": SendMessage(rest); break;
+				case "signin": PlayGameServices.authenticate(); break; // the device's Play Games account (the game's own sign-in flow is step 5)
 				case "tree": foreach (GameObject root in PlayerLoop.Roots()) Print(root.transform, 0); break;
 				case "quit": return;
 				default: Console.Out.WriteLine("Unknown command: " + words[0]); break;
