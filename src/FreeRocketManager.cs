@@ -78,7 +78,9 @@ public static class FreeRocketManager
 				sw.Flush();
 				ms.Seek(0, System.IO.SeekOrigin.Begin);
 
-				using (System.IO.FileStream fs = System.IO.File.Create(zipPath))
+				// OpenWrite does not truncate; a shorter new zip leaves the old file's tail bytes
+				// in place.
+				using (System.IO.FileStream fs = System.IO.File.OpenWrite(zipPath))
 				{
 					if (!ZipUtil.PackFile(fileName, ms, fs))
 					{

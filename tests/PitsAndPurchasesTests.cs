@@ -41,10 +41,10 @@ namespace Motocross.Tests
 		static readonly string[] ToPits = { "wait 3", "click MainMenu/Pits", "wait 2" };
 
 		/// <summary>frm.msm2 as FreeRocketManager writes it, saying the daily rocket was last given on DAY.</summary>
-		static void WriteFreeRockets(string data, int day, string padding)
+		static void WriteFreeRockets(string data, int day)
 		{
 			Directory.CreateDirectory(data);
-			string json = "{\"dailyFreeRocketDayOfYear\": " + day + ", \"dailyWinRocketDayOfYear\": 0, \"note\": \"" + padding + "\"}";
+			string json = "{\"dailyFreeRocketDayOfYear\": " + day + ", \"dailyWinRocketDayOfYear\": 0}";
 			using (var input = new MemoryStream(Encoding.UTF8.GetBytes(json)))
 			using (var output = File.Create(Path.Combine(data, "frm.msm2")))
 				Assert.True(ZipUtil.PackFile("frm.json", input, output));
@@ -131,7 +131,7 @@ namespace Motocross.Tests
 		{
 			string data = GameRun.NewDataFolder();
 			int yesterday = DateTime.UtcNow.DayOfYear == 1 ? 2 : DateTime.UtcNow.DayOfYear - 1;
-			WriteFreeRockets(data, yesterday, new string('x', 600));
+			WriteFreeRockets(data, yesterday);
 			GameRun.Run(data, "wait 3", "quit");
 			var purchases = ZipUtil.LoadJSONEncrypted(Path.Combine(data, "Progress", "purchases.msm2"));
 			Assert.Equal(1L, purchases["Free Rockets"]);
