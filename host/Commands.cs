@@ -1,5 +1,6 @@
 // The host's commands: run the player loop, tap and press objects as NGUI's UICamera would, set
-// the input stand-in, type into a UIInput, and print the screen (the active objects).
+// the input stand-in, type into a UIInput, and print the screen (the active objects, with the
+// state of each AudioSource that has a clip).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -148,6 +149,9 @@ static class Commands
 		if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) parts.Add("sprite=" + sprite.spriteName);
 		UIToggle toggle = t.GetComponent<UIToggle>();
 		if (toggle != null) parts.Add("value=" + toggle.value);
+		foreach (AudioSource a in t.GetComponents<AudioSource>().Where(a => a.clip != null))
+			parts.Add(string.Format(CultureInfo.InvariantCulture, "audio({0} vol={1:0.###} pitch={2:0.###} pan={3:0.###}{4}{5}{6})", a.clip.name,
+				a.volume, a.pitch, a.pan, a.loop ? " loop" : "", a.isPlaying ? " playing" : "", a.mute ? " muted" : ""));
 		Console.Out.WriteLine(string.Join(" ", parts));
 		foreach (Transform child in t.children.ToArray()) Print(child, depth + 1);
 	}

@@ -190,7 +190,8 @@ public static class MadSkillsPhysics
 
 	static void SetWheel(PlayerBike.Wheel wheel, bool contact, float spin, float impact)
 	{
-		wheel.penetration = contact ? 0.01f : 0f;
+		// Resting on the ground the wheel sinks 1 cm; a landing presses it deeper, 1 mm more per m/s of impact.
+		wheel.penetration = contact ? 0.01f + 0.001f * Mathf.Max(0f, impact) : 0f;
 		wheel.angVel = spin;
 		wheel.maxStress = contact ? Mathf.Max(0f, impact) : 0f;
 	}

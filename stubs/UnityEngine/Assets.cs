@@ -225,9 +225,10 @@ namespace UnityEngine
 
 	public class Font : Object { }
 
+	/// <summary>A blank clip: silent, one second long.</summary>
 	public class AudioClip : Object
 	{
-		[SerializeField] float m_Length;
+		[SerializeField] float m_Length = 1f;
 		public float length { get { return m_Length; } }
 	}
 

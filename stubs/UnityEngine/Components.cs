@@ -187,6 +187,7 @@ namespace UnityEngine
 
 		public void Play() { isPlaying = m_Clip != null; time = 0f; }
 		public void Stop() { isPlaying = false; }
+		void OnDisable() { isPlaying = false; }
 
 		void Update()
 		{
