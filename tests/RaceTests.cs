@@ -176,7 +176,7 @@ namespace Motocross.Tests
 		}
 
 		/// <summary>The player's best run, as the game keeps it (packed) in its Replays folder.</summary>
-		static byte[] RecordedReplay(string data)
+		internal static byte[] RecordedReplay(string data)
 		{
 			string blob = Directory.GetFiles(Path.Combine(data, "Replays")).Single();
 			using (var input = File.OpenRead(blob))
