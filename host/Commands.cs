@@ -30,6 +30,9 @@ static class Commands
 				case "axis": Axis(rest); break;
 				case "tilt": Input.acceleration = Vector(rest); break;
 				case "type": TypeText(rest); break;
+				case "drag": Gesture(rest, "drag"); break;
+				case "pinch": Gesture(rest, "pinch"); break;
+				case "tap": Gesture(rest, "tap"); break;
 				case "tree": foreach (GameObject root in PlayerLoop.Roots()) Print(root.transform, 0); break;
 				case "quit": return;
 				default: Console.Out.WriteLine("Unknown command: " + words[0]); break;
@@ -118,6 +121,26 @@ static class Commands
 	{
 		float[] v = rest.Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
 		return new Vector3(v[0], v[1], v[2]);
+	}
+
+	/// <summary>One finger's gesture on the screen, a frame a step, as the Input.Touches library sees it:
+	/// `drag X1 Y1 X2 Y2`, `pinch X Y MAGNITUDE`, `tap X Y` (screen pixels).</summary>
+	static void Gesture(string rest, string kind)
+	{
+		float[] v = rest.Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+		var at = new Vector2(v[0], v[1]);
+		var to = kind == "drag" ? new Vector2(v[2], v[3]) : at;
+		Input.touches.Add(new Touch { fingerId = Input.touches.Count, position = at, phase = TouchPhase.Began });
+		global::Gesture.Touch(at, true);
+		Frames(1);
+		if (kind == "drag") global::Gesture.Drag(at, to);
+		if (kind == "pinch") global::Gesture.Pinch(v[2]);
+		global::Gesture.Touch(to, false);
+		Frames(1);
+		if (kind == "drag") global::Gesture.DragEnd(to);
+		global::Gesture.TouchUp(to);
+		Input.touches.RemoveAll(t => t.position == at && t.phase == TouchPhase.Began);
+		Frames(1);
 	}
 
 	static void TypeText(string rest)

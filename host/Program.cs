@@ -11,11 +11,13 @@ static class Program
 	static int Main(string[] args)
 	{
 		string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".motocross");
-		string server = null, script = null;
+		string server = null, script = null, scene = Scenes.installAssets, track = null;
 		for (int i = 0; i < args.Length; i++)
 		{
 			if (args[i] == "--data") data = args[++i];
 			else if (args[i] == "--server") server = args[++i];
+			else if (args[i] == "--scene") scene = args[++i];
+			else if (args[i] == "--track") track = args[++i];
 			else script = args[i];
 		}
 		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "game.apk");
@@ -24,7 +26,11 @@ static class Program
 		Directory.CreateDirectory(Application.temporaryCachePath);
 		SceneTable.Register();
 		if (server != null) DebugSettings.instance.turbonetUrl = server;
-		PlayerLoop.LoadScene(Scenes.installAssets);
+		if (track != null) DebugSettings.instance.startTrack = track;
+		PlayerLoop.LoadScene(scene);
+		// The preview scene is opened on its own (no caller in the game): hand it the debug setting's track.
+		TrackPreview preview = UnityEngine.Object.FindObjectOfType<TrackPreview>();
+		if (preview != null) preview.LoadTrack(preview.LoadTrackDescriptor(), DebugSettings.instance.gameMode);
 		using (TextReader input = script != null ? new StreamReader(script) : Console.In)
 			Commands.Run(input);
 		PlayerLoop.SendApplicationMessage("OnApplicationQuit");

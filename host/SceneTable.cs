@@ -39,15 +39,25 @@ static class SceneTable
 		};
 		PlayerLoop.scenes[Scenes.trackPreview] = () => new[]
 		{
-			Obj("TrackPreview", C(typeof(TrackPreview), "annotations", "@TrackPreview/Annotations", "trackLayer", "@TrackLayer"),
+			Obj("TrackPreview", C(typeof(TrackPreview), "annotations", "@TrackPreview/Annotations", "trackLayer", "@TrackLayer", "menuCamera", "@MenuRoot/MenuCamera"),
 				Obj("Annotations", C(typeof(Annotations)))),
 			new ObjectSpec { view = "TrackLayer", name = "TrackLayer" },
-			MenuRoot(Menu("PreviewTrackMenu", C(typeof(UIPanel)), C(typeof(PreviewTrackMenu)))),
+			MenuRoot(Menu("PreviewTrackMenu", C(typeof(UIPanel)), C(typeof(PreviewTrackMenu), "greenButton", "@" + PreviewMenu + "Select",
+				"blueButton", "@" + PreviewMenu + "Add", "redButton", "@" + PreviewMenu + "Remove"),
+				SignButton("Select"), SignButton("Add"), SignButton("Remove"))),
 		};
 		PlayerLoop.scenes[Scenes.bailoutScene] = () => new[]
 		{
 			Obj("Bailout", C(typeof(UILabel), "text", "Something went wrong"), C(typeof(Bailout))),
 		};
+	}
+
+	const string PreviewMenu = "MenuRoot/MenuCamera/MenuSystem/anchor/PreviewTrackMenu/";
+
+	/// <summary>A sign-type button of the track preview's menu, reaching OnClickNAME.</summary>
+	static ObjectSpec SignButton(string name)
+	{
+		return Obj(name, C(typeof(UIImageButton)), C(typeof(UnityEngine.BoxCollider)), C(typeof(MenuButton), "functionName", name), Obj("Sprite", C(typeof(UISprite))));
 	}
 
 	/// <summary>The UI root with the menu and popup stacks, each on its own camera, and the scene's

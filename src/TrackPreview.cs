@@ -379,6 +379,7 @@ public class TrackPreview : MonoBehaviour {
 	void OnTouchEnded(Vector2 pos) {
 		Vector3? touchWorldPoint = ScreenToWorld(pos);
 		if ( !startedOnSign && touchWorldPoint.HasValue ) {
+			AddAnnotation(touchWorldPoint.Value);
 		}
 		
 		startedOnSign = false;

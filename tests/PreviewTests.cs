@@ -1,0 +1,52 @@
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Motocross.Tests
+{
+	using Assert = Xunit.Assert;
+
+	/// <summary>The track preview: signs placed by taps where drag and pinch moved the camera, saved by Back, shown in a race.</summary>
+	public class PreviewTests
+	{
+		/// <summary>GameRun.Run with the host's other options (--scene, --track, --screen, --server) before the script.</summary>
+		internal static string Run(string data, string options, params string[] commands)
+		{
+			string script = data + ".script";
+			File.WriteAllLines(script, commands);
+			string program = Path.Combine(System.AppContext.BaseDirectory, "Game.dll");
+			var start = new ProcessStartInfo("dotnet", "exec \"" + program + "\" --data \"" + data + "\" " + options + " \"" + script + "\"")
+			{ RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+			using (Process process = Process.Start(start))
+			{
+				var error = process.StandardError.ReadToEndAsync();
+				string output = process.StandardOutput.ReadToEnd();
+				process.WaitForExit();
+				return output + error.Result;
+			}
+		}
+
+		[Fact]
+		public void SignsPlacedInThePreviewAreSavedAndShownInARace()
+		{
+			string data = GameRun.NewDataFolder();
+			GameRun.Run(data, "wait 3", "quit");
+
+			Run(data, "--scene TrackPreview --track novice01", "frames 2", "tap 640 360", "drag 640 360 400 360", "click Add",
+				"tap 640 360", "tap 1100 360", "pinch 640 360 -30", "frames 30", "tap 1100 360",
+				"click Annotations/Sprite", "tap 1100 360", "tap 1100 360", "click Back", "wait 4", "quit");
+
+			var signs = (MutableDictionary.Array)new MutableDictionary(Path.Combine(data, "Annotations", "novice01-1.json"))["annotations"];
+			Assert.Equal(4, signs.Count);
+			float X(int i) { return (float)((MutableDictionary)signs[i])["x"]; }
+			Assert.Equal("Green", (string)((MutableDictionary)signs[0])["signType"]);
+			Assert.Equal("Blue", (string)((MutableDictionary)signs[1])["signType"]);
+			Assert.True(X(1) > X(0) + 10, "the drag moved the camera along the track");
+			Assert.True(X(3) < X(2) - 10, "the pinch zoomed in: the same screen point lies nearer the centre");
+
+			string tree = GameRun.LastTree(GameRun.Run(data, GameRun.ToTrack("Button0", "tree", "quit")));
+			Assert.Contains("sprite=green", tree);
+			Assert.Equal(3, tree.Split("sprite=blue").Length - 1);
+		}
+	}
+}
