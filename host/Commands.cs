@@ -169,6 +169,8 @@ static class Commands
 		if (label != null) parts.Add("\"" + label.text + "\"");
 		UISprite sprite = t.GetComponent<UISprite>();
 		if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) parts.Add("sprite=" + sprite.spriteName);
+		Sprite mesh = t.GetComponent<Sprite>();
+		if (mesh != null) parts.Add("size=" + mesh.size.x.ToString("0.##", CultureInfo.InvariantCulture) + "x" + mesh.size.y.ToString("0.##", CultureInfo.InvariantCulture));
 		UIToggle toggle = t.GetComponent<UIToggle>();
 		if (toggle != null) parts.Add("value=" + toggle.value);
 		Console.Out.WriteLine(string.Join(" ", parts));
