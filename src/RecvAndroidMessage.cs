@@ -192,13 +192,13 @@ public class RecvAndroidMessage : Popup
 			break;
 		case "off":
 			Debug.Log (" ___________ sound off");
-			PlayerPrefs.SetInt ("enableSound", 0);
-			PlayerPrefs.SetInt ("enableMusic", 0);
+			Config.instance.enableSound = false;
+			Config.instance.enableMusic = false;
 			break;
 		case "on":
 			Debug.Log (" ___________ sound on");
-			PlayerPrefs.SetInt ("enableSound", 1);
-			PlayerPrefs.SetInt ("enableMusic", 1);
+			Config.instance.enableSound = true;
+			Config.instance.enableMusic = true;
 			break;
 		case Rocket20:
 			AddRocket (20);

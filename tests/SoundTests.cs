@@ -119,16 +119,23 @@ namespace Motocross.Tests
 		}
 
 		[Fact]
-		public void ButtonsClickUntilTheOptionsTurnTheSoundOff()
+		public void ButtonsClickUntilTheOptionsOrTheCarrierTurnTheSoundOffAndTheBigHeadWooshes()
 		{
-			string output = GameRun.Run(GameRun.NewDataFolder(), "wait 3", "click MainMenu/Options", "frames 1", "tree", "wait 2",
+			string output = GameRun.Run(GameRun.NewDataFolder(), "wait 183", "click MainMenu/Options", "frames 1", "tree", "wait 2",
 				"click Options/Sound", "wait 2", "click Options/Music", "frames 1", "tree",
-				"click Options/Music", "click Options/Sound", "wait 2", "click Options/Back", "frames 1", "tree", "quit");
+				"click Options/Music", "click Options/Sound", "click FlipControls", "click FlipControls", "frames 1", "tree",
+				"sendmessage RecvAndroidMessage OnCallback 101", "wait 2", "click FlipControls", "frames 1", "tree",
+				"sendmessage RecvAndroidMessage OnCallback 100", "click FlipControls", "frames 1", "tree", "quit");
 
 			string[] trees = output.Split("> tree");
-			Assert.Matches(@"audio\(menu_click\.wav [^)]*playing\)", trees[1]);
-			Assert.Matches(@"audio\(menu_click\.wav [^)]*pan=0\)", trees[2]);
-			Assert.Matches(@"audio\(menu_click\.wav [^)]*playing\)", trees[3]);
+			string clicking = @"audio\(menu_click\.wav [^)]*playing\)", silent = @"audio\(menu_click\.wav [^)]*pan=0\)";
+			Assert.Matches(clicking, trees[1]);
+			Assert.DoesNotContain("menu_whoosh", trees[1]);
+			Assert.Matches(silent, trees[2]);
+			Assert.Matches(clicking, trees[3]);
+			Assert.Matches(@"audio\(menu_whoosh\.wav [^)]*playing\)", trees[3]);
+			Assert.Matches(silent, trees[4]);
+			Assert.Matches(clicking, trees[5]);
 		}
 
 		[Fact]
