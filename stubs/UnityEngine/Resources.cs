@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Resources: prefab views from content/Resources/<path>.json and
-// text assets from content/Resources/<path>.* (an audio file there: a blank AudioClip), both read from the APK stand-in (entries under
-// assets/bin/Data/Resources/); art is never shipped, a blank placeholder named after the path.
+// text assets from content/Resources/<path>.* (a .wav there: a blank AudioClip), both read from the
+// APK stand-in (entries under assets/bin/Data/Resources/); art is never shipped, a blank placeholder
+// named after the path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +17,6 @@ namespace UnityEngine
 		const string Root = "assets/bin/Data/Resources/";
 		static readonly Dictionary<string, GameObject> views = new Dictionary<string, GameObject>();
 		static readonly Dictionary<string, Object> placeholders = new Dictionary<string, Object>();
-		static readonly string[] AudioExtensions = { ".wav", ".ogg", ".mp3" };
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
@@ -28,7 +28,7 @@ namespace UnityEngine
 			if (type == typeof(TextAsset) || type == typeof(Object))
 			{
 				ZipArchiveEntry entry = Apk.Find(Root + path + ".");
-				if (entry != null && type == typeof(Object) && AudioExtensions.Contains(Path.GetExtension(entry.FullName))) return Placeholder(typeof(AudioClip), path);
+				if (entry != null && type == typeof(Object) && entry.FullName.EndsWith(".wav")) return Placeholder(typeof(AudioClip), path);
 				if (entry != null) return new TextAsset(Apk.Read(entry)) { name = Path.GetFileName(path) };
 			}
 			bool art = Serializer.IsEngineType(type) && type != typeof(GameObject) && type != typeof(TextAsset) && type != typeof(Object);
