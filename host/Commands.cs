@@ -1,5 +1,6 @@
 // The host's commands: run the player loop, tap and press objects as NGUI's UICamera would, set
-// the input stand-in, type into a UIInput, and print the screen (the active objects).
+// the input stand-in, type into a UIInput, and print the screen (the active objects, with the
+// state of each AudioSource that has a clip).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,6 +33,9 @@ static class Commands
 				case "type": TypeText(rest); break;
 				case "sendmessage": SendMessage(rest); break;
 				case "signin": PlayGameServices.authenticate(); break; // the device's Play Games account (the game's own sign-in flow is step 5)
+				case "drag": Gesture(rest, "drag"); break;
+				case "pinch": Gesture(rest, "pinch"); break;
+				case "tap": Gesture(rest, "tap"); break;
 				case "tree": foreach (GameObject root in PlayerLoop.Roots()) Print(root.transform, 0); break;
 				case "quit": return;
 				default: Console.Out.WriteLine("Unknown command: " + words[0]); break;
@@ -132,6 +136,26 @@ static class Commands
 		return new Vector3(v[0], v[1], v[2]);
 	}
 
+	/// <summary>One finger's gesture on the screen, a frame a step, as the Input.Touches library sees it:
+	/// `drag X1 Y1 X2 Y2`, `pinch X Y MAGNITUDE`, `tap X Y` (screen pixels).</summary>
+	static void Gesture(string rest, string kind)
+	{
+		float[] v = rest.Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+		var at = new Vector2(v[0], v[1]);
+		var to = kind == "drag" ? new Vector2(v[2], v[3]) : at;
+		Input.touches.Add(new Touch { fingerId = Input.touches.Count, position = at, phase = TouchPhase.Began });
+		global::Gesture.Touch(at, true);
+		Frames(1);
+		if (kind == "drag") global::Gesture.Drag(at, to);
+		if (kind == "pinch") global::Gesture.Pinch(v[2]);
+		global::Gesture.Touch(to, false);
+		Frames(1);
+		if (kind == "drag") global::Gesture.DragEnd(to);
+		global::Gesture.TouchUp(to);
+		Input.touches.RemoveAll(t => t.position == at && t.phase == TouchPhase.Began);
+		Frames(1);
+	}
+
 	static void TypeText(string rest)
 	{
 		int space = rest.IndexOf(' ');
@@ -158,8 +182,13 @@ static class Commands
 		if (label != null) parts.Add("\"" + label.text + "\"");
 		UISprite sprite = t.GetComponent<UISprite>();
 		if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) parts.Add("sprite=" + sprite.spriteName);
+		Sprite mesh = t.GetComponent<Sprite>();
+		if (mesh != null) parts.Add("size=" + mesh.size.x.ToString("0.##", CultureInfo.InvariantCulture) + "x" + mesh.size.y.ToString("0.##", CultureInfo.InvariantCulture));
 		UIToggle toggle = t.GetComponent<UIToggle>();
 		if (toggle != null) parts.Add("value=" + toggle.value);
+		foreach (AudioSource a in t.GetComponents<AudioSource>().Where(a => a.clip != null))
+			parts.Add(string.Format(CultureInfo.InvariantCulture, "audio({0} vol={1:0.###} pitch={2:0.###} pan={3:0.###}{4}{5}{6})", a.clip.name,
+				a.volume, a.pitch, a.pan, a.loop ? " loop" : "", a.isPlaying ? " playing" : "", a.mute ? " muted" : ""));
 		Console.Out.WriteLine(string.Join(" ", parts));
 		foreach (Transform child in t.children.ToArray()) Print(child, depth + 1);
 	}

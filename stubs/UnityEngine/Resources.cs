@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Resources: prefab views from content/Resources/<path>.json and
-// text assets from content/Resources/<path>.*, both read from the APK stand-in (entries under
-// assets/bin/Data/Resources/); art is never shipped, a blank placeholder named after the path.
+// text assets from content/Resources/<path>.* (a .wav there: a blank AudioClip), both read from the
+// APK stand-in (entries under assets/bin/Data/Resources/); art is never shipped, a blank placeholder
+// named after the path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +28,7 @@ namespace UnityEngine
 			if (type == typeof(TextAsset) || type == typeof(Object))
 			{
 				ZipArchiveEntry entry = Apk.Find(Root + path + ".");
+				if (entry != null && type == typeof(Object) && entry.FullName.EndsWith(".wav")) return Placeholder(typeof(AudioClip), path);
 				if (entry != null) return new TextAsset(Apk.Read(entry)) { name = Path.GetFileName(path) };
 			}
 			bool art = Serializer.IsEngineType(type) && type != typeof(GameObject) && type != typeof(TextAsset) && type != typeof(Object);
