@@ -46,11 +46,12 @@ public class CSVReader : IDisposable
 		int post = 0;
 		int start = 0;
 		int count = 0;
+		Array.Clear(posts, 0, posts.Length);
 		for (int i = 0; i < text.Length; i++)
 		{
 			if (text[i] == ',' && !inQuote)
 			{
-				posts[post] = text.Substring(start, count);
+				if (post < posts.Length) posts[post] = text.Substring(start, count);
 				post ++;
 				start = i + 1;
 				count = 0;
@@ -73,7 +74,7 @@ public class CSVReader : IDisposable
 		
 		// The last field has no trailing comma, so it is stored after the loop; an empty line
 		// yields one empty field.
-		posts[post] = text.Substring(start, count);
+		if (post < posts.Length) posts[post] = text.Substring(start, count);
 		post ++;
 	}
 	

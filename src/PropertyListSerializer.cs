@@ -167,7 +167,7 @@ public class PropertyListSerializer : MonoBehaviour
         else if (node.Name == "integer")
             value.val = Int32.Parse(node.InnerText); //Hopefully this is 32-bits
         else if (node.Name == "real")
-            value.val = float.Parse(node.InnerText);
+            value.val = float.Parse(node.InnerText, System.Globalization.CultureInfo.InvariantCulture);
         else if (node.Name == "date")
             value.val = DateTime.Parse(node.InnerText);
         else if (node.Name == "data")
@@ -326,8 +326,8 @@ public class PropertyListSerializer : MonoBehaviour
             valueNode = node.OwnerDocument.CreateElement("data");
         }
 
-        // Strings, integers, reals and unknown types are all written through ToString.
-        valueNode.InnerText = value.ToString();
+        // Strings, integers, reals and unknown types are all written through ToString, in the invariant culture.
+        valueNode.InnerText = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         node.AppendChild(valueNode);
     }
 

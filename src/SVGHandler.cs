@@ -55,9 +55,9 @@ public class SVGHandler
   Vector2 ParseSVG_XY(string xy)
   {
     string[] commandXY = xy.Split(',');
-    // Expects "x,y" with no spaces. float.Parse follows the current culture's decimal separator.
-    float x = float.Parse(commandXY[0]);
-    float y = float.Parse(commandXY[1]);
+    // Expects "x,y" with no spaces.
+    float x = float.Parse(commandXY[0], System.Globalization.CultureInfo.InvariantCulture);
+    float y = float.Parse(commandXY[1], System.Globalization.CultureInfo.InvariantCulture);
     return new Vector2(x, y);
   }
 
@@ -72,10 +72,10 @@ public class SVGHandler
   {
     string transform = reader["transform"];
 
-    float cx = float.Parse(reader["sodipodi:cx"]);
-    float cy = float.Parse(reader["sodipodi:cy"]);
-    float rx = float.Parse(reader["sodipodi:rx"]);
-    float ry = float.Parse(reader["sodipodi:ry"]);
+    float cx = float.Parse(reader["sodipodi:cx"], System.Globalization.CultureInfo.InvariantCulture);
+    float cy = float.Parse(reader["sodipodi:cy"], System.Globalization.CultureInfo.InvariantCulture);
+    float rx = float.Parse(reader["sodipodi:rx"], System.Globalization.CultureInfo.InvariantCulture);
+    float ry = float.Parse(reader["sodipodi:ry"], System.Globalization.CultureInfo.InvariantCulture);
 
     if (!string.IsNullOrEmpty(transform))
     {
@@ -83,12 +83,10 @@ public class SVGHandler
       // "translate(10,20)" splits into "translate", "10", "20". Only the two translation values
       // are used.
       string[] tokens = transform.Split(delimiters, System.StringSplitOptions.RemoveEmptyEntries);
-      float translateX = float.Parse(tokens[1]);
-      float translateY = float.Parse(tokens[2]);
+      float translateX = float.Parse(tokens[1], System.Globalization.CultureInfo.InvariantCulture);
+      float translateY = float.Parse(tokens[2], System.Globalization.CultureInfo.InvariantCulture);
       cx += translateX;
       cy += translateY;
-      rx += translateX;
-      ry += translateY;
     }
 
     // The anchor is a fraction of the document size: 0.5, 0.5 on 200x100 gives (100, 50). y is
@@ -181,25 +179,25 @@ public class SVGHandler
 
 						// Absolute horizontal line
 						case "H":
-							curPos.x = float.Parse(segments[i]);
+							curPos.x = float.Parse(segments[i], System.Globalization.CultureInfo.InvariantCulture);
 							path.Add(curPos);
 							break;
 
 						// Relative horizontal line
 						case "h":
-							curPos.x += float.Parse(segments[i]);
+							curPos.x += float.Parse(segments[i], System.Globalization.CultureInfo.InvariantCulture);
 							path.Add(curPos);
 							break;
 
 						// Absolute vertical line
 						case "V":
-							curPos.y = float.Parse(segments[i]);
+							curPos.y = float.Parse(segments[i], System.Globalization.CultureInfo.InvariantCulture);
 							path.Add(curPos);
 							break;
 
 						// Relative vertical line
 						case "v":
-							curPos.y += float.Parse(segments[i]);
+							curPos.y += float.Parse(segments[i], System.Globalization.CultureInfo.InvariantCulture);
 							path.Add(curPos);
 							break;
 
@@ -282,10 +280,10 @@ public class SVGHandler
     {
       // documentSize is set again on each read from the svg width and height attributes.
       if (widthString != null)
-        this.documentSize = new Vector2(float.Parse(widthString), this.documentSize.y);
+        this.documentSize = new Vector2(float.Parse(widthString, System.Globalization.CultureInfo.InvariantCulture), this.documentSize.y);
 
       if (heightString != null)
-        this.documentSize = new Vector2(this.documentSize.x, float.Parse(heightString));
+        this.documentSize = new Vector2(this.documentSize.x, float.Parse(heightString, System.Globalization.CultureInfo.InvariantCulture));
 
       if (reader.NodeType == XmlNodeType.Element)
       {

@@ -36,7 +36,7 @@ public static class ZipUtil
         try
         {
             using (FileStream input = File.OpenRead(inputFilePath))
-            using (FileStream output = File.Open(outputFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream output = File.Open(outputFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 return PackFile(Path.GetFileName(inputFilePath), input, output);
             }
@@ -219,7 +219,7 @@ public static class ZipUtil
         try
         {
             using (FileStream input = File.OpenRead(inputFilePath))
-            using (FileStream output = File.OpenWrite(outputFilePath))
+            using (FileStream output = File.Create(outputFilePath))
             {
                 return UnpackFile(packedFileName, input, output);
             }

@@ -6,7 +6,8 @@ namespace Motocross.Tests
 {
 	using Assert = Xunit.Assert;
 
-	/// <summary>The track preview: signs placed by taps where drag and pinch moved the camera, saved by Back, shown in a race.</summary>
+	/// <summary>The track preview: signs placed by taps where drag and pinch moved the camera, saved by Back, shown in a race
+	/// (whose mountain background carries the SVG piece and the camera flashes).</summary>
 	public class PreviewTests
 	{
 		/// <summary>GameRun.Run with the host's other options (--scene, --track, --screen, --server) before the script.</summary>
@@ -47,6 +48,7 @@ namespace Motocross.Tests
 			string tree = GameRun.LastTree(GameRun.Run(data, GameRun.ToTrack("Button0", "tree", "quit")));
 			Assert.Contains("sprite=green", tree);
 			Assert.Equal(3, tree.Split("sprite=blue").Length - 1);
+			Assert.Contains("Camera Flash Effect [CameraFlashEffect]", tree);
 		}
 	}
 }

@@ -128,10 +128,10 @@ namespace FMOOD
 							float c2;
 							
 							// unparsable values become 0
-							float.TryParse(tokens[0], out x);
-							float.TryParse(tokens[1], out y);
-							float.TryParse(tokens[2], out c1);
-							float.TryParse(tokens[3], out c2);
+							float.TryParse(tokens[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x);
+							float.TryParse(tokens[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y);
+							float.TryParse(tokens[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out c1);
+							float.TryParse(tokens[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out c2);
 							
 							AddPoint(x, y, c1, c2);
 							
@@ -318,10 +318,10 @@ namespace FMOOD
                             rangeUnits = ExtractXMLStringContent(reader);
                             break;
                         case "rangemax":
-                             float.TryParse(ExtractXMLStringContent(reader), out rangeMax);
+                             float.TryParse(ExtractXMLStringContent(reader), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out rangeMax);
                             break;
                         case "rangemin":
-                            float.TryParse(ExtractXMLStringContent(reader), out rangeMin);
+                            float.TryParse(ExtractXMLStringContent(reader), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out rangeMin);
                             break;
                         default:
                             reader.Skip();

@@ -53,10 +53,10 @@ namespace FMOOD
 					case "x":
 						// On a parse failure TryParse writes 0 into the field, so a malformed
 						// value becomes 0 and not the previous value.
-						float.TryParse( ExtractXMLStringContent( reader ), out startPosition );
+						float.TryParse( ExtractXMLStringContent( reader ), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out startPosition );
 						break;
 					case "width":
-						float.TryParse( ExtractXMLStringContent( reader ), out length );
+						float.TryParse( ExtractXMLStringContent( reader ), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out length );
 						break;
 					case "loopmode":
 						int loopModeInt;
@@ -73,13 +73,13 @@ namespace FMOOD
 						autoPitchEnabled = enabled != 0;
 						break;
 					case "autopitchreference":
-						float.TryParse( ExtractXMLStringContent( reader ), out autopitchReference );
+						float.TryParse( ExtractXMLStringContent( reader ), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out autopitchReference );
 						break;
 					case "autopitchatzero":
-						float.TryParse( ExtractXMLStringContent( reader ), out autopitchAtMin );
+						float.TryParse( ExtractXMLStringContent( reader ), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out autopitchAtMin );
 						break;
 					case "volume":
-						float.TryParse( ExtractXMLStringContent( reader ), out volume );
+						float.TryParse( ExtractXMLStringContent( reader ), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out volume );
 						break;
 					default:
 						reader.Skip();
