@@ -33,6 +33,8 @@ static class Commands
 				case "drag": Gesture(rest, "drag"); break;
 				case "pinch": Gesture(rest, "pinch"); break;
 				case "tap": Gesture(rest, "tap"); break;
+				case "pause": PlayerLoop.SendApplicationMessage("OnApplicationFocus", false); PlayerLoop.SendApplicationMessage("OnApplicationPause", true); break;
+				case "resume": PlayerLoop.SendApplicationMessage("OnApplicationPause", false); PlayerLoop.SendApplicationMessage("OnApplicationFocus", true); break;
 				case "tree": foreach (GameObject root in PlayerLoop.Roots()) Print(root.transform, 0); break;
 				case "quit": return;
 				default: Console.Out.WriteLine("Unknown command: " + words[0]); break;

@@ -260,7 +260,8 @@ namespace UnityEngine.Host
 		{
 			foreach (GameObject go in liveObjects.ToArray())
 				foreach (Component c in go.components.ToArray())
-					if (c is MonoBehaviour && !c.destroyed && c.m_Awoken) Send(c, message, args);
+					if (c is MonoBehaviour && !c.destroyed && c.m_Awoken)
+						if (args.Length == 1) CallMessage(c, message, args[0]); else Send(c, message, args);
 		}
 
 		/// <summary>The active root objects, for the host's tree command.</summary>
