@@ -18,6 +18,12 @@ static class Program
 			else if (args[i] == "--server") server = args[++i];
 			else if (args[i] == "--scene") scene = args[++i];
 			else if (args[i] == "--track") track = args[++i];
+			else if (args[i] == "--screen")
+			{
+				string[] size = args[++i].Split('x');
+				Screen.width = int.Parse(size[0]);
+				Screen.height = int.Parse(size[1]);
+			}
 			else script = args[i];
 		}
 		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "game.apk");

@@ -13,7 +13,9 @@ static class SceneTable
 		PlayerLoop.scenes[Scenes.installAssets] = () => new[]
 		{
 			Obj("InstallAssets", C(typeof(InstallAssets), "progressBar", "@InstallAssets/progressBar"),
-				Obj("progressBar", C(typeof(UISprite), "width", 400), C(typeof(TweenSlicedDimension)))),
+				Obj("progressBar", C(typeof(UISprite), "width", 400), C(typeof(TweenSlicedDimension))),
+				Obj("skipButton", C(typeof(UIButton), "onClick", new List<object> { new Dictionary<string, object> { ["mTarget"] = "@InstallAssets", ["mMethodName"] = "OnClickSkip" } }),
+					Obj("Label", C(typeof(UILabel), "text", "Skip")))),
 		};
 		PlayerLoop.scenes[Scenes.menuScene] = () => new[]
 		{

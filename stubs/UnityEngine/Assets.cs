@@ -244,11 +244,31 @@ namespace UnityEngine
 		public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
 	}
 
-	/// <summary>No asset bundle is ever shipped: opening one answers null, as a missing file does.</summary>
+	/// <summary>The stand-in's bundle file is a zip of its assets by path (e.g. `version.txt`): a text asset
+	/// holds its entry's bytes, art is a blank placeholder named after the path. A missing or unreadable
+	/// file opens as null.</summary>
 	public class AssetBundle : Object
 	{
-		public static AssetBundle CreateFromFile(string path) { return null; }
-		public Object Load(string name, Type type) { return null; }
+		System.IO.Compression.ZipArchive archive;
+
+		public static AssetBundle CreateFromFile(string path)
+		{
+			try { return new AssetBundle { archive = System.IO.Compression.ZipFile.OpenRead(path), name = Path.GetFileName(path) }; }
+			catch (Exception) { return null; }
+		}
+
+		public Object Load(string name, Type type)
+		{
+			var entry = archive.Entries.FirstOrDefault(e => e.FullName.StartsWith(name + "."));
+			if (entry == null) return null;
+			if (type != typeof(TextAsset) && type != typeof(Object)) return Resources.Placeholder(type, name);
+			using (Stream s = entry.Open())
+			using (var bytes = new MemoryStream())
+			{
+				s.CopyTo(bytes);
+				return new TextAsset(bytes.ToArray()) { name = name };
+			}
+		}
 	}
 
 	public struct Keyframe
