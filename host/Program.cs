@@ -23,7 +23,9 @@ static class Program
 		Application.temporaryCachePath = Path.Combine(Application.persistentDataPath, "temp");
 		Directory.CreateDirectory(Application.temporaryCachePath);
 		SceneTable.Register();
+		if (server != null && server.EndsWith("/")) server = server.Substring(0, server.Length - 1);
 		if (server != null) DebugSettings.instance.turbonetUrl = server;
+		if (server != null) TrackDownloader.urlBase = GameResources.highresBundleBaseUri = server;
 		PlayerLoop.LoadScene(Scenes.installAssets);
 		using (TextReader input = script != null ? new StreamReader(script) : Console.In)
 			Commands.Run(input);

@@ -95,7 +95,7 @@ public class GameResources
 	static List<AssetBundle> bundles = new List<AssetBundle>();
 
 	static string highresBundleName = "Highres.assets";
-	static string highresBundleBaseUri = "<INSERT ASSET BUNDLE BASE URL HERE>";
+	public static string highresBundleBaseUri = "<INSERT ASSET BUNDLE BASE URL HERE>";
 	static string highresBundlePath {
 		get {
 			return Path.Combine(Paths.AssetBundlesPath, highresBundleName);

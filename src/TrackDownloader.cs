@@ -14,10 +14,10 @@ using Drasania.Net;
 /// </summary>
 public class TrackDownloader : Pollable
 {
-	static readonly string urlBase = "https://dlc.example";
+	public static string urlBase = "https://dlc.example";
 
-	static readonly string urlTracks = urlBase + "/dlc/tracks/";
-	static readonly string urlDescriptions = urlBase + "/dlc/divisions/";
+	static string urlTracks { get { return urlBase + "/dlc/tracks/"; } }
+	static string urlDescriptions { get { return urlBase + "/dlc/divisions/"; } }
 	
 	Client client;
 	WWW wwwTrack;
