@@ -16,6 +16,7 @@ static class Program
 		{
 			if (args[i] == "--data") data = args[++i];
 			else if (args[i] == "--server") server = args[++i];
+			else if (args[i] == "--player") PlayGameServices.localPlayer.playerId = PlayGameServices.localPlayer.name = args[++i];
 			else script = args[i];
 		}
 		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "game.apk");

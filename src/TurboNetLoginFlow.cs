@@ -120,6 +120,12 @@ public class TurboNetLoginFlow : Pollable
 
     public void LoginGooglePlay()
     {
+        GooglePlayLoginFlow.Login(attachee, activityPopup, (u, friendManager) =>
+        {
+            user = u;
+            gpFriendManager = friendManager;
+            LoginMethodFinished();
+        }, LoginFailed, LoginCancelled);
     }
 
     private void LoginMethodFinished()

@@ -54,7 +54,9 @@ namespace NGUI
 		/// <summary>The host's typing: sets the text as typed, then submits it.</summary>
 		internal void Submit(string text)
 		{
+			TouchScreenKeyboard.visible = true;  // the touch keyboard is up while the host types
 			value = text;
+			TouchScreenKeyboard.visible = false;
 			EventDelegate.Execute(onSubmit);
 		}
 

@@ -335,10 +335,10 @@ namespace UnityEngine
 		public static Color ambientLight { get; set; }
 	}
 
-	/// <summary>No software keyboard is shown on this host.</summary>
+	/// <summary>The software keyboard: visible while the host's `type` command is typing.</summary>
 	public class TouchScreenKeyboard
 	{
-		public static bool visible { get { return false; } }
+		public static bool visible { get; internal set; }
 	}
 
 	public class GUIStyleState

@@ -41,7 +41,7 @@ static class Json
 	public static string Write(object value)
 	{
 		var ms = new MemoryStream();
-		using (var w = new Utf8JsonWriter(ms)) Write(w, value);
+		using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping })) Write(w, value);
 		return Encoding.UTF8.GetString(ms.ToArray());
 	}
 

@@ -93,6 +93,12 @@ static partial class Server
 			}
 			reply = File.ReadAllBytes(file);
 		}
+		if (reply == null)
+		{
+			context.Response.StatusCode = 404;
+			context.Response.Close();
+			return;
+		}
 		byte[] body = reply as byte[];
 		if (body == null)
 		{
@@ -116,6 +122,16 @@ static partial class Server
 	}
 
 	public static Dictionary<string, object> Ok(params object[] fields) { return Reply("SUCCESS", fields); }
+
+	/// <summary>The caller's user record when its userId and password match one the server issued, else null.</summary>
+	public static Dictionary<string, object> Caller(Request r)
+	{
+		if (r.userId == null || !store.Table("users").TryGetValue(r.userId, out object u)) return null;
+		var user = (Dictionary<string, object>)u;
+		return Equals(user["password"], r.envelope.GetValueOrDefault("password")) ? user : null;
+	}
+
+	public static readonly Dictionary<string, object> NotSignedIn = Reply("INVALID_CREDENTIALS", "errorMessage", "Unknown user or wrong password");
 
 	[Servlet("getservertime")]
 	static object GetServerTime(Request r) { return Ok(); }

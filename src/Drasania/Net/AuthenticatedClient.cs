@@ -235,6 +235,24 @@ namespace Drasania.Net
 
 		public void GetFriendLeaderboard(string boardId, FriendLeaderboardResponseDelegate onSuccess, RequestFailedDelegate onFail)
 		{
+			var input = new Dictionary<string, object>();
+			input["boardId"] = boardId;
+			requestHandler.SendRequest("getfriendleaderboard", input, delegate(IDictionary<string, object> responseData, bool success, ResponseStatus status) {
+				if (!success) {
+					onFail(status, responseData.GetValue("errorMessage", "MISSING ERROR MESSAGE!"));
+					return;
+				}
+
+				Leaderboard l = null;
+				try {
+					l = MakeHighscoresFromResponse(boardId, responseData, "highscores");
+				} catch (BadResponseException e) {
+					UnityEngine.Debug.LogException(e);
+					onFail(ResponseStatus.INVALID_RESPONSE, e.Message);
+					return;
+				}
+				onSuccess(l);
+			});
 		}
 
 		public void SetHighscore(IList<string> boardIds, IList<string> boardNames, long score, long? secondaryScore, IList<string> passedUserIds, IList<string> playedUserIds, Dictionary<string, string> properties, byte[] blobData, string uuid, RequestSucceededDelegate onSuccess, RequestFailedDelegate onFail, RequestSucceededDelegate onInvalidated = null)
