@@ -39,6 +39,7 @@ namespace Drasania.Net
 			: base(game, gameVersion, platform, protocolVersion, user)
 		{
 			this.localScores = localScores;
+			SendPendingScores();
 		}
 
 		/// <summary>
@@ -112,15 +113,31 @@ namespace Drasania.Net
 		/// Keeps the score in localScores and, when it is the player's best there, sends it with its
 		/// replay; once the server has it, it is marked uploaded and becomes the last uploaded
 		/// score. A score that is no better is only dropped by localScores and not sent. A send that
-		/// fails is not tried again here.
+		/// fails leaves the score unmarked, and SendPendingScores sends it again.
 		/// </summary>
 		public void AddScore(IList<string> boardIds, IList<string> boardNames, string blobFilePath, long score, long? secondaryScore, IList<string> playedUserIds, Dictionary<string, string> properties)
 		{
 			LocalScores.Score added = localScores.AddScore(boardIds, boardNames, blobFilePath, score, secondaryScore, playedUserIds, properties);
-			if (added == null) {
-				return;
+			if (added != null) {
+				SendPendingScores();
 			}
+		}
 
+		/// <summary>
+		/// Sends the scores of localScores not marked uploaded (kept offline, or whose send failed):
+		/// when the manager is made for the signed-in player, and with each new best score.
+		/// </summary>
+		public void SendPendingScores()
+		{
+			foreach (LocalScores.Score pending in new List<LocalScores.Score>(localScores)) {
+				if (!pending.uploaded) {
+					SendScore(pending);
+				}
+			}
+		}
+
+		void SendScore(LocalScores.Score added)
+		{
 			SetHighscore(added.boardIds, added.boardNames, added.score, added.secondaryScore, added.passedUserIds, added.playedUserIds, added.properties, added.GetBlobData(), added.uuid, delegate {
 				added.uploaded = true;
 				lastUploadedBoardId = added.id;
