@@ -101,6 +101,7 @@ public class AccountSettingsMenu : Menu
     private void OnLogoutSyncSuccess()
     {
         forcedSync = null;
+        MonoSingleton<PopupSystem>.instance.Pop();  // the "Logout progress" popup
         MonoSingleton<TurboNet>.instance.DisconnectUser();
     }
 
