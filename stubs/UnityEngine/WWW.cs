@@ -71,12 +71,13 @@ namespace UnityEngine
 				}
 				return;
 			}
-			var uri = new Uri(url);
-			if (uri.IsFile)
+			if (url.StartsWith("file://"))
 			{
-				bytes = File.ReadAllBytes(uri.LocalPath);
+				// As on the device, any number of slashes after file:// name the same absolute path.
+				bytes = File.ReadAllBytes("/" + Uri.UnescapeDataString(url.Substring("file://".Length)).TrimStart('/'));
 				return;
 			}
+			var uri = new Uri(url);
 			if (uri.Scheme != "http" || !uri.IsLoopback) throw new WebException("Couldn't resolve host " + uri.Host);
 			HttpResponseMessage response = form == null ? client.GetAsync(uri).Result : client.PostAsync(uri, form.Content()).Result;
 			bytes = response.Content.ReadAsByteArrayAsync().Result;

@@ -91,6 +91,7 @@ static partial class Server
 				context.Response.Close();
 				return;
 			}
+			Console.WriteLine(path);
 			reply = File.ReadAllBytes(file);
 		}
 		if (reply == null)
