@@ -686,7 +686,7 @@ public class GameSystem : MonoSingleton<GameSystem> {
 			BugReportUtil.SendReport(
 				"LoadLevel",
 				"Something went wrong when loading " + gameMode + " level " + trackDesc.name + ".",
-				e.ToString()
+				e
 			);
 
 			if (gameMode == GameMode.Gumbler) {
