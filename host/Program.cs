@@ -24,6 +24,7 @@ static class Program
 				Screen.width = int.Parse(size[0]);
 				Screen.height = int.Parse(size[1]);
 			}
+			else if (args[i] == "--player") PlayGameServices.localPlayer.playerId = PlayGameServices.localPlayer.name = args[++i];
 			else script = args[i];
 		}
 		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "game.apk");
@@ -31,7 +32,9 @@ static class Program
 		Application.temporaryCachePath = Path.Combine(Application.persistentDataPath, "temp");
 		Directory.CreateDirectory(Application.temporaryCachePath);
 		SceneTable.Register();
+		if (server != null && server.EndsWith("/")) server = server.Substring(0, server.Length - 1);
 		if (server != null) DebugSettings.instance.turbonetUrl = server;
+		if (server != null) TrackDownloader.urlBase = GameResources.highresBundleBaseUri = server;
 		if (track != null) DebugSettings.instance.startTrack = track;
 		PlayerLoop.LoadScene(scene);
 		// The preview scene is opened on its own (no caller in the game): hand it the debug setting's track.
