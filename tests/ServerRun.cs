@@ -47,7 +47,7 @@ namespace Motocross.Tests
 				UseShellExecute = false,
 			});
 			process.StandardOutput.ReadLine();  // "Server listening on ..."
-			process.BeginOutputReadLine();
+			System.Threading.Tasks.Task.Run(() => process.StandardOutput.ReadToEnd());  // drained, so the server never blocks on its log
 		}
 
 		/// <summary>The game run with --server URL (as GameRun.Run).</summary>
