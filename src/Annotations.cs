@@ -211,12 +211,13 @@ public class Annotations : MonoBehaviour
 		{
 			UnityEngine.Debug.LogException(exception2);
 		}
-		// With no signs loaded, including a missing file, this whole game object is destroyed.
+		// With no signs loaded from a saved file, this whole game object is destroyed, unless signs
+		// are being edited (onPress given), where new ones are added to it.
 		if (list.Count > 0)
 		{
 			this.AddAnnotations(list, onPress);
 		}
-		else
+		else if (onPress == null)
 		{
 			UnityEngine.Object.Destroy(base.gameObject);
 		}

@@ -32,12 +32,15 @@ namespace Motocross.Tests
 		{
 			string data = GameRun.NewDataFolder();
 			GameRun.Run(data, "wait 3", "quit");
+			string saved = Path.Combine(data, "Annotations", "novice01-1.json");
+			Directory.CreateDirectory(Path.GetDirectoryName(saved));
+			File.WriteAllText(saved, "{\"annotations\":[]}");  // all signs removed earlier
 
 			Run(data, "--scene TrackPreview --track novice01", "frames 2", "tap 640 360", "drag 640 360 400 360", "click Add",
 				"tap 640 360", "tap 1100 360", "pinch 640 360 -30", "frames 30", "tap 1100 360",
 				"click Annotations/Sprite", "tap 1100 360", "tap 1100 360", "click Back", "wait 4", "quit");
 
-			var signs = (MutableDictionary.Array)new MutableDictionary(Path.Combine(data, "Annotations", "novice01-1.json"))["annotations"];
+			var signs = (MutableDictionary.Array)new MutableDictionary(saved)["annotations"];
 			Assert.Equal(4, signs.Count);
 			float X(int i) { return (float)((MutableDictionary)signs[i])["x"]; }
 			Assert.Equal("Green", (string)((MutableDictionary)signs[0])["signType"]);
