@@ -18,6 +18,13 @@ static class Program
 			else if (args[i] == "--server") server = args[++i];
 			else if (args[i] == "--scene") scene = args[++i];
 			else if (args[i] == "--track") track = args[++i];
+			else if (args[i] == "--screen")
+			{
+				string[] size = args[++i].Split('x');
+				Screen.width = int.Parse(size[0]);
+				Screen.height = int.Parse(size[1]);
+			}
+			else if (args[i] == "--player") PlayGameServices.localPlayer.playerId = PlayGameServices.localPlayer.name = args[++i];
 			else script = args[i];
 		}
 		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "game.apk");
@@ -25,7 +32,9 @@ static class Program
 		Application.temporaryCachePath = Path.Combine(Application.persistentDataPath, "temp");
 		Directory.CreateDirectory(Application.temporaryCachePath);
 		SceneTable.Register();
+		if (server != null && server.EndsWith("/")) server = server.Substring(0, server.Length - 1);
 		if (server != null) DebugSettings.instance.turbonetUrl = server;
+		if (server != null) TrackDownloader.urlBase = GameResources.highresBundleBaseUri = server;
 		if (track != null) DebugSettings.instance.startTrack = track;
 		PlayerLoop.LoadScene(scene);
 		// The preview scene is opened on its own (no caller in the game): hand it the debug setting's track.
