@@ -60,7 +60,9 @@ public class DownloadTrackPopup : Popup
 				},
 				delegate (string msg){
 					Debug.LogError(msg);
-					downloading = false;
+					// A failed track ends the download with the alert, rather than retrying every frame.
+					OnClickCancel();
+					Alert.ShowError(TranlationStr.m_DownLoadFaildInfo, msg, Alert.Type.Ok);
 				});	
 			}
 			// Poll drives the downloader, so its callbacks fire from inside this Update.
