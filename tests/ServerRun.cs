@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -17,7 +18,7 @@ namespace Motocross.Tests
 		readonly Process process;
 		public readonly string Url, DataDir;
 
-		static string Here([CallerFilePath] string self = "") { return self; }
+		public static string Here([CallerFilePath] string self = "") { return self; }
 
 		static string Build()
 		{
@@ -47,16 +48,22 @@ namespace Motocross.Tests
 				UseShellExecute = false,
 			});
 			process.StandardOutput.ReadLine();  // "Server listening on ..."
-			process.BeginOutputReadLine();
+			process.StandardOutput.ReadToEndAsync();  // the rest of its log, so that it never waits on a full pipe
 		}
 
-		/// <summary>The game run with --server URL (as GameRun.Run).</summary>
-		public string Run(string data, params string[] commands)
+		/// <summary>The game run with --server URL (as GameRun.Run), the Play Games player PLAYER signed in on the device.</summary>
+		public string Run(string player, string data, params string[] commands)
+		{
+			return RunAt(Url, player, data, commands);
+		}
+
+		/// <summary>The game run with --server URL, which may be an address where no server answers.</summary>
+		public static string RunAt(string url, string player, string data, params string[] commands)
 		{
 			string script = data + ".script";
 			File.WriteAllLines(script, commands);
 			string program = Path.Combine(AppContext.BaseDirectory, "Game.dll");
-			var start = new ProcessStartInfo("dotnet", "exec \"" + program + "\" --data \"" + data + "\" --server " + Url + " \"" + script + "\"")
+			var start = new ProcessStartInfo("dotnet", "exec \"" + program + "\" --data \"" + data + "\" --server " + url + " --player " + player + " \"" + script + "\"")
 			{
 				RedirectStandardOutput = true,
 				RedirectStandardError = true,
@@ -69,6 +76,28 @@ namespace Motocross.Tests
 				game.WaitForExit();
 				return output + error.Result;
 			}
+		}
+
+		/// <summary>What the server keeps (its store file).</summary>
+		public string Store() { return File.ReadAllText(Path.Combine(DataDir, "store.json")); }
+
+		/// <summary>
+		/// From the start: Account settings, Google Play, the nation (the list's last with lastNation,
+		/// else the one proposed) and its last region, USERNAME typed when given, then back at the main
+		/// menu. A player the server knows with a nation skips the nation and username steps: pass
+		/// profileKnown.
+		/// </summary>
+		public static string[] SignIn(string username, bool lastNation = false, bool profileKnown = false)
+		{
+			var c = new List<string> { "wait 3", "click MainMenu/AccountSettings", "wait 3", "click VendorSpecific", "wait 5" };
+			if (!profileKnown)
+			{
+				if (lastNation) c.AddRange(new[] { "click CountryDropDownButton", "wait 1", "click CountryList/Entry", "wait 1" });
+				c.AddRange(new[] { "click RegionDropDownButton", "wait 1", "click RegionList/Entry", "wait 1", "click LoginFlowNation/Done", "wait 2" });
+			}
+			if (username != null) c.AddRange(new[] { "type inputField " + username, "wait 3", "click LoginFlowUsername/Done", "wait 5" });
+			c.AddRange(new[] { "click LoginFlowAttach/Done", "wait 2", "click Back", "wait 2" });
+			return c.ToArray();
 		}
 
 		public void Dispose()
