@@ -226,7 +226,7 @@ public class Config
 
         m_enableGumblerButton = Convert.ToBoolean(PlayerPrefs.GetInt(enableGumblerButtonString, 0));
 
-        m_jamOpponentCount = PlayerPrefs.GetInt(jamOpponentCountString, 0);
+        m_jamOpponentCount = PlayerPrefs.GetInt(jamOpponentCountString, 3);
 
         m_wasJoystickConnected = Convert.ToBoolean(PlayerPrefs.GetInt(wasJoystickConnectedString, 0));
     }

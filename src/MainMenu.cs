@@ -171,6 +171,12 @@ public class MainMenu : Menu {
     }
 
     private void SetupEvent() {
+        EventManager eventManager = TurboNet.instance.eventManager;
+        jamButtonEvent = new EventMenuHelper.ButtonRestore(eventManager.cachedCurrentEvent, jamButton,
+            "main_menu_jam_button_up_v2", "main_menu_jam_button_down_v2", SetupEventJamButton, delegate {
+                jamMultiplayerLabel.SetActive(true);
+                jamLabel.SetActive(true);
+            });
     }
 
     private void SetupEventJamButton() {
@@ -338,6 +344,7 @@ public class MainMenu : Menu {
     }
 
     void OpenJamMain() {
+        MenuSystem.instance.Push("JamMain");
     }
 
     void OnClickPits() {
@@ -487,6 +494,9 @@ public class MainMenu : Menu {
         if (!MenuSystem.instance.IsTransitioning()) {
             if (cachedJamRoundListener != null) {
                 cachedJamRoundListener.Poll();
+            }
+            if (jamButtonEvent != null) {
+                jamButtonEvent.Poll();
             }
         }
 

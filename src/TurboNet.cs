@@ -783,11 +783,6 @@ public sealed class TurboNet : MonoSingleton<TurboNet>
 				m_eventManager.Poll();
 			}
 			
-			if (m_jamManager != null)
-			{
-				m_jamManager.Poll();
-			}
-			
 			if (m_followManager != null)
 			{
 				m_followManager.Poll();

@@ -172,7 +172,7 @@ namespace Drasania.Net
 			}
 			else if (now < this.closeTime)
 			{
-				nextRoundLabel = "Next round will begin in";
+				nextRoundLabel = "This round will end in";
 				goalTime = this.closeTime;
 			}
 			else
@@ -186,13 +186,13 @@ namespace Drasania.Net
 			// reused otherwise.
 			if (minutesLeft != minutesLeftInRound)
 			{
+				this.minutesLeftInRound = minutesLeft;
 				// For example, 1530 minutes splits into 1 day, 1 hour and 30 minutes.
 				int daysLeft = minutesLeft / (60 * 24);
 				minutesLeft -= daysLeft * (60 * 24);
 				int hoursLeft = minutesLeft / 60;
 				minutesLeft -= hoursLeft * 60;
 
-				int secondsLeft = minutesLeft % 60;
 				if (daysLeft > 0)
 				{
 					if (hoursLeft > 0)
@@ -202,16 +202,15 @@ namespace Drasania.Net
 				}
 				else if (hoursLeft > 0)
 				{
-					if (secondsLeft > 0)
-						this.jamTimeText = string.Format("{0}: {1} hours {2} minutes", nextRoundLabel, hoursLeft, secondsLeft);
+					if (minutesLeft > 0)
+						this.jamTimeText = string.Format("{0}: {1} hours {2} minutes", nextRoundLabel, hoursLeft, minutesLeft);
 					else
 						this.jamTimeText = string.Format("{0}: {1} hours", nextRoundLabel, hoursLeft);
 				}
 				else
 				{
-					this.jamTimeText = string.Format("{0}: {1} minutes", nextRoundLabel, secondsLeft);
+					this.jamTimeText = string.Format("{0}: {1} minutes", nextRoundLabel, minutesLeft);
 				}
-				this.minutesLeftInRound = minutesLeft;
 			}
 
 			return this.jamTimeText;
