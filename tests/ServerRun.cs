@@ -47,7 +47,7 @@ namespace Motocross.Tests
 				UseShellExecute = false,
 			});
 			process.StandardOutput.ReadLine();  // "Server listening on ..."
-			process.BeginOutputReadLine();
+			process.StandardOutput.BaseStream.CopyToAsync(Stream.Null);  // drained, so the server never blocks on a full pipe
 		}
 
 		/// <summary>The game run with --server URL (as GameRun.Run).</summary>

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+using Xunit;
+
+namespace Motocross.Tests
+{
+	using Assert = Xunit.Assert;
+
+	/// <summary>The Jam against the server stand-in holding a round of two levels and an event.</summary>
+	public class JamTests
+	{
+		static string Content([CallerFilePath] string self = "") { return Path.Combine(Path.GetDirectoryName(self), "..", "content"); }
+
+		/// <summary>From the main menu's Jam button through the tutorial and the Google Play sign-in to the Jam main menu.</summary>
+		static readonly string[] SignInToJam = {
+			"wait 3", "click MainMenu/Jam", "wait 1", "click Next", "wait 0.5", "click Next", "wait 0.5", "click Final", "wait 2",
+			"click VendorSpecific", "wait 3", "click RegionDropDownButton", "wait 1", "click Entry", "wait 1", "click Done", "wait 2",
+			"type inputField rider", "wait 2", "click Done", "wait 3", "click Done", "wait 4" };
+
+		/// <summary>A call as the client makes it (form field json); the reply's fields.</summary>
+		static JsonElement Post(ServerRun server, string servlet, object data, JsonElement? user = null, byte[] blob = null)
+		{
+			var envelope = new Dictionary<string, object> { ["data"] = data };
+			if (user != null)
+			{
+				envelope["userId"] = user.Value.GetProperty("userId").GetString();
+				envelope["password"] = user.Value.GetProperty("password").GetString();
+			}
+			using (var http = new HttpClient())
+			using (var form = new MultipartFormDataContent())
+			{
+				form.Add(new StringContent(JsonSerializer.Serialize(envelope)), "json");
+				if (blob != null) form.Add(new ByteArrayContent(blob), "blob", "blob");
+				string reply = http.PostAsync(server.Url + "/" + servlet, form).Result.Content.ReadAsStringAsync().Result;
+				return JsonDocument.Parse(reply).RootElement;
+			}
+		}
+
+		static JsonElement SignIn(ServerRun server, string playerId)
+		{
+			return Post(server, "login/googleplay", new { playerId, name = playerId });
+		}
+
+		/// <summary>Round 7 open for three days; levels from the career tracks; an event with its art.</summary>
+		static ServerRun JamServer()
+		{
+			var server = new ServerRun();
+			long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), day = 86400000;
+			Directory.CreateDirectory(Path.Combine(server.DataDir, "jam", "levels"));
+			File.Copy(Path.Combine(Content(), "Tracks", "novice01.zip", "novice01.trk"), Path.Combine(server.DataDir, "jam", "levels", "lvl1.trk"));
+			File.WriteAllText(Path.Combine(server.DataDir, "jam", "rounds.json"), JsonSerializer.Serialize(new[] { new {
+				id = "r7", name = "Week 7", roundNumber = 7, opens = now - day, closes = now + 3 * day, boardId = "jam-r7", eventId = "ev1",
+				levels = new[] {
+					new { id = "lvl1", name = "Hill Rush", boardId = "jam-r7-l1", designer = "Ann", properties = new { gameMode = "race", laps = "1" } },
+					new { id = "lvl2", name = "Mud Bath", boardId = "jam-r7-l2", designer = "Bo", properties = new { gameMode = "race", laps = "1" } } } } }));
+			File.WriteAllText(Path.Combine(server.DataDir, "events.json"), JsonSerializer.Serialize(new[] { new {
+				id = "ev1", start = now - day, end = now + 7 * day, texts = new { jam_url = "http://127.0.0.1/jam" },
+				files = new Dictionary<string, int[]> { ["main_menu_jam_button_up_v2"] = new[] { 120, 60 }, ["main_menu_jam_button_down_v2"] = new[] { 120, 60 },
+					["jam_logo"] = new[] { 200, 100 }, ["jam_background"] = new[] { 64, 64 } } } }));
+			return server;
+		}
+
+		/// <summary>Three players with a time and its replay (a career ghost, zipped as the game does) on level 1.</summary>
+		static void PostOpponents(ServerRun server)
+		{
+			var blob = new MemoryStream();
+			using (var replay = File.OpenRead(Path.Combine(Content(), "Tracks", "novice01.zip", "novice01.replay")))
+				ZipUtil.PackFile("blob", replay, blob);
+			for (int i = 1; i <= 3; i++)
+			{
+				var user = SignIn(server, "rival" + i);
+				Post(server, "updateuser", new { username = "rival" + i }, user);
+				string uuid = Guid.NewGuid().ToString("N");
+				var board = new[] { "jam-r7-l1" };
+				Post(server, "sethighscore", new { boardId = board, score = 20000L + i * 1000, UUID = uuid, blobless = false }, user);
+				Post(server, "uploadhighscoreblob", new { boardId = board, UUID = uuid }, user, blob.ToArray());
+			}
+		}
+
+		[Fact]
+		public void JamListsTheRoundAndRacesRivalsOnlyWithPremiumRounds()
+		{
+			using (ServerRun server = JamServer())
+			{
+				PostOpponents(server);
+				string data = GameRun.NewDataFolder();
+				string first = server.Run(data, SignInToJam.Concat(new[] { "tree", "click Level0/Button", "wait 1", "tree", "quit" }).ToArray());
+				File.WriteAllText("/tmp/j6/t1.txt", first); string[] trees = first.Split("> tree");
+				Assert.Contains("JamMain [", trees[1]);
+				Assert.Contains("lblRoundName [UILabel] \"Week 7\"", trees[1]);
+				Assert.Contains("\"Hill Rush\"", trees[1]);
+				Assert.Contains("\"Mud Bath\"", trees[1]);
+				Assert.Contains("EventLogo [UISprite, BoxCollider, UIButton] sprite=jam_logo", trees[1]);
+				Assert.Single(Directory.GetFiles(Path.Combine(data, "temp", "Jam"), "round.msm2", SearchOption.AllDirectories));
+				Assert.Contains("PremiumJamNagTeaser", trees[2]);
+
+				Post(server, "jam/purchasepremiumrounds", new { premiumRoundsPurchased = 3 }, SignIn(server, "local-player"));
+				string second = server.Run(data, "wait 3", "tree", "click MainMenu/Jam", "wait 3", "click Level0/Button", "wait 1", "click OK",
+					"wait 3", "tree", "click Revert", "wait 1", "press Accelerate", "wait 14", "release Accelerate", "wait 8", "tree", "quit");
+				File.WriteAllText("/tmp/j6/t2.txt", second); trees = second.Split("> tree");
+				Assert.Contains("Jam [UISprite, UIButton, MenuButton] sprite=main_menu_jam_button_up_v2", trees[1]);
+				Assert.True(File.Exists(Path.Combine(data, "temp", "Jam", "Tracks", "jam-r7-l1")));
+				Assert.Contains("\"rival3\"", trees[2]);
+				Assert.Contains("\"rival1\"", trees[2]);
+				string me = SignIn(server, "local-player").GetProperty("userId").GetString();
+				var store = JsonDocument.Parse(File.ReadAllText(Path.Combine(server.DataDir, "store.json"))).RootElement;
+				Assert.True(store.GetProperty("scores").GetProperty("jam-r7-l1").TryGetProperty(me, out _));
+				Assert.True(store.GetProperty("jamattempts").GetProperty("r7").GetProperty(me)[0].GetInt64() >= 1);
+			}
+		}
+	}
+}
