@@ -124,7 +124,8 @@ public class JamMain : JamMenu
 			settings.evnt = cachedEvent == null ? null : cachedEvent.Get();
 			settings.isPlayingMultiplePeople = profiles.Length > 1;
 			if (profiles.Length == 0) {
-				GameSystem.StartLevel(GameSystem.GameMode.Jam, track, settings);
+				settings.isPlayingAgainstMyself = true;
+				GameSystem.StartLevel(GameSystem.GameMode.Jam, track, settings, new OpponentDetails[0]);
 			} else {
 				replayDownloader.DownloadAndPlayReplays(track, boardId, profiles, settings);
 			}

@@ -48,8 +48,10 @@ public static class RaceResults
 							}
 						}
 					}
-					// Jam mode restores no stashed menus.
+					// Jam mode restores no stashed menus: it goes to the main menu.
 					m.StashPop();
+				} else {
+					m.Push("MainMenu");
 				}
 			}
 		);

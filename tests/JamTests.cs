@@ -46,22 +46,38 @@ namespace Motocross.Tests
 			return Post(server, "login/googleplay", new { playerId, name = playerId });
 		}
 
-		/// <summary>Round 7 open for three days; levels from the career tracks; an event with its art.</summary>
-		static ServerRun JamServer()
+		static readonly long day = 86400000;
+		static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); } }
+
+		/// <summary>A round of the two levels, open between the times (ms since the epoch).</summary>
+		static object Round(int number, long opens, long closes, string eventId = null)
+		{
+			return new {
+				id = "r" + number, name = "Week " + number, roundNumber = number, opens, closes, boardId = "jam-r" + number, eventId,
+				levels = new[] {
+					new { id = "lvl1", name = "Hill Rush", boardId = "jam-r" + number + "-l1", designer = "Ann", properties = new { gameMode = "race", laps = "1" } },
+					new { id = "lvl2", name = "Mud Bath", boardId = "jam-r" + number + "-l2", designer = "Bo", properties = new { gameMode = "race", laps = "1" } } } };
+		}
+
+		static void WriteRounds(ServerRun server, params object[] rounds)
+		{
+			File.WriteAllText(Path.Combine(server.DataDir, "jam", "rounds.json"), JsonSerializer.Serialize(rounds));
+		}
+
+		/// <summary>Round 7 open for three days; levels from the career tracks; with an event and its art, or none.</summary>
+		static ServerRun JamServer(bool withEvent)
 		{
 			var server = new ServerRun();
-			long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), day = 86400000;
+			long now = Now;
 			Directory.CreateDirectory(Path.Combine(server.DataDir, "jam", "levels"));
 			File.Copy(Path.Combine(Content(), "Tracks", "novice01.zip", "novice01.trk"), Path.Combine(server.DataDir, "jam", "levels", "lvl1.trk"));
-			File.WriteAllText(Path.Combine(server.DataDir, "jam", "rounds.json"), JsonSerializer.Serialize(new[] { new {
-				id = "r7", name = "Week 7", roundNumber = 7, opens = now - day, closes = now + 3 * day, boardId = "jam-r7", eventId = "ev1",
-				levels = new[] {
-					new { id = "lvl1", name = "Hill Rush", boardId = "jam-r7-l1", designer = "Ann", properties = new { gameMode = "race", laps = "1" } },
-					new { id = "lvl2", name = "Mud Bath", boardId = "jam-r7-l2", designer = "Bo", properties = new { gameMode = "race", laps = "1" } } } } }));
-			File.WriteAllText(Path.Combine(server.DataDir, "events.json"), JsonSerializer.Serialize(new[] { new {
-				id = "ev1", start = now - day, end = now + 7 * day, texts = new { jam_url = "http://127.0.0.1/jam" },
-				files = new Dictionary<string, int[]> { ["main_menu_jam_button_up_v2"] = new[] { 120, 60 }, ["main_menu_jam_button_down_v2"] = new[] { 120, 60 },
-					["jam_logo"] = new[] { 200, 100 }, ["jam_background"] = new[] { 64, 64 } } } }));
+			File.Copy(Path.Combine(Content(), "Tracks", "novice02.zip", "novice02.trk"), Path.Combine(server.DataDir, "jam", "levels", "lvl2.trk"));
+			WriteRounds(server, Round(7, now - day, now + 3 * day, withEvent ? "ev1" : null));
+			if (withEvent)
+				File.WriteAllText(Path.Combine(server.DataDir, "events.json"), JsonSerializer.Serialize(new[] { new {
+					id = "ev1", start = now - day, end = now + 7 * day, texts = new { jam_url = "http://127.0.0.1/jam" },
+					files = new Dictionary<string, int[]> { ["main_menu_jam_button_up_v2"] = new[] { 120, 60 }, ["main_menu_jam_button_down_v2"] = new[] { 120, 60 },
+						["jam_logo"] = new[] { 200, 100 }, ["jam_background"] = new[] { 64, 64 } } } }));
 			return server;
 		}
 
@@ -85,12 +101,12 @@ namespace Motocross.Tests
 		[Fact]
 		public void JamListsTheRoundAndRacesRivalsOnlyWithPremiumRounds()
 		{
-			using (ServerRun server = JamServer())
+			using (ServerRun server = JamServer(true))
 			{
 				PostOpponents(server);
 				string data = GameRun.NewDataFolder();
 				string first = server.Run(data, SignInToJam.Concat(new[] { "tree", "click Level0/Button", "wait 1", "tree", "quit" }).ToArray());
-				File.WriteAllText("/tmp/j6/t1.txt", first); string[] trees = first.Split("> tree");
+				string[] trees = first.Split("> tree");
 				Assert.Contains("JamMain [", trees[1]);
 				Assert.Contains("lblRoundName [UILabel] \"Week 7\"", trees[1]);
 				Assert.Contains("\"Hill Rush\"", trees[1]);
@@ -101,8 +117,10 @@ namespace Motocross.Tests
 
 				Post(server, "jam/purchasepremiumrounds", new { premiumRoundsPurchased = 3 }, SignIn(server, "local-player"));
 				string second = server.Run(data, "wait 3", "tree", "click MainMenu/Jam", "wait 3", "click Level0/Button", "wait 1", "click OK",
-					"wait 3", "tree", "click Revert", "wait 1", "press Accelerate", "wait 14", "release Accelerate", "wait 8", "tree", "quit");
-				File.WriteAllText("/tmp/j6/t2.txt", second); trees = second.Split("> tree");
+					"wait 3", "tree", "click Revert", "wait 1", "press Accelerate", "wait 14", "release Accelerate", "wait 8", "tree",
+					"click ExitToMenu", "wait 4", "click MainMenu/Jam", "wait 3", "click Level1/Button", "wait 4", "press Accelerate", "wait 14", "release Accelerate", "wait 8",
+					"click ExitToMenu", "wait 4", "click MainMenu/Jam", "wait 4", "tree", "quit");
+				trees = second.Split("> tree");
 				Assert.Contains("Jam [UISprite, UIButton, MenuButton] sprite=main_menu_jam_button_up_v2", trees[1]);
 				Assert.True(File.Exists(Path.Combine(data, "temp", "Jam", "Tracks", "jam-r7-l1")));
 				Assert.Contains("\"rival3\"", trees[2]);
@@ -111,6 +129,38 @@ namespace Motocross.Tests
 				var store = JsonDocument.Parse(File.ReadAllText(Path.Combine(server.DataDir, "store.json"))).RootElement;
 				Assert.True(store.GetProperty("scores").GetProperty("jam-r7-l1").TryGetProperty(me, out _));
 				Assert.True(store.GetProperty("jamattempts").GetProperty("r7").GetProperty(me)[0].GetInt64() >= 1);
+				// Both levels raced: the round's combined time ranks first of one on the summary.
+				Assert.Contains("lblGlobalRank [UILabel] \"1\"", trees[4]);
+				Assert.Contains("lblGlobalPlayers [UILabel] \" / 1\"", trees[4]);
+			}
+		}
+
+		[Fact]
+		public void ANewRoundMovesTheJamDivisionOnAndTheProfileOpens()
+		{
+			using (ServerRun server = JamServer(false))
+			{
+				string data = GameRun.NewDataFolder();
+				string first = server.Run(data, SignInToJam.Concat(new[] { "tree", "quit" }).ToArray()); File.WriteAllText("/tmp/j6/b1.txt", first);
+				Assert.Contains("header [UILabel] \"The Jam\"", GameRun.LastTree(first));
+				Post(server, "sethighscore", new { boardId = new[] { "jam-r7" }, score = 19000L, UUID = "u1", blobless = true }, SignIn(server, "local-player"));
+				WriteRounds(server, Round(7, Now - 2 * day, Now - 1000), Round(8, Now - 1000, Now + 6 * day));
+
+				string second = server.Run(data, "wait 3", "tree", "click MainMenu/Jam", "wait 4", "click RoundLeaderboard", "wait 2", "click tabs/Division", "wait 2", "tree",
+					"click TrackLeaderboard/Back", "wait 2", "click Profile", "wait 2", "tree", "click Twitter", "wait 1", "tree", "click 确认", "wait 1",
+					"click Awards", "wait 2", "tree", "click Awards/Back", "wait 2", "click ProfilePicture", "wait 2", "tree", "quit");
+				string[] trees = second.Split("> tree");
+				Assert.Contains("Jam [UISprite, UIButton, MenuButton] sprite=main_menu_jam_button_up\n", trees[1]);
+				Assert.Contains("lblDivisionNumber [UILabel] \"1\"", trees[2]);
+				Assert.Contains("filterLabel [UILabel] \"Division #1\"", trees[2]);
+				var division = new MemoryStream();
+				using (var file = File.OpenRead(Directory.GetFiles(Path.Combine(data, "Jam"), "division.msm2", SearchOption.AllDirectories).Single()))
+					ZipUtil.UnpackFile("data", file, division);
+				Assert.Contains("\"roundNumber\":8", System.Text.Encoding.UTF8.GetString(division.ToArray()).Replace(" ", ""));
+				Assert.Contains("JamProfile [", trees[3]);
+				Assert.Contains("NOT YET AVAILABLE", trees[4]);
+				Assert.Contains("Awards [", trees[5]);
+				Assert.Contains("JamProfilePic [", trees[6]);
 			}
 		}
 	}
