@@ -141,7 +141,7 @@ namespace Motocross.Tests
 			using (ServerRun server = JamServer(false))
 			{
 				string data = GameRun.NewDataFolder();
-				string first = server.Run(data, SignInToJam.Concat(new[] { "tree", "quit" }).ToArray()); File.WriteAllText("/tmp/j6/b1.txt", first);
+				string first = server.Run(data, SignInToJam.Concat(new[] { "tree", "quit" }).ToArray());
 				Assert.Contains("header [UILabel] \"The Jam\"", GameRun.LastTree(first));
 				Post(server, "sethighscore", new { boardId = new[] { "jam-r7" }, score = 19000L, UUID = "u1", blobless = true }, SignIn(server, "local-player"));
 				WriteRounds(server, Round(7, Now - 2 * day, Now - 1000), Round(8, Now - 1000, Now + 6 * day));
