@@ -23,7 +23,7 @@ namespace Motocross.Tests
 			"type inputField rider", "wait 2", "click Done", "wait 3", "click Done", "wait 4" };
 
 		/// <summary>A call as the client makes it (form field json); the reply's fields.</summary>
-		static JsonElement Post(ServerRun server, string servlet, object data, JsonElement? user = null, byte[] blob = null)
+		internal static JsonElement Post(ServerRun server, string servlet, object data, JsonElement? user = null, byte[] blob = null)
 		{
 			var envelope = new Dictionary<string, object> { ["data"] = data };
 			if (user != null)
@@ -41,7 +41,7 @@ namespace Motocross.Tests
 			}
 		}
 
-		static JsonElement SignIn(ServerRun server, string playerId)
+		internal static JsonElement SignIn(ServerRun server, string playerId)
 		{
 			return Post(server, "login/googleplay", new { playerId, name = playerId });
 		}
