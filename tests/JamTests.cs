@@ -105,7 +105,7 @@ namespace Motocross.Tests
 			{
 				PostOpponents(server);
 				string data = GameRun.NewDataFolder();
-				string first = server.Run(data, SignInToJam.Concat(new[] { "tree", "click Level0/Button", "wait 1", "tree", "quit" }).ToArray());
+				string first = server.Run("rider", data, SignInToJam.Concat(new[] { "tree", "click Level0/Button", "wait 1", "tree", "quit" }).ToArray());
 				string[] trees = first.Split("> tree");
 				Assert.Contains("JamMain [", trees[1]);
 				Assert.Contains("lblRoundName [UILabel] \"Week 7\"", trees[1]);
@@ -115,8 +115,8 @@ namespace Motocross.Tests
 				Assert.Single(Directory.GetFiles(Path.Combine(data, "temp", "Jam"), "round.msm2", SearchOption.AllDirectories));
 				Assert.Contains("PremiumJamNagTeaser", trees[2]);
 
-				Post(server, "jam/purchasepremiumrounds", new { premiumRoundsPurchased = 3 }, SignIn(server, "local-player"));
-				string second = server.Run(data, "wait 3", "tree", "click MainMenu/Jam", "wait 3", "click Level0/Button", "wait 1", "click OK",
+				Post(server, "jam/purchasepremiumrounds", new { premiumRoundsPurchased = 3 }, SignIn(server, "rider"));
+				string second = server.Run("rider", data, "wait 3", "tree", "click MainMenu/Jam", "wait 3", "click Level0/Button", "wait 1", "click OK",
 					"wait 3", "tree", "click Revert", "wait 1", "press Accelerate", "wait 14", "release Accelerate", "wait 8", "tree",
 					"click ExitToMenu", "wait 4", "click MainMenu/Jam", "wait 3", "click Level1/Button", "wait 4", "press Accelerate", "wait 14", "release Accelerate", "wait 8",
 					"click ExitToMenu", "wait 4", "click MainMenu/Jam", "wait 4", "tree", "quit");
@@ -125,7 +125,7 @@ namespace Motocross.Tests
 				Assert.True(File.Exists(Path.Combine(data, "temp", "Jam", "Tracks", "jam-r7-l1")));
 				Assert.Contains("\"rival3\"", trees[2]);
 				Assert.Contains("\"rival1\"", trees[2]);
-				string me = SignIn(server, "local-player").GetProperty("userId").GetString();
+				string me = SignIn(server, "rider").GetProperty("userId").GetString();
 				var store = JsonDocument.Parse(File.ReadAllText(Path.Combine(server.DataDir, "store.json"))).RootElement;
 				Assert.True(store.GetProperty("scores").GetProperty("jam-r7-l1").TryGetProperty(me, out _));
 				Assert.True(store.GetProperty("jamattempts").GetProperty("r7").GetProperty(me)[0].GetInt64() >= 1);
@@ -141,12 +141,12 @@ namespace Motocross.Tests
 			using (ServerRun server = JamServer(false))
 			{
 				string data = GameRun.NewDataFolder();
-				string first = server.Run(data, SignInToJam.Concat(new[] { "tree", "quit" }).ToArray());
+				string first = server.Run("rider", data, SignInToJam.Concat(new[] { "tree", "quit" }).ToArray());
 				Assert.Contains("header [UILabel] \"The Jam\"", GameRun.LastTree(first));
-				Post(server, "sethighscore", new { boardId = new[] { "jam-r7" }, score = 19000L, UUID = "u1", blobless = true }, SignIn(server, "local-player"));
+				Post(server, "sethighscore", new { boardId = new[] { "jam-r7" }, score = 19000L, UUID = "u1", blobless = true }, SignIn(server, "rider"));
 				WriteRounds(server, Round(7, Now - 2 * day, Now - 1000), Round(8, Now - 1000, Now + 6 * day));
 
-				string second = server.Run(data, "wait 3", "tree", "click MainMenu/Jam", "wait 4", "click RoundLeaderboard", "wait 2", "click tabs/Division", "wait 2", "tree",
+				string second = server.Run("rider", data, "wait 3", "tree", "click MainMenu/Jam", "wait 4", "click RoundLeaderboard", "wait 2", "click tabs/Division", "wait 2", "tree",
 					"click TrackLeaderboard/Back", "wait 2", "click Profile", "wait 2", "tree", "click Twitter", "wait 1", "tree", "click 确认", "wait 1",
 					"click Awards", "wait 2", "tree", "click Awards/Back", "wait 2", "click ProfilePicture", "wait 2", "tree", "quit");
 				string[] trees = second.Split("> tree");
