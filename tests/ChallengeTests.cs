@@ -13,8 +13,10 @@ namespace Motocross.Tests
 
 	/// <summary>
 	/// ChallengeManager's calls against the server stand-in. No screen of the game calls them (the PvP
-	/// screens have no classes), so the test makes them in its own process, as a signed-in player.
+	/// screens have no classes), so the test makes them in its own process, as a signed-in player; it
+	/// runs the engine here, so it shares nothing with other tests of its collection.
 	/// </summary>
+	[Collection("engine")]
 	public class ChallengeTests
 	{
 		/// <summary>Polls the manager until the callback has answered.</summary>
@@ -40,6 +42,7 @@ namespace Motocross.Tests
 				Application.temporaryCachePath = Path.Combine(data, "temp");
 				Directory.CreateDirectory(Application.temporaryCachePath);
 				DebugSettings.instance.turbonetUrl = server.Url;
+				if (TurboNet.hasInstance) UnityEngine.Object.DestroyImmediate(TurboNet.instance.gameObject);  // a fresh one reads the URL
 				TurboNet.instance.Initialize();
 				TurboNet.instance.ConnectUser(new User(me.GetProperty("userId").GetString(), me.GetProperty("password").GetString(), "p1", "p1", new GooglePlayCredentials("p1", "p1")));
 				var manager = new ChallengeManager(null, null, null, null);
@@ -87,6 +90,7 @@ namespace Motocross.Tests
 				manager.DeclineChallenge(invite.GetProperty("challengeId").GetString(), () => declined = "declined", (status, message) => failed = message);
 				Assert.Equal("declined", Wait(manager, () => declined));
 				Assert.Null(failed);
+				UnityEngine.Object.DestroyImmediate(TurboNet.instance.gameObject);
 			}
 		}
 	}
