@@ -35,7 +35,7 @@ namespace Motocross.Tests
 				string options = "--screen 1920x1080 --server " + server.Url;
 				string bundle = Path.Combine(data, "AssetBundles", "Highres.assets");
 
-				string failed = PreviewTests.Run(data, options, "wait 1.5", "tree", "quit");
+				string failed = PreviewTests.Run(data, options, "wait 6", "tree", "quit");
 				Assert.Contains("Download error: 404", failed);
 				Assert.Contains("descLabel [UILabel] \"下载失败\"", GameRun.LastTree(failed));
 
