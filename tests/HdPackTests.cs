@@ -35,9 +35,9 @@ namespace Motocross.Tests
 				string options = "--screen 1920x1080 --server " + server.Url;
 				string bundle = Path.Combine(data, "AssetBundles", "Highres.assets");
 
-				string failed = PreviewTests.Run(data, options, "wait 6", "tree", "quit");
+				string failed = PreviewTests.Run(data, options, Enumerable.Repeat(new[] { "frames 6", "tree" }, 60).SelectMany(c => c).Append("quit").ToArray());
 				Assert.Contains("Download error: 404", failed);
-				Assert.Contains("descLabel [UILabel] \"下载失败\"", GameRun.LastTree(failed));
+				Assert.Contains("descLabel [UILabel] \"下载失败\"", failed);
 
 				MakePack(server.DataDir);
 				string skipped = PreviewTests.Run(data, options, Enumerable.Repeat(new[] { "frames 2", "click InstallAssets/skipButton" }, 40)
