@@ -48,10 +48,10 @@ public static class RaceResults
 							}
 						}
 					}
-					// Jam mode restores no stashed menus: it goes to the main menu.
+					// Jam mode restores no stashed menus.
 					m.StashPop();
 				} else {
-					m.Push("MainMenu");
+					m.Push("MainMenu"); // a Jam race goes back to the main menu
 				}
 			}
 		);

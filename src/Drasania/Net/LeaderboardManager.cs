@@ -140,6 +140,7 @@ namespace Drasania.Net
 		{
 			SetHighscore(added.boardIds, added.boardNames, added.score, added.secondaryScore, added.passedUserIds, added.playedUserIds, added.properties, added.GetBlobData(), added.uuid, delegate {
 				added.uploaded = true;
+				localScores.isDirty = true;
 				lastUploadedBoardId = added.id;
 				lastUploadedScoreTime = DateTime.UtcNow;
 			}, delegate(ResponseStatus status, string errorMessage) {

@@ -227,7 +227,7 @@ namespace Drasania.Net
 			return GetEnumerator ();
 		}
 
-		public bool isDirty { get; private set; }
+		public bool isDirty { get; internal set; }
 
 		/// <summary>
 		/// Lower is better here. A new score replaces the stored one only if its primary score is
