@@ -45,7 +45,7 @@ namespace Motocross.Tests
 				if (TurboNet.hasInstance) UnityEngine.Object.DestroyImmediate(TurboNet.instance.gameObject);  // a fresh one reads the URL
 				TurboNet.instance.Initialize();
 				TurboNet.instance.ConnectUser(new User(me.GetProperty("userId").GetString(), me.GetProperty("password").GetString(), "p1", "p1", new GooglePlayCredentials("p1", "p1")));
-				var manager = new ChallengeManager(null, null, null, null);
+				var manager = TurboNet.instance.challengeManager;
 				string failed = null;
 				Action<ResponseStatus, string> fail = (status, message) => failed = status + " " + message;
 

@@ -13,8 +13,6 @@ namespace Motocross.Tests
 	[Collection("engine")]
 	public class ClientTests
 	{
-		const string Game = "madskillsmotocross2-release", Version = "test", Platform = "android";
-
 		[Fact]
 		public void BoardPagesFollowTheNextCursorAndTheReplayBlobComesBack()
 		{
@@ -23,24 +21,26 @@ namespace Motocross.Tests
 				string data = GameRun.NewDataFolder();
 				Application.persistentDataPath = data;
 				Application.temporaryCachePath = Path.Combine(data, "temp");
-				TNRequestHandler.turbonetUrl = server.Url;
+				DebugSettings.instance.turbonetUrl = server.Url;
+				if (TurboNet.hasInstance) UnityEngine.Object.DestroyImmediate(TurboNet.instance.gameObject);  // a fresh one reads the URL
+				TurboNet net = TurboNet.instance;
 				byte[] blob = { 1, 2, 3, 4 };
 				string firstUserId = null;
 				for (int i = 0; i < 21; i++)
 				{
 					User user = null;
-					var login = new IdProviderLogin<GooglePlayCredentials>("login/googleplay", Game, Version, Platform, new GooglePlayCredentials("player" + i, "Player " + i),
+					var login = new IdProviderLogin<GooglePlayCredentials>("login/googleplay", net.game, net.gameVersion, net.platform, new GooglePlayCredentials("player" + i, "Player " + i),
 						u => user = u, (status, message) => Assert.Fail(status + " " + message));
 					Pump(login, () => user != null);
 					firstUserId = firstUserId ?? user.userId;
 					bool posted = false;
-					var client = new AuthenticatedClient(Game, Version, Platform, TurboNet.protocolVersion, user);
+					var client = net.InstantiateAuthenticatedClient(user);
 					client.SetHighscore(new[] { "board" }, new[] { "Board" }, 20000 - i * 10, null, null, null, null, i == 0 ? blob : null, "uuid" + i,
 						() => posted = true, (status, message) => Assert.Fail(status + " " + message));
 					Pump(client, () => posted);
 				}
 
-				var reader = new Client(Game, Version, Platform, TurboNet.protocolVersion);
+				var reader = net.InstantiateClient();
 				Leaderboard first = null, second = null;
 				reader.GetLeaderboard("board", lb => first = lb, (status, message) => Assert.Fail(status + " " + message));
 				Pump(reader, () => first != null);
@@ -56,6 +56,7 @@ namespace Motocross.Tests
 				reader.RequestBlob("board", firstUserId, b => downloaded = b, message => Assert.Fail(message));
 				Pump(reader, () => downloaded != null);
 				Assert.Equal(blob, downloaded);
+				UnityEngine.Object.DestroyImmediate(net.gameObject);
 			}
 		}
 

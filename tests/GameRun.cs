@@ -13,10 +13,16 @@ namespace Motocross.Tests
 
 		public static string Run(string data, params string[] commands)
 		{
+			return RunWith(data, "", commands);
+		}
+
+		/// <summary>The same, with the host's other options (--scene, --track, --screen, --server, --player) before the script.</summary>
+		public static string RunWith(string data, string options, params string[] commands)
+		{
 			string script = data + ".script";
 			File.WriteAllLines(script, commands);
 			string program = Path.Combine(AppContext.BaseDirectory, "Game.dll");
-			var start = new ProcessStartInfo("dotnet", "exec \"" + program + "\" --data \"" + data + "\" \"" + script + "\"")
+			var start = new ProcessStartInfo("dotnet", "exec \"" + program + "\" --data \"" + data + "\" " + options + " \"" + script + "\"")
 			{
 				RedirectStandardOutput = true,
 				RedirectStandardError = true,

@@ -35,17 +35,17 @@ namespace Motocross.Tests
 				string options = "--screen 1920x1080 --server " + server.Url;
 				string bundle = Path.Combine(data, "AssetBundles", "Highres.assets");
 
-				string failed = PreviewTests.Run(data, options, Enumerable.Repeat(new[] { "frames 6", "tree" }, 60).SelectMany(c => c).Append("quit").ToArray());
+				string failed = GameRun.RunWith(data, options, Enumerable.Repeat(new[] { "frames 6", "tree" }, 60).SelectMany(c => c).Append("quit").ToArray());
 				Assert.Contains("Download error: 404", failed);
 				Assert.Contains("descLabel [UILabel] \"下载失败\"", failed);
 
 				MakePack(server.DataDir);
-				string skipped = PreviewTests.Run(data, options, Enumerable.Repeat(new[] { "frames 2", "click InstallAssets/skipButton" }, 40)
+				string skipped = GameRun.RunWith(data, options, Enumerable.Repeat(new[] { "frames 2", "click InstallAssets/skipButton" }, 40)
 					.SelectMany(c => c).Append("wait 3").Append("quit").ToArray());
 				Assert.True(File.Exists(Path.Combine(data, "assetDownload.skip")));
 				Assert.False(File.Exists(bundle));
 
-				string output = PreviewTests.Run(data, options, "wait 3", "click MainMenu/DownloadHD", "wait 6", "tree", "quit");
+				string output = GameRun.RunWith(data, options, "wait 3", "click MainMenu/DownloadHD", "wait 6", "tree", "quit");
 				Assert.False(File.Exists(Path.Combine(data, "assetDownload.skip")));
 				Assert.Contains("Bundle loaded successfully", output.Substring(output.IndexOf("> click MainMenu/DownloadHD")));
 				Assert.Equal(Game.assetBundleVersion, ((UnityEngine.TextAsset)UnityEngine.AssetBundle.CreateFromFile(bundle).Load("version", typeof(UnityEngine.TextAsset))).text);

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -10,23 +9,6 @@ namespace Motocross.Tests
 	/// (whose mountain background carries the SVG piece and the camera flashes).</summary>
 	public class PreviewTests
 	{
-		/// <summary>GameRun.Run with the host's other options (--scene, --track, --screen, --server) before the script.</summary>
-		internal static string Run(string data, string options, params string[] commands)
-		{
-			string script = data + ".script";
-			File.WriteAllLines(script, commands);
-			string program = Path.Combine(System.AppContext.BaseDirectory, "Game.dll");
-			var start = new ProcessStartInfo("dotnet", "exec \"" + program + "\" --data \"" + data + "\" " + options + " \"" + script + "\"")
-			{ RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-			using (Process process = Process.Start(start))
-			{
-				var error = process.StandardError.ReadToEndAsync();
-				string output = process.StandardOutput.ReadToEnd();
-				process.WaitForExit();
-				return output + error.Result;
-			}
-		}
-
 		[Fact]
 		public void SignsPlacedInThePreviewAreSavedAndShownInARace()
 		{
@@ -36,7 +18,7 @@ namespace Motocross.Tests
 			Directory.CreateDirectory(Path.GetDirectoryName(saved));
 			File.WriteAllText(saved, "{\"annotations\":[]}");  // all signs removed earlier
 
-			Run(data, "--scene TrackPreview --track novice01", "frames 2", "tap 640 360", "drag 640 360 400 360", "click Add",
+			GameRun.RunWith(data, "--scene TrackPreview --track novice01", "frames 2", "tap 640 360", "drag 640 360 400 360", "click Add",
 				"tap 640 360", "tap 1100 360", "pinch 640 360 -30", "frames 30", "tap 1100 360",
 				"click Annotations/Sprite", "tap 1100 360", "tap 1100 360", "click Back", "wait 4", "quit");
 

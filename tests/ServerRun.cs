@@ -60,22 +60,7 @@ namespace Motocross.Tests
 		/// <summary>The game run with --server URL, which may be an address where no server answers.</summary>
 		public static string RunAt(string url, string player, string data, params string[] commands)
 		{
-			string script = data + ".script";
-			File.WriteAllLines(script, commands);
-			string program = Path.Combine(AppContext.BaseDirectory, "Game.dll");
-			var start = new ProcessStartInfo("dotnet", "exec \"" + program + "\" --data \"" + data + "\" --server " + url + " --player " + player + " \"" + script + "\"")
-			{
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				UseShellExecute = false,
-			};
-			using (Process game = Process.Start(start))
-			{
-				var error = game.StandardError.ReadToEndAsync();
-				string output = game.StandardOutput.ReadToEnd();
-				game.WaitForExit();
-				return output + error.Result;
-			}
+			return GameRun.RunWith(data, "--server " + url + " --player " + player, commands);
 		}
 
 		/// <summary>What the server keeps (its store file).</summary>
