@@ -32,7 +32,6 @@ static class Commands
 				case "tilt": Input.acceleration = Vector(rest); break;
 				case "type": TypeText(rest); break;
 				case "sendmessage": SendMessage(rest); break;
-				case "signin": PlayGameServices.authenticate(); break; // the device's Play Games account alone (Account settings runs the game server's sign-in)
 				case "drag": Gesture(rest, "drag"); break;
 				case "pinch": Gesture(rest, "pinch"); break;
 				case "tap": Gesture(rest, "tap"); break;

@@ -182,7 +182,8 @@ namespace Motocross.Tests
 			GameRun.Run(data, "wait 3", "click MainMenu/GooglePlay", "wait 1", "quit");
 			Assert.Contains("CgkIu8T1xLcBEAIQ22", Pending(data));
 
-			GameRun.Run(data, "wait 3", "signin", "click MainMenu/GooglePlay", "wait 1", "quit");
+			using (var server = new ServerRun())
+				server.Run("player", data, ServerRun.SignIn("rider").Concat(new[] { "click MainMenu/GooglePlay", "wait 1", "quit" }).ToArray());
 			Assert.Empty(Pending(data));
 		}
 

@@ -146,12 +146,18 @@ static partial class Server
 		return reply;
 	}
 
+	/// <summary>The request's reference score, by default the caller's own on the board.</summary>
+	static long? Reference(Request r)
+	{
+		return r.data.GetValueOrDefault("referenceScore") as long? ?? Entry(r.Get<string>("boardId"), r.userId)?["score"] as long?;
+	}
+
 	/// <summary>The score just better than the reference score (by default the caller's).</summary>
 	[Servlet("getbetterhighscore")]
 	static object GetBetterHighscore(Request r)
 	{
 		var board = Board(r.Get<string>("boardId"));
-		long? reference = r.data.GetValueOrDefault("referenceScore") as long? ?? Entry(r.Get<string>("boardId"), r.userId)?["score"] as long?;
+		long? reference = Reference(r);
 		var better = board.LastOrDefault(e => reference == null || (long)e["score"] < reference);
 		if (better == null) return Ok();
 		var reply = Score(better);
@@ -164,7 +170,7 @@ static partial class Server
 	static object GetMultipleHighscores(Request r)
 	{
 		var board = Board(r.Get<string>("boardId"));
-		long? reference = r.data.GetValueOrDefault("referenceScore") as long? ?? Entry(r.Get<string>("boardId"), r.userId)?["score"] as long?;
+		long? reference = Reference(r);
 		var others = board.Where(e => !Equals(e["userId"], r.userId)).ToList();
 		var better = others.Where(e => reference == null || (long)e["score"] < reference).ToList();
 		var worse = others.Where(e => reference != null && (long)e["score"] >= reference).ToList();
