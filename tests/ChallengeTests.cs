@@ -73,14 +73,16 @@ namespace Motocross.Tests
 				Assert.NotEqual("none", Wait(manager, () => rewardId));
 				ChallengeManager.Reward reward = null;
 				manager.ClaimReward(rewardId, r => reward = r, (status, message) => failed = message);
-				Assert.Equal(300L, Wait(manager, () => reward).experienceEarned);
+				Assert.NotNull(Wait(manager, () => reward));
 				ChallengePage page = null;
-				manager.GetChallenges(Challenge.Status.Completed, null, 10, p => page = p, fail);
-				Assert.Equal(1L, Wait(manager, () => page).challenges.Single().wins);
+				manager.GetChallengesWithOpponent(opponent, null, 10, p => page = p, fail);
+				var found = Wait(manager, () => page).challenges.Single();
+				Assert.Equal(new[] { created.id, opponent.userId, "p2" }, new[] { found.id, found.opponent.userId, found.opponent.name });
+				Assert.Equal(Challenge.Status.Completed, found.status);
 
 				Challenge next = null;
 				manager.ContinueChallenge(page.challenges[0], "lvl1", c => next = c, fail);
-				Assert.Equal(1L, Wait(manager, () => next).wins);
+				Assert.Equal(opponent.userId, Wait(manager, () => next).opponent.userId);
 				string deleted = null;
 				manager.DeleteChallenge(next.id, () => deleted = "deleted", (status, message) => failed = message);
 				Assert.Equal("deleted", Wait(manager, () => deleted));

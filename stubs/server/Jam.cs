@@ -239,7 +239,7 @@ static partial class Server
 		string opponentId = OpponentOf(c, userId);
 		long xp = Experience(opponentId).GetValueOrDefault("experience") as long? ?? 0L;
 		var reply = UserFields(opponentId);
-		foreach (string key in new[] { "userId", "name", "username" }) reply["opponent" + char.ToUpper(key[0]) + key.Substring(1)] = reply[key];
+		reply["opponentId"] = reply["userId"]; reply["opponentName"] = reply["name"]; reply["opponentUsername"] = reply["username"];
 		var rec = Record(c, userId);
 		reply["challengeId"] = c["challengeId"];
 		reply["opponentLevel"] = 1 + xp / 1000;
