@@ -43,8 +43,7 @@ public class DownloadTrackPopup : Popup
 	{
 		if(downloader != null)
 		{
-			// Only one download runs at a time; a failed track clears the flag without advancing
-			// the index, so the next frame retries the same track.
+			// Only one download runs at a time; a failed track cancels the rest and shows the alert.
 			if(!downloading && downloadIndex < trackDescriptors.Length)
 			{
 				downloading = true;
@@ -60,17 +59,17 @@ public class DownloadTrackPopup : Popup
 				},
 				delegate (string msg){
 					Debug.LogError(msg);
-					// A failed track ends the download with the alert, rather than retrying every frame.
 					OnClickCancel();
 					Alert.ShowError(TranlationStr.m_DownLoadFaildInfo, msg, Alert.Type.Ok);
 				});	
 			}
-			// Poll drives the downloader, so its callbacks fire from inside this Update.
-			downloader.Poll();
-			
 			// Finished tracks plus the current track's share, e.g. 1 of 4 done at 0.5 progress
 			// gives 0.25 + 0.125 = 0.375.
 			progressbar.value = (((float)finishedTracks.Count)/trackDescriptors.Length) + downloader.progress/trackDescriptors.Length;
+			
+			// Poll drives the downloader, so its callbacks fire from inside this Update; a failed
+			// track's cancel clears the downloader here.
+			downloader.Poll();
 		}
 	}
 }

@@ -155,6 +155,7 @@ namespace Motocross.Tests
 				File.Delete(Path.Combine(dlc, "tracks", "expert05.zip"));
 				string missing = server.Run("player", GameRun.NewDataFolder(), ServerRun.SignIn(null).Concat(new[] { "click MainMenu/Play", "wait 3", "click Expert", "wait 5", "tree" }).ToArray());
 				Assert.Contains("404 Not Found", missing);
+				Assert.DoesNotContain("Exception", missing);
 				Assert.Contains(TranlationStr.m_DownLoadFaildInfo.Split('\n')[0], GameRun.LastTree(missing));
 				Assert.DoesNotContain("DownloadTrackPopup", GameRun.LastTree(missing));
 			}
