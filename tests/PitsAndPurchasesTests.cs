@@ -79,7 +79,7 @@ namespace Motocross.Tests
 		public void AnUnpaidBikeStaysLockedUntilTheCarrierAnswersThenEquipsAndRidesTheNextRace()
 		{
 			string data = GameRun.NewDataFolder();
-			string output = GameRun.Run(data, ToPits.Concat(new[] { "click Item02/Buy", "wait 1", "tree",
+			string output = GameRun.Run(data, ToPits.Concat(new[] { "click Customize", "wait 2", "click Color1/Bike", "wait 1", "click CustomizeCharacter/Back", "wait 2", "click Item02/Buy", "wait 1", "tree",
 				"sendmessage RecvAndroidMessage OnCallback 0", "wait 1", "click Item02/Equip", "wait 1", "tree", "quit" }).ToArray());
 			string[] trees = output.Split("> tree");
 
@@ -99,6 +99,7 @@ namespace Motocross.Tests
 			var parts = (Dictionary<string, object>)((Dictionary<string, object>)profile["skin"])["parts"];
 			foreach (string part in new[] { "Bike", "FrontSuspensionCover", "RearWheel" })
 				Assert.Equal(2L, ((Dictionary<string, object>)parts[part])["id"]);
+			Assert.Equal("DC1414", ((List<object>)((Dictionary<string, object>)parts["Bike"])["colors"])[0]);  // the colour set before the equip stays
 		}
 
 		[Fact]
