@@ -1,4 +1,4 @@
-// The host's commands: run the player loop, tap and press objects as NGUI's UICamera would, set
+// The host's commands: run the player loop, tap and press objects and drag scroll views as NGUI's UICamera would, set
 // the input stand-in, type into a UIInput, and print the screen (the active objects, with the
 // state of each AudioSource that has a clip).
 using System;
@@ -35,6 +35,7 @@ static class Commands
 				case "drag": Gesture(rest, "drag"); break;
 				case "pinch": Gesture(rest, "pinch"); break;
 				case "tap": Gesture(rest, "tap"); break;
+				case "scroll": Scroll(rest); break;
 				case "pause": PlayerLoop.SendApplicationMessage("OnApplicationFocus", false); PlayerLoop.SendApplicationMessage("OnApplicationPause", true); break;
 				case "resume": PlayerLoop.SendApplicationMessage("OnApplicationPause", false); PlayerLoop.SendApplicationMessage("OnApplicationFocus", true); break;
 				case "tree": foreach (GameObject root in PlayerLoop.Roots()) Print(root.transform, 0); break;
@@ -154,6 +155,24 @@ static class Commands
 		if (kind == "drag") global::Gesture.DragEnd(to);
 		global::Gesture.TouchUp(to);
 		Input.touches.RemoveAll(t => t.position == at && t.phase == TouchPhase.Began);
+		Frames(1);
+	}
+
+	/// <summary>`scroll NAME DX DY`: a finger drags the scroll view NAME (or the one NAME's UIDragScrollView passes drags to)
+	/// by DX, DY screen pixels, a frame a step, as UICamera's press, drag and release reach it.</summary>
+	static void Scroll(string rest)
+	{
+		string[] words = rest.Split(' ');
+		GameObject go = Find(words[0]);
+		if (go == null) return;
+		UIDragScrollView item = go.GetComponent<UIDragScrollView>();
+		UIScrollView view = go.GetComponent<UIScrollView>() ?? (item != null ? item.scrollView ?? go.GetComponentInParent<UIScrollView>() : null);
+		if (view == null) { Console.Out.WriteLine(words[0] + " is no scroll view"); return; }
+		view.Press(true);
+		Frames(1);
+		view.Drag(new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)));
+		Frames(1);
+		view.Press(false);
 		Frames(1);
 	}
 

@@ -61,13 +61,20 @@ namespace Motocross.Tests
 		}
 	}
 
-	/// <summary>A posted score and its replay, the boards' tabs, follow, the replay raced and watched, the flag.</summary>
+	/// <summary>A posted score and its replay, the boards' tabs and paging, follow, the replay raced and watched, the flag.</summary>
 	public class LeaderboardTests
 	{
 		[Fact]
 		public void ScoresOfTwoPlayersListedFollowedRacedAndWatched()
 		{
-			using (var server = new ServerRun())
+			// 23 slower riders on novice01's board, so with the two players' scores its world tab has two pages.
+			string serverData = GameRun.NewDataFolder();
+			var seeded = Enumerable.Range(1, 23).Select(i => "s" + i).ToList();
+			Directory.CreateDirectory(serverData);
+			File.WriteAllText(Path.Combine(serverData, "store.json"), System.Text.Json.JsonSerializer.Serialize(new {
+				users = seeded.ToDictionary(u => u, u => new { userId = u, username = u }),
+				scores = new System.Collections.Generic.Dictionary<string, object> { ["novice01-1"] = seeded.ToDictionary(u => u, u => new { boardId = "novice01-1", userId = u, score = 60000000 + seeded.IndexOf(u), attempts = 1, time = 0 }) } }));
+			using (var server = new ServerRun(serverData))
 			{
 				Directory.CreateDirectory(Path.Combine(server.DataDir, "flags", "png250px"));
 				File.WriteAllBytes(Path.Combine(server.DataDir, "flags", "png250px", "gb.png"), new UnityEngine.Texture2D(1, 1).EncodeToPNG());
@@ -82,20 +89,21 @@ namespace Motocross.Tests
 					"click Follow", "wait 2", "tree", "click FindFriend/Cancel", "wait 1", "click Back", "wait 2" })
 					.Concat(GameRun.ToTrack("Button0", GameRun.FullThrottle)).Concat(new[] {
 					"click AcedCongrats/Back", "wait 3", "click Next", "wait 4", "tree", "click National", "wait 2", "tree", "click World", "wait 2", "tree",
-					"click Row1/Watch", "wait 10", "tree", "wait 20", "tree" }).ToArray());
+					"scroll Leaderboards/World 0 2000", "wait 2", "tree", "click Row1/Watch", "wait 10", "tree", "wait 20", "tree" }).ToArray());
 				string[] trees = output.Split("> tree").Skip(1).ToArray();
 				Assert.Contains("Label [UILabel] \"Unfollow\"", trees[0]);
 				Assert.Equal(new[] { "ridera", "player-b" }, Names(trees[1]));  // the friend tab: the followed player and me (by name)
 				Assert.Equal(new[] { "player-b" }, Names(trees[2]));
 				Assert.Contains("Flag [UITexture, CountryFlag]", trees[2]);
 				Assert.True(File.Exists(Path.Combine(b, "temp", "Flags", "gb.png")));
-				Assert.Equal(new[] { "ridera", "player-b" }, Names(trees[3]));
+				Assert.Equal(new[] { "ridera", "player-b" }.Concat(seeded.Take(18)), Names(trees[3]));  // the first page
 				Assert.Contains("meHighlight", trees[3].Substring(trees[3].IndexOf("Row2")));
-				Assert.Contains("Download replay was successful", trees[3]);
-				Assert.Contains("ReplayBike [ReplayBike]", trees[4]);
-				Assert.DoesNotContain("PlayerBike", trees[4]);
-				Assert.Contains("TrackSelect [", trees[5]);  // back in the menus when the replay ends
-				Assert.DoesNotContain("ReplayBike", trees[5]);
+				Assert.Equal(new[] { "ridera", "player-b" }.Concat(seeded), Names(trees[4]));  // scrolled to its end: the page after the cursor
+				Assert.Contains("Download replay was successful", trees[4]);
+				Assert.Contains("ReplayBike [ReplayBike]", trees[5]);
+				Assert.DoesNotContain("PlayerBike", trees[5]);
+				Assert.Contains("TrackSelect [", trees[6]);  // back in the menus when the replay ends
+				Assert.DoesNotContain("ReplayBike", trees[6]);
 			}
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIScrollView, UIDragScrollView and SpringPanel: moving a scroll view moves its panel's clip window the other way; the host does not drag, so there is no momentum.
+// Stand-in for NGUI's UIScrollView, UIDragScrollView and SpringPanel: moving a scroll view moves its panel's clip window the other way; the host's drag moves it in one step, so there is no momentum.
 namespace NGUI
 {
 	using UnityEngine;
@@ -12,7 +12,7 @@ namespace NGUI
 
 		public UIPanel panel { get { return GetComponent<UIPanel>(); } }
 
-		/// <summary>Nothing drags the view, so it never carries momentum.</summary>
+		/// <summary>The host's drag moves the view in one step, so it never carries momentum.</summary>
 		public Vector3 currentMomentum { get { return Vector3.zero; } }
 
 		/// <summary>Moves the content; the clip window moves back by as much, so the view stays put.</summary>
@@ -24,6 +24,23 @@ namespace NGUI
 			offset.x -= relative.x;
 			offset.y -= relative.y;
 			p.clipOffset = offset;
+		}
+
+		/// <summary>A finger down on the view stops its spring; lifted, it springs the content back within bounds (NGUI's drag effect MomentumAndSpring).</summary>
+		public void Press(bool pressed)
+		{
+			SpringPanel sp = GetComponent<SpringPanel>();
+			if (pressed && sp != null) sp.enabled = false;
+			if (!pressed) RestrictWithinBounds(false);
+		}
+
+		/// <summary>A finger's move of delta screen pixels (NGUI reads it from UICamera's touch): the content follows it along the
+		/// view's movement, in the root's units (its manualHeight spans the screen's height).</summary>
+		public void Drag(Vector2 delta)
+		{
+			UIRoot root = GetComponentInParent<UIRoot>();
+			float units = root != null ? (float)root.manualHeight / Screen.height : 1f;
+			MoveRelative(movement == Movement.Vertical ? new Vector3(0f, delta.y * units, 0f) : new Vector3(delta.x * units, 0f, 0f));
 		}
 
 		/// <summary>Brings the content's widgets back inside the clip region, at once or by a spring.
@@ -42,7 +59,7 @@ namespace NGUI
 		public void UpdatePosition() { }
 	}
 
-	/// <summary>Passes drags on an item to its scroll view; the host does not drag.</summary>
+	/// <summary>Passes drags on an item to its scroll view (the host's scroll command does).</summary>
 	public class UIDragScrollView : MonoBehaviour
 	{
 		public UIScrollView scrollView;
