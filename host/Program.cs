@@ -37,9 +37,11 @@ static class Program
 		if (server != null) TrackDownloader.urlBase = GameResources.highresBundleBaseUri = server;
 		if (track != null) DebugSettings.instance.startTrack = track;
 		PlayerLoop.LoadScene(scene);
-		// The preview scene is opened on its own (no caller in the game): hand it the debug setting's track.
+		// The preview scene is opened on its own (no caller in the game): hand it the debug setting's track,
+		// logging a failure as PreviewTrack's callback does.
 		TrackPreview preview = UnityEngine.Object.FindObjectOfType<TrackPreview>();
-		if (preview != null) preview.LoadTrack(preview.LoadTrackDescriptor(), DebugSettings.instance.gameMode);
+		try { if (preview != null) preview.LoadTrack(preview.LoadTrackDescriptor(), DebugSettings.instance.gameMode); }
+		catch (Exception e) { Debug.LogError(e); }
 		using (TextReader input = script != null ? new StreamReader(script) : Console.In)
 			Commands.Run(input);
 		PlayerLoop.SendApplicationMessage("OnApplicationQuit");

@@ -14,6 +14,9 @@ namespace Motocross.Tests
 		{
 			string data = GameRun.NewDataFolder();
 			GameRun.Run(data, "wait 3", "quit");
+			string unknown = GameRun.RunWith(data, "--scene TrackPreview --track nosuch", "frames 2", "tree", "quit");
+			Assert.Contains("No track found", unknown);
+			Assert.Contains("TrackPreview [TrackPreview]", GameRun.LastTree(unknown));  // logged, and the program goes on
 			string saved = Path.Combine(data, "Annotations", "novice01-1.json");
 			Directory.CreateDirectory(Path.GetDirectoryName(saved));
 			File.WriteAllText(saved, "{\"annotations\":[]}");  // all signs removed earlier
