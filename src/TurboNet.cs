@@ -22,6 +22,7 @@ public sealed class TurboNet : MonoSingleton<TurboNet>
 	FollowManager m_followManager;
 	Followings m_followings;
 	EventManager m_eventManager;
+	GooglePlayAutoLogin googlePlayAutoLogin;
 	LocalScores localScores;
 	bool isInitialized = false;
 	
@@ -55,6 +56,7 @@ public sealed class TurboNet : MonoSingleton<TurboNet>
 	string storedUserFile { get { return Path.Combine(storedUserDir, "user.login"); } }
 	string followManagerFile { get { return Path.Combine(storedUserDir, "follow_manager.json"); } }
 	string followingsFile { get { return Path.Combine(storedUserDir, "followings.json"); } }
+	string googlePlayFriendsFile { get { return Path.Combine(storedUserDir, "googleplay_friends.json"); } }
 
 	#region Initialisations
 
@@ -109,6 +111,12 @@ public sealed class TurboNet : MonoSingleton<TurboNet>
 			EnsureChallengeManagerExists();
 			EnsureJamManagerExists();
 			EnsureLeaderboardManagerExists();
+
+			if (user.IsLoggedIn<GooglePlayCredentials>())
+			{
+				googlePlayAutoLogin = new GooglePlayAutoLogin();
+				googlePlayAutoLogin.Login(user, googlePlayFriendsFile);
+			}
 		}
 	}
 	#endregion
@@ -707,7 +715,7 @@ public sealed class TurboNet : MonoSingleton<TurboNet>
 
 	public bool LogOut<T>() where T : class, Credentials
 	{
-		return false;
+		return user != null && user.LogOut<T>();
 	}
 
 	void SelectUserName()
@@ -790,6 +798,12 @@ public sealed class TurboNet : MonoSingleton<TurboNet>
 			if (m_followings != null)
 			{
 				m_followings.Poll();
+			}
+			if (googlePlayAutoLogin != null)
+			{
+				googlePlayAutoLogin.Poll();
+				if (googlePlayAutoLogin.IsDone())
+					googlePlayAutoLogin = null;
 			}
 
 			if(powerUserNotification != null)

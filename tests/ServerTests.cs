@@ -25,6 +25,10 @@ namespace Motocross.Tests
 				Assert.Contains("Username is not valid", GameRun.LastTree(taken));
 				Assert.Contains("riderb", File.ReadAllText(Path.Combine(b, "TurboNetLogin", "user.login")));
 
+				// A restart signs in to Play Games by itself: under_10_seconds, queued as it is sent, is taken at once.
+				server.Run("player-a", a, GameRun.ToTrack("Button0", GameRun.FullThrottle));
+				Assert.Empty((System.Collections.IEnumerable)ZipUtil.LoadJSONEncrypted(Path.Combine(a, "Progress", "pending_ext_ach.msm2"))["pendingAchievementUnlocksSet"]);
+
 				// The restart signs in by itself; a track that fails to load sends its bug report.
 				File.WriteAllText(Path.Combine(a, "assets", "Tracks", "novice01.zip"), "not a zip");
 				string restart = server.Run("player-a", a, new[] { "wait 3", "click MainMenu/AccountSettings", "wait 2", "tree", "click Back", "wait 2" }

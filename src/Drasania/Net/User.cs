@@ -99,6 +99,11 @@ namespace Drasania.Net
 				dict.Add("username", username);
 
 				Dictionary<string, object> credentialsInnerDict = new Dictionary<string, object>();
+				foreach (var pair in credentialsDict)
+				{
+					var credentials = (IdProviderCredentials)pair.Value;
+					credentialsInnerDict.Add(pair.Key.FullName, new Dictionary<string, object> { { "playerId", credentials.playerId }, { "alias", credentials.alias } });
+				}
 
 				dict.Add("credentials", credentialsInnerDict);
 
@@ -136,6 +141,11 @@ namespace Drasania.Net
 				user.username = dict.GetRequiredValue<string>("username");
 
 				var credentialsInnerDict = dict.GetRequiredValue<Dictionary<string, object>>("credentials");
+				foreach (var pair in credentialsInnerDict)
+				{
+					var credentials = (Dictionary<string, object>)pair.Value;
+					user.credentialsDict[Type.GetType(pair.Key)] = (Credentials)Activator.CreateInstance(Type.GetType(pair.Key), credentials.GetRequiredValue<string>("playerId"), credentials.GetValue<string>("alias"));
+				}
 
 				return user;
 			}
