@@ -361,7 +361,7 @@ public class AchievementSystem : MonoSingleton<AchievementSystem>, Synchronizabl
                 int value = (int)dict["value"];
                 List<Achievements.Requirement> requirements = new List<Achievements.Requirement>();
                 MutableDictionary.Array requireArray = (MutableDictionary.Array)dict["requires"];
-                for (int i = 0; requireArray != null && i < requireArray.Count; i++)
+                for (int i = 0; i < requireArray.Count; i++)
                 {
                     MutableDictionary.Wrapper_DoNotUseDirectly require = requireArray[i];
                     string type = (string)require["type"];

@@ -45,14 +45,12 @@ internal class AtomicFileWriter : FileStream
         // swapped in.
         base.Dispose(disposing);
 
-        // An empty temp file means nothing was written (a failed write): the target is kept.
-        if (File.Exists(this.tempPath) && new FileInfo(this.tempPath).Length > 0)
+        if (File.Exists(this.tempPath))
         {
             // At this point processing was successfully completed
             // and stream should be closed by now so we can try to move
             // temporary file to the destination.
             failedAtDisposing = !Paths.ReplaceFile(this.tempPath, this.outputPath);
         }
-        else File.Delete(this.tempPath);
     }
 }

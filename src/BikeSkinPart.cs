@@ -311,7 +311,7 @@ public class BikeSkinPart
 
 		/// <summary>
 		/// Returns null for a null dict, a null id or an unknown forPart. The offset is read from
-		/// top-level "x" and "y", not from the nested "offset" that ToDictionary writes.
+		/// the nested "offset" that ToDictionary writes.
 		/// </summary>
 		public static BikeSkinPart.Decal Parse(MutableDictionary decalDict)
 		{

@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class JamMain : JamMenu
 {
-	public const string multiOpponentIntro = "MultiOpponentIntroPopup";
+	private const string multiOpponentIntro = "MultiOpponentIntroPopup";
 
 	[SerializeField] private UILabel lblRoundName;
 	[SerializeField] private UILabel lblTime;

@@ -50,7 +50,9 @@ public static class RaceResults
 					}
 					// Jam mode restores no stashed menus.
 					m.StashPop();
-				} else {
+				}
+				else
+				{
 					m.Push("MainMenu"); // a Jam race goes back to the main menu
 				}
 			}

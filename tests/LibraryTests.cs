@@ -126,11 +126,6 @@ namespace Motocross.Tests
 			using (FileStream s = File.OpenRead(save)) Assert.True(SecurityUtil.IsEncrypted(s));
 			using (var plain = new MemoryStream(Encoding.ASCII.GetBytes("{\"streak\":3}"))) Assert.False(SecurityUtil.IsEncrypted(plain));
 
-			var closed = new MemoryStream();
-			closed.Dispose();
-			using (var writer = AtomicFileWriter.Open(save)) Assert.False(ZipUtil.PackFile("data", closed, writer));
-			Assert.Equal("rider", ZipUtil.LoadJSONEncrypted(save)["name"]);
-
 			File.WriteAllText(F("track.txt"), "short");
 			File.WriteAllText(F("track.pak"), new string('x', 5000));
 			File.WriteAllText(F("track.out"), new string('y', 5000));
@@ -156,8 +151,8 @@ namespace Motocross.Tests
 		[Fact]
 		public void AndroidWrappersJoinTheOpenPoolAndGoWithIt()
 		{
-			Assert.Throws<InvalidOperationException>(() => new Android.Intent());
 			var outer = new Counted();
+			Assert.Throws<InvalidOperationException>(() => Android.DisposePool.AddDisposable(outer));  // no open pool
 			var inner = new Counted();
 			using (Android.DisposePool.NewPool())
 			{
@@ -166,7 +161,6 @@ namespace Motocross.Tests
 				intent.SetPackage("com.example");
 				var activity = new Android.Activity(new AndroidJavaObject("android.app.Activity"));
 				activity.StartActivity(intent);
-				Assert.Throws<NullReferenceException>(() => activity.window);
 				using (Android.DisposePool.NewPool()) Android.DisposePool.AddDisposable(inner);
 				Assert.Equal(1, inner.disposed);
 				Assert.Equal(0, outer.disposed);

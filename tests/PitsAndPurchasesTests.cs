@@ -109,15 +109,16 @@ namespace Motocross.Tests
 			var script = GameRun.ToTrack("Button0", "tree").ToList();
 			script.AddRange(GameRun.FullThrottle);
 			script.AddRange(NextTrack);
-			script.AddRange(new[] { "tree", "press Accelerate", "wait 1", "press Rocket", "wait 1", "release Rocket", "wait 13", "release Accelerate", "wait 6",
-				"click AcedCongrats/Back", "wait 2", "click RaceResultVS/Restart", "wait 8", "tree", "quit" });
+			script.AddRange(new[] { "tree", "press Accelerate", "wait 1", "press Rocket", "wait 1", "release Rocket", "wait 13", "release Accelerate", "wait 6", "quit" });
 			string output = GameRun.Run(data, script.ToArray());
-			string[] trees = output.Split("> tree");
+			// The empty stock's race is read on a new start, where no refill popup after the results can stand in the way.
+			string[] trees = output.Split("> tree").Append(GameRun.LastTree(GameRun.Run(data, GameRun.ToTrack("Button1", "tree", "quit")))).ToArray();
 
 			// A fresh folder counts today's daily rocket as given: no rocket in the first race.
 			Assert.DoesNotContain("Rocket [BoxCollider", trees[1]);
 			Assert.Contains("Rocket [BoxCollider, HUDButton]", trees[2]);
 			Assert.Contains("numberOfRocketsLabel [UILabel] \"1\"", trees[2]);
+			Assert.Contains("Accelerate [BoxCollider, HUDButton]", trees[3]);
 			Assert.DoesNotContain("Rocket [BoxCollider", trees[3]);
 			var purchases = ZipUtil.LoadJSONEncrypted(Path.Combine(data, "Progress", "purchases.msm2"));
 			Assert.Equal(1L, purchases["Free Rockets"]);

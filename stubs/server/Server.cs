@@ -18,13 +18,12 @@ sealed class ServletAttribute : Attribute
 	public ServletAttribute(string name) { this.name = name; }
 }
 
-/// <summary>One call: the envelope's fields, its data, the uploaded blob and the query string.</summary>
+/// <summary>One call: the envelope's fields, its data and the uploaded blob.</summary>
 sealed class Request
 {
 	public Dictionary<string, object> envelope = new Dictionary<string, object>();
 	public Dictionary<string, object> data = new Dictionary<string, object>();
 	public byte[] blob;
-	public System.Collections.Specialized.NameValueCollection query;
 	public string baseUrl;
 	public string userId { get { return envelope.TryGetValue("userId", out object v) ? v as string : null; } }
 
@@ -72,7 +71,7 @@ static partial class Server
 	static void Handle(HttpListenerContext context)
 	{
 		string path = context.Request.Url.AbsolutePath.Trim('/');
-		var request = new Request { query = context.Request.QueryString, baseUrl = "http://" + context.Request.Url.Authority };
+		var request = new Request { baseUrl = "http://" + context.Request.Url.Authority };
 		if (context.Request.HttpMethod == "POST") Form.Read(context.Request, request);
 		object reply;
 		if (servlets.TryGetValue(path, out MethodInfo servlet))

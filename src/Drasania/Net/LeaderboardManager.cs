@@ -127,7 +127,7 @@ namespace Drasania.Net
 		/// Sends the scores of localScores not marked uploaded (kept offline, or whose send failed):
 		/// when the manager is made for the signed-in player, and with each new best score.
 		/// </summary>
-		public void SendPendingScores()
+		void SendPendingScores()
 		{
 			foreach (LocalScores.Score pending in new List<LocalScores.Score>(localScores)) {
 				if (!pending.uploaded) {
