@@ -69,6 +69,7 @@ public class JamMain : JamMenu
 			button.lblBestScore.text = level.GetScoreText();
 			button.lblButtonText.text = level.name;
 			button.btnButtonImage.isEnabled = open;
+			button.menuButton.GetComponent<UIButton>().isEnabled = open;
 			foreach (MenuButton menuButton in button.GetComponentsInChildren<MenuButton>(true)) {
 				menuButton.SetArgument(0, i.ToString());
 			}

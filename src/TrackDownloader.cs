@@ -50,13 +50,6 @@ public class TrackDownloader : Pollable
 		DownloadTurboNetTrack(trackDesc.jamLevel.id, 
 		bytes => 
 		{
-			// As for career tracks, only a body holding a track is written (not an error reply).
-			if (!IsTrack(bytes))
-			{
-				if (onFailure != null)
-					onFailure("Verification failed");
-				return;
-			}
 			try
 			{
 				// The track is written atomically, so a failed write does not leave a partial
@@ -184,22 +177,6 @@ public class TrackDownloader : Pollable
 					onSuccess2(new MutableDictionary(trackDescriptions));
 			}
 		}
-	}
-
-	static bool IsTrack(byte[] bytes)
-	{
-		foreach (var ext in new[] { ".trk", ".itrack" })
-		{
-			try
-			{
-				if (TrackLoader.LoadStream(new MemoryStream(bytes), ext) != null)
-					return true;
-			}
-			catch (Exception)
-			{
-			}
-		}
-		return false;
 	}
 
 	bool VerifyZip(MemoryStream stream)

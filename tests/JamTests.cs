@@ -115,7 +115,7 @@ namespace Motocross.Tests
 				Assert.Single(Directory.GetFiles(Path.Combine(data, "temp", "Jam"), "round.msm2", SearchOption.AllDirectories));
 				Assert.Contains("PremiumJamNagTeaser", trees[2]);
 
-				Post(server, "jam/purchasepremiumrounds", new { premiumRoundsPurchased = 3 }, SignIn(server, "rider"));
+				Post(server, "jam/purchasepremiumrounds", new { premiumRoundsPurchased = 1 }, SignIn(server, "rider"));
 				string second = server.Run("rider", data, "wait 3", "tree", "click MainMenu/Jam", "wait 3", "click Level0/Button", "wait 1", "click OK",
 					"wait 3", "tree", "click Revert", "wait 1", "press Accelerate", "wait 14", "release Accelerate", "wait 8", "tree",
 					"click ExitToMenu", "wait 4", "click MainMenu/Jam", "wait 3", "click Level1/Button", "wait 4", "press Accelerate", "wait 14", "release Accelerate", "wait 8",
@@ -132,6 +132,13 @@ namespace Motocross.Tests
 				// Both levels raced: the round's combined time ranks first of one on the summary.
 				Assert.Contains("lblGlobalRank [UILabel] \"1\"", trees[4]);
 				Assert.Contains("lblGlobalPlayers [UILabel] \" / 1\"", trees[4]);
+				Assert.Contains("lblNumPremiumLeft [UILabel] \"1\"", trees[4]);
+
+				// Round 8: the one round bought was spent racing round 7, so none is left and the nag is back.
+				WriteRounds(server, Round(7, Now - 2 * day, Now - 1000), Round(8, Now - 1000, Now + 6 * day));
+				string third = GameRun.LastTree(server.Run("rider", data, "wait 3", "click MainMenu/Jam", "wait 4", "click Level0/Button", "wait 1", "tree", "quit"));
+				Assert.Contains("lblNumPremiumLeft [UILabel(off)]", third);
+				Assert.Contains("PremiumJamNagTeaser", third);
 			}
 		}
 
@@ -141,26 +148,36 @@ namespace Motocross.Tests
 			using (ServerRun server = JamServer(false))
 			{
 				string data = GameRun.NewDataFolder();
-				string first = server.Run("rider", data, SignInToJam.Concat(new[] { "tree", "quit" }).ToArray());
+				WriteRounds(server, Round(7, Now - 2 * day, Now - 1000));
+				string first = server.Run("rider", data, SignInToJam.Concat(new[] { "click Level0/Button", "wait 1", "tree", "quit" }).ToArray());
 				Assert.Contains("header [UILabel] \"The Jam\"", GameRun.LastTree(first));
+				// A closed round's level takes no tap (no premium nag, no download).
+				Assert.Contains("Level0/Button takes no taps now", first);
+				Assert.DoesNotContain("PremiumJamNagTeaser", GameRun.LastTree(first));
 				Post(server, "sethighscore", new { boardId = new[] { "jam-r7" }, score = 19000L, UUID = "u1", blobless = true }, SignIn(server, "rider"));
+				Post(server, "jam/purchasepremiumrounds", new { premiumRoundsPurchased = 1 }, SignIn(server, "rider"));
+				File.Delete(Path.Combine(server.DataDir, "jam", "levels", "lvl1.trk"));
 				WriteRounds(server, Round(7, Now - 2 * day, Now - 1000), Round(8, Now - 1000, Now + 6 * day));
 
-				string second = server.Run("rider", data, "wait 3", "tree", "click MainMenu/Jam", "wait 4", "click RoundLeaderboard", "wait 2", "click tabs/Division", "wait 2", "tree",
+				string second = server.Run("rider", data, "wait 3", "tree", "click MainMenu/Jam", "wait 4", "click Level0/Button", "wait 1", "click OK", "wait 3", "tree",
+					"click 确认", "wait 1", "click RoundLeaderboard", "wait 2", "click tabs/Division", "wait 2", "tree",
 					"click TrackLeaderboard/Back", "wait 2", "click Profile", "wait 2", "tree", "click Twitter", "wait 1", "tree", "click 确认", "wait 1",
 					"click Awards", "wait 2", "tree", "click Awards/Back", "wait 2", "click ProfilePicture", "wait 2", "tree", "quit");
 				string[] trees = second.Split("> tree");
 				Assert.Contains("Jam [UISprite, UIButton, MenuButton] sprite=main_menu_jam_button_up\n", trees[1]);
-				Assert.Contains("lblDivisionNumber [UILabel] \"1\"", trees[2]);
-				Assert.Contains("filterLabel [UILabel] \"Division #1\"", trees[2]);
+				// The first level's track is missing on the server: the download fails with the alert, no track written.
+				Assert.Contains("\"Couldn't download track.", trees[2]);
+				Assert.False(File.Exists(Path.Combine(data, "temp", "Jam", "Tracks", "jam-r8-l1")));
+				Assert.Contains("lblDivisionNumber [UILabel] \"1\"", trees[3]);
+				Assert.Contains("filterLabel [UILabel] \"Division #1\"", trees[3]);
 				var division = new MemoryStream();
 				using (var file = File.OpenRead(Directory.GetFiles(Path.Combine(data, "Jam"), "division.msm2", SearchOption.AllDirectories).Single()))
 					ZipUtil.UnpackFile("data", file, division);
 				Assert.Contains("\"roundNumber\":8", System.Text.Encoding.UTF8.GetString(division.ToArray()).Replace(" ", ""));
-				Assert.Contains("JamProfile [", trees[3]);
-				Assert.Contains("NOT YET AVAILABLE", trees[4]);
-				Assert.Contains("Awards [", trees[5]);
-				Assert.Contains("JamProfilePic [", trees[6]);
+				Assert.Contains("JamProfile [", trees[4]);
+				Assert.Contains("NOT YET AVAILABLE", trees[5]);
+				Assert.Contains("Awards [", trees[6]);
+				Assert.Contains("JamProfilePic [", trees[7]);
 			}
 		}
 	}

@@ -33,10 +33,12 @@ static partial class Server
 		return list != null && level < list.Count ? (long)list[level] : 0L;
 	}
 
-	static long PremiumRoundsLeft(string userId)
+	/// <summary>In the round opening at OPENS: the rounds purchased less the earlier rounds in which the user raced (made attempts).</summary>
+	static long PremiumRoundsLeft(string userId, long opens)
 	{
 		var purchases = store.Record("jampremium", userId).GetValueOrDefault("purchases") as List<object> ?? new List<object>();
-		return purchases.Sum(p => (long)p);
+		long raced = Rounds().Count(d => (long)d["opens"] < opens && Enumerable.Range(0, ((List<object>)d["levels"]).Count).Any(i => Attempts((string)d["id"], userId, i) > 0));
+		return Math.Max(0L, purchases.Sum(p => (long)p) - raced);
 	}
 
 	/// <summary>The round as the client reads it, with the caller's scores, attempts and premium rounds.</summary>
@@ -66,7 +68,7 @@ static partial class Server
 			"opensInMilli", (long)def["opens"] - Now, "closesInMilli", (long)def["closes"] - Now,
 			"attempts", levels.Sum(l => (long)((Dictionary<string, object>)l)["attempts"]),
 			"userAttempts", levels.Sum(l => (long)((Dictionary<string, object>)l)["userAttempts"]),
-			"players", (long)players.Count, "premiumRoundsLeft", PremiumRoundsLeft(userId), "starStreak", 0L, "levels", levels);
+			"players", (long)players.Count, "premiumRoundsLeft", PremiumRoundsLeft(userId, (long)def["opens"]), "starStreak", 0L, "levels", levels);
 	}
 
 	[Servlet("jam/getcurrentround")]
@@ -87,12 +89,12 @@ static partial class Server
 		return round == null ? Reply("FAILED", "errorMessage", "No such round") : RoundReply(round, (string)caller["userId"]);
 	}
 
-	/// <summary>The level's track file, raw; a JSON error when there is none.</summary>
+	/// <summary>The level's track file, raw; no body (404) when there is none.</summary>
 	[Servlet("downloadlevel")]
 	static object DownloadLevel(Request r)
 	{
 		string file = Path.Combine(store.dir, "jam", "levels", Path.GetFileName(r.Get<string>("levelId") ?? "") + ".trk");
-		return File.Exists(file) ? File.ReadAllBytes(file) : Reply("FAILED", "errorMessage", "No such level");
+		return File.Exists(file) ? File.ReadAllBytes(file) : null;
 	}
 
 	/// <summary>Adds the attempts made since the last report to the caller's counts of each level.</summary>
@@ -117,7 +119,7 @@ static partial class Server
 		return Ok();
 	}
 
-	/// <summary>Records the purchase; the caller's premium rounds are the sum of those recorded.</summary>
+	/// <summary>Records the purchase; the reply is the caller's premium rounds left in the current round.</summary>
 	[Servlet("jam/purchasepremiumrounds")]
 	static object PurchasePremiumRounds(Request r)
 	{
@@ -128,7 +130,8 @@ static partial class Server
 		var purchases = record.GetValueOrDefault("purchases") as List<object> ?? new List<object>();
 		purchases.Add(r.Get<long>("premiumRoundsPurchased"));
 		record["purchases"] = purchases;
-		return Ok("premiumRoundsLeft", PremiumRoundsLeft(userId));
+		var current = Rounds().LastOrDefault(d => (long)d["opens"] <= Now);
+		return Ok("premiumRoundsLeft", PremiumRoundsLeft(userId, current == null ? 0L : (long)current["opens"]));
 	}
 
 	// ---- Events ----
