@@ -1,6 +1,6 @@
-// The host's commands: run the player loop, tap and press objects and drag scroll views as NGUI's UICamera would, set
-// the input stand-in, type into a UIInput, and print the screen (the active objects, with the
-// state of each AudioSource that has a clip).
+// The host's commands: run the player loop, tap and press objects and drag scroll views as NGUI's
+// UICamera would, set the input stand-in, type into a UIInput, and print the screen (the active
+// objects, with the state of each AudioSource that has a clip).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
