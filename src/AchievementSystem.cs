@@ -220,7 +220,7 @@ public class AchievementSystem : MonoSingleton<AchievementSystem>, Synchronizabl
     /// <summary>
     /// Sums the value of every unlocked achievement.
     /// </summary>
-    private void UpdateAchievementPoints()
+    internal void UpdateAchievementPoints()
     {
         AchievementPoints = 0;
         for (int i = 0; i < achievements.Values.Count; i++)
@@ -440,6 +440,7 @@ public class AchievementSystem : MonoSingleton<AchievementSystem>, Synchronizabl
             Debug.LogException(e);
             BugReportUtil.SendReport("LoadAchievements", "Failed at loading achievements", e);
         }
+        UpdateAchievementPoints();
         return true;
     }
 
@@ -564,15 +565,15 @@ public class AchievementSystem : MonoSingleton<AchievementSystem>, Synchronizabl
 
                     try
                     {
-                        // Numbers keep the larger value, e.g. local 7 and synced 12 give 12; bools
-                        // are combined with or, and strings keep the local value.
+                        // Numbers keep the larger value (the smaller for Min), e.g. local 7 and synced
+                        // 12 give 12; bools are combined with or, and strings keep the local value.
                         if (baseValue is int || baseValue is long)
                         {
-                            variables[key] = Mathf.Max(Convert.ToInt32(baseValue), (int)value);
+                            variables[key] = operation == MergeOperator.Min ? Mathf.Min(Convert.ToInt32(baseValue), (int)value) : Mathf.Max(Convert.ToInt32(baseValue), (int)value);
                         }
                         else if (baseValue is float || baseValue is double)
                         {
-                            variables[key] = Mathf.Max(Convert.ToSingle(baseValue), (float)value);
+                            variables[key] = operation == MergeOperator.Min ? Mathf.Min(Convert.ToSingle(baseValue), (float)value) : Mathf.Max(Convert.ToSingle(baseValue), (float)value);
                         }
                         else if (baseValue is bool)
                         {

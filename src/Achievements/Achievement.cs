@@ -88,6 +88,7 @@ namespace Achievements
             unlocked = true;
             // Marks the system dirty so the next SaveIfDirty writes the unlock.
             MonoSingleton<AchievementSystem>.instance.areUnlocksDirty = true;
+            MonoSingleton<AchievementSystem>.instance.UpdateAchievementPoints();
 
             var sentToExternalService = false;
             if (ShownByExternalService != null)
