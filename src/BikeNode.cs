@@ -48,8 +48,8 @@ public class BikeNode
 		Vector2 plateCoordinates;
 		// Centres the plate in the bike's atlas rect and then moves it by the offset scaled by the
 		// texture scale; y is negated for the opposite vertical direction.
-		plateCoordinates.x = plateOffset.x * texScale + (bikeRect.width-plateTexture.width)/2f;
-		plateCoordinates.y = -plateOffset.y * texScale - (bikeRect.height-plateTexture.height)/2f;
+		plateCoordinates.x = bikeRect.x + plateOffset.x * texScale + (bikeRect.width-plateTexture.width)/2f;
+		plateCoordinates.y = -bikeRect.y - plateOffset.y * texScale - (bikeRect.height-plateTexture.height)/2f;
 
 		ColorUtil.AlphaBlend(
 			alpha:			0.8f, 
@@ -87,7 +87,8 @@ public class BikeNode
 
 		rocketDurationLeft = Mathf.Max(rocketDurationLeft - Time.deltaTime, 0f);
 		// Flames show for at most 0.5 seconds after the rocket turns on.
-		rocketFlames.renderer.enabled = rocketDurationLeft > 0f;
+		if (rocketFlames != null)
+			rocketFlames.renderer.enabled = rocketDurationLeft > 0f;
 	}
 	
 	public void OnDestroy()
@@ -103,6 +104,8 @@ public class BikeNode
 	{			
 		spriteMaterial.renderQueue = renderQueue;
 		
+		if (rocketFlames == null)
+			return;
 		Material rocketMaterial = rocketFlames.renderer.sharedMaterial;
 		int rocketOffset = 3;
 		// Flames are drawn 3 queue slots after the bike sprite, so they appear on top.
