@@ -35,7 +35,7 @@ public class BikePhysics {
 			}
 			oldPositions[i*2+0] = positions[i*2+0];
 			oldPositions[i*2+1] = positions[i*2+1];
-			firstTime = false;
-		}	
+		}
+		firstTime = false;
 	}
 }
