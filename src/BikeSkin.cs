@@ -31,7 +31,7 @@ public class BikeSkin
 			}
 		}
 		foreach (var item2 in other.skinParts) {
-			this.skinParts.Add(item2.Key, new BikeSkinPart(item2.Value));
+			this.skinParts.Add(item2.Key, (item2.Key == BikePart.Head && this.head != null && item2.Value == other.head) ? this.head : new BikeSkinPart(item2.Value));
 		}
 	}
 
@@ -145,7 +145,7 @@ public class BikeSkin
 	/// </summary>
 	private static void SetColors(BikeSkinPart.ColorOverlay[] sourceColors, BikeSkinPart destination)
 	{
-		if (sourceColors != null) {
+		if (sourceColors != null && destination.colors != null) {
 			int num = Mathf.Min(destination.colors.Length, sourceColors.Length);
 			for (int i = 0; i < num; i++) {
 				destination.colors[i].color = sourceColors[i].color;
@@ -172,7 +172,7 @@ public class BikeSkin
 		foreach (object obj in Enum.GetValues(typeof(BikePart))) {
 			BikePart part = (BikePart)obj;
 			BikeSkinPart skinPart = this.GetSkinPart(part);
-			if (rider != this.IsRiderPart(part)) {
+			if (skinPart == null || rider != this.IsRiderPart(part)) {
 				continue;
 			}
 			BikeSkinPart.ColorOverlay[] colors = skinPart.colors;
