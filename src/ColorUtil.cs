@@ -34,16 +34,17 @@ public static class ColorUtil
 			}
       		int overlayAlpha = (int)overlay[i].a;
       		int finalAlpha = ((int)baseData[i].a * (255 - overlayAlpha) + overlayAlpha * 255) / 255;
+      		int blendWeight = (int)baseData[i].a * (255 - overlayAlpha) + overlayAlpha * 255;
       		// Both alphas zero: skipped to avoid dividing by zero, leaving the pixel unchanged.
       		if (finalAlpha == 0)
       		{
       			continue;
       		}
-      		// Dividing by finalAlpha un-premultiplies. Example: base (200, a=255) under overlay
+      		// Dividing by the combined alpha weight un-premultiplies. Example: base (200, a=255) under overlay
       		// (100, a=128) gives (200*127+100*128)/255 = 149.
-      		baseData[i].r = (byte)(((int)baseData[i].r * (255 - overlayAlpha) + (int)overlay[i].r * overlayAlpha) / finalAlpha);
-      		baseData[i].g = (byte)(((int)baseData[i].g * (255 - overlayAlpha) + (int)overlay[i].g * overlayAlpha) / finalAlpha);
-      		baseData[i].b = (byte)(((int)baseData[i].b * (255 - overlayAlpha) + (int)overlay[i].b * overlayAlpha) / finalAlpha);
+      		baseData[i].r = (byte)(((int)baseData[i].r * baseData[i].a * (255 - overlayAlpha) + (int)overlay[i].r * overlayAlpha * 255) / blendWeight);
+      		baseData[i].g = (byte)(((int)baseData[i].g * baseData[i].a * (255 - overlayAlpha) + (int)overlay[i].g * overlayAlpha * 255) / blendWeight);
+      		baseData[i].b = (byte)(((int)baseData[i].b * baseData[i].a * (255 - overlayAlpha) + (int)overlay[i].b * overlayAlpha * 255) / blendWeight);
       		baseData[i].a = (byte)finalAlpha;
 		}
 	}
@@ -92,9 +93,10 @@ public static class ColorUtil
 					continue;
 				}
 	      		int finalAlpha = (dst[dstIndex].a * (255 - overlayAlpha) + overlayAlpha * 255) / 255;
-	      		dst[dstIndex].r = (byte)(((int)dst[dstIndex].r * (255 - overlayAlpha) + (int)overlay[overlayIndex].r * overlayAlpha) / finalAlpha);
-	      		dst[dstIndex].g = (byte)(((int)dst[dstIndex].g * (255 - overlayAlpha) + (int)overlay[overlayIndex].g * overlayAlpha) / finalAlpha);
-	      		dst[dstIndex].b = (byte)(((int)dst[dstIndex].b * (255 - overlayAlpha) + (int)overlay[overlayIndex].b * overlayAlpha) / finalAlpha);
+	      		int blendWeight = (int)dst[dstIndex].a * (255 - overlayAlpha) + overlayAlpha * 255;
+	      		dst[dstIndex].r = (byte)(((int)dst[dstIndex].r * dst[dstIndex].a * (255 - overlayAlpha) + (int)overlay[overlayIndex].r * overlayAlpha * 255) / blendWeight);
+	      		dst[dstIndex].g = (byte)(((int)dst[dstIndex].g * dst[dstIndex].a * (255 - overlayAlpha) + (int)overlay[overlayIndex].g * overlayAlpha * 255) / blendWeight);
+	      		dst[dstIndex].b = (byte)(((int)dst[dstIndex].b * dst[dstIndex].a * (255 - overlayAlpha) + (int)overlay[overlayIndex].b * overlayAlpha * 255) / blendWeight);
 	      		dst[dstIndex].a = (byte)finalAlpha;
 			}
 		}
