@@ -81,13 +81,14 @@ namespace Drasania.Net
 						Dictionary<string, object> highscoreData = (Dictionary<string, object>)data;
 						Highscore highscore = new Highscore {
 							boardId = highscoreData.GetRequiredValue<string>("boardId"),
+							userId = userId,
 							score = highscoreData.GetValue<long>("score", 0L),
 							secondaryScore = highscoreData.GetValue<long?>("secondaryScore", null),
 							attempts = highscoreData.GetValue<long>("attempts", 0L),
 						};
 
 						// Cache highscores
-						cachedHighscores[highscore.boardId] = highscore;
+						cachedHighscores[highscore.boardId + "|" + userId] = highscore;
 						
 						highscores.Add(highscore);
 					}
@@ -98,8 +99,8 @@ namespace Drasania.Net
 			// Return cached highscores (if any)
 			List<Highscore> cachedResults = new List<Highscore>();
 			foreach (string boardId in boardIds) {
-				if (cachedHighscores.ContainsKey(boardId)) {
-					cachedResults.Add(cachedHighscores[boardId]);
+				if (cachedHighscores.ContainsKey(boardId + "|" + userId)) {
+					cachedResults.Add(cachedHighscores[boardId + "|" + userId]);
 				}
 			}
 			return cachedResults;
