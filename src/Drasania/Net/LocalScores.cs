@@ -72,6 +72,7 @@ namespace Drasania.Net
 				this.score = score.score;
 				this.secondaryScore = score.secondaryScore;
 				this.playedUserIds = null;
+				uuid = UUID.Generate (null);
 			}
 
 			public Dictionary<string, object> ToDict ()
