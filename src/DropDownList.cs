@@ -175,10 +175,12 @@ public class DropDownList : MonoBehaviour {
             // With 20 rows of 30, a reload triggers when the top passes 540 or drops below 60.
             if (panelPos.y + height > (loadedCount * heightPerItem) * 0.9f) {
                 int newMin = currentIndex + entryCenter;
-                Load(newMin);
-                currentIndex = newMin;
-                draggablePanel.MoveRelative(Vector3.down * entryCenter * heightPerItem);
-                waitDuration = 0.1f;
+                if (newMin <= options.Count) {
+                    Load(newMin);
+                    currentIndex = newMin;
+                    draggablePanel.MoveRelative(Vector3.down * entryCenter * heightPerItem);
+                    waitDuration = 0.1f;
+                }
             }
         }
     }
