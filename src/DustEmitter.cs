@@ -27,6 +27,7 @@ public class DustEmitter : MonoBehaviour
 	
 	[SerializeField] private float strengthFalloff;
 	private float strengthDrag = 0.0f;
+	private float strengthDragFront = 0.0f;
 	[SerializeField] private float minAngVel;
 	[SerializeField] private float maxAngVel;
 	[SerializeField] private float maxPenetration;
@@ -136,18 +137,19 @@ public class DustEmitter : MonoBehaviour
 		// spin, throws nothing.
 		float strength = angVel * penetration;
 		// Rises at once but decays by strengthFalloff per call, so a brief spike lingers.
-		// strengthDrag is shared by both wheels, so the front wheel's value feeds the rear one's
-		// next frame.
-		if (strength > strengthDrag)
+		// strengthDrag holds the rear wheel's value and strengthDragFront the front wheel's.
+		float drag = isRearWheel ? strengthDrag : strengthDragFront;
+		if (strength > drag)
 		{
-			strengthDrag = strength;
+			drag = strength;
 		}
 		else 
 		{
-			strengthDrag = Mathf.Lerp(strengthDrag, strength, strengthFalloff);
+			drag = Mathf.Lerp(drag, strength, strengthFalloff);
 		}
+		if (isRearWheel) strengthDrag = drag; else strengthDragFront = drag;
 
-		strength = strengthDrag;
+		strength = drag;
 		
 		if (isRearWheel)
 		{
