@@ -46,8 +46,8 @@ public class DustParticleSystem : MonoBehaviour
 	[SerializeField] private float[] emitThresholds = new float[2];
 
 	/// <summary>
-	/// Each particle is skipped on one frame out of every four, staggered by updateOffset so the
-	/// skipped set rotates.
+	/// Each particle is updated on one frame out of every four, staggered by updateOffset so the
+	/// updated set rotates.
 	/// </summary>
 	private const int updateEveryNFrame = 4;
 	
@@ -229,9 +229,9 @@ public class DustParticleSystem : MonoBehaviour
 					continue;
 				}
 
-				// Despite the name, true means this particle is left untouched this frame.
+				// False means this particle is left untouched this frame.
 				bool shouldThisBeUpdated = ((i + updateOffset) % updateEveryNFrame == 0);
-				if (shouldThisBeUpdated)
+				if (!shouldThisBeUpdated)
 				{
 					continue;
 				}
@@ -265,10 +265,10 @@ public class DustParticleSystem : MonoBehaviour
 				float one_minus_friction;
 				if (dist < 0.0f /* particle went beneath the track */)
 				{
-					// Below the surface, the particle's position becomes its offset along the
+					// Below the surface, the particle is pushed back onto it along the
 					// normal, and the stronger friction is used so it drags along the ground.
-					x = plane.normal.x * dist;
-					y = plane.normal.y * dist;
+					x -= plane.normal.x * dist;
+					y -= plane.normal.y * dist;
 					one_minus_friction = this.oneMinusFrictionTimeScaled;
 				}
 				else
