@@ -528,6 +528,8 @@ public class EventManager : Pollable
 
 	private bool BuildAtlas (Event evnt)
 	{
+		List<Texture2D> textures = new List<Texture2D> ();
+		Texture2D atlasTex = null;
 		try {
 			// The atlas size is kept between 1024 and 4096 whatever the device reports.
 			int maxSize = Mathf.Clamp (SystemInfo.maxTextureSize, 1024, 4096);
@@ -539,7 +541,6 @@ public class EventManager : Pollable
 			Paths.DeleteSafely (imagePath);
 			Paths.DeleteSafely (jsonPath);
 
-			List<Texture2D> textures = new List<Texture2D> ();
 			MutableDictionary.Array sprites = new MutableDictionary.Array ();
 			bool errorLoadingAnyImages = false;
 
@@ -561,6 +562,7 @@ public class EventManager : Pollable
 					sprites.Add (sprite);
 				} else {
 					Debug.LogError ("Failed to load image " + path);
+					UnityEngine.Object.Destroy (tex);
 					Paths.DeleteSafely (path);
 					errorLoadingAnyImages = true;
 				}
@@ -570,7 +572,7 @@ public class EventManager : Pollable
 				return false;
 			}
 
-			Texture2D atlasTex = new Texture2D (1, 1, TextureFormat.ARGB32, false);
+			atlasTex = new Texture2D (1, 1, TextureFormat.ARGB32, false);
 			// Rects come back in the same order as the textures, which matches the sprite order,
 			// with one pixel of padding.
 			Rect[] rects = atlasTex.PackTextures (textures.ToArray (), 1, maxSize, false);
@@ -604,6 +606,13 @@ public class EventManager : Pollable
 			Debug.LogException (e);
 
 			return false;
+		} finally {
+			for (int i = 0; i < textures.Count; i++) {
+				UnityEngine.Object.Destroy (textures [i]);
+			}
+			if (atlasTex != null) {
+				UnityEngine.Object.Destroy (atlasTex);
+			}
 		}
 	}
 
