@@ -18,7 +18,7 @@ public static class Extensions
 		if ( first.Count != second.Count ) return false;
 
 	    for ( int i = 0; i < first.Count; i++ ) {
-			if ( ! first[i].Equals(second[i]) ) {
+			if ( ! EqualityComparer<TSource>.Default.Equals( first[i], second[i] ) ) {
 				return false;
 			}
 		}
