@@ -74,7 +74,7 @@ namespace Motocross.Tests
 			Match full = Audio(trees[2], "PlayerBike/Mixer", "engine_onload_high");
 			Assert.Equal(1f, Pitch(idle), 2);
 			Assert.True(Volume(idle) > Volume(idleLoad));
-			Assert.True(Pitch(full) > 1f && Volume(full) > Volume(Audio(trees[2], "PlayerBike/Mixer", "engine_idle")));
+			Assert.True(Pitch(full) > 1f && Audio(trees[2], "PlayerBike/Mixer", "engine_idle") == null);
 			Assert.Matches(@"audio\(amb_mountain\.wav [^)]*loop playing\)", trees[2]);
 
 			Assert.DoesNotContain("Mixer [", trees[3]);

@@ -233,7 +233,12 @@ namespace FMOOD {
 			}
 			
 			// Stop sources that didn't get to play a sound this update
-			if (count < 2 && audioSources.Count > 1) {
+			if (count == 0) {
+				for (int s = 0; s < audioSources.Count; s++) {
+					audioSources[s].Stop();
+					audioSources[s].clip = null;
+				}
+			} else if (count < 2 && audioSources.Count > 1) {
 				audioSources[(soundIndex + 1) % 2].Stop();
 				audioSources[(soundIndex + 1) % 2].clip = null;
 			}
