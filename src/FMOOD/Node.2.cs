@@ -15,15 +15,19 @@ namespace FMOOD {
 		}
 
 		/// <summary>
-		/// Reads child elements until the parent's end tag, then steps past that end tag.
+		/// Reads child elements until the parent's end tag and stops on that end tag.
 		/// </summary>
 		internal static Target ReadElement<Target>(XmlReader reader, EventProject project) where Target : Node<Target>, new() {
 			Target obj = new Target();
-			while (reader.Read()) {
+			bool skipped = false;
+			while (skipped || reader.Read()) {
+				skipped = false;
 				if (reader.NodeType == XmlNodeType.Element) {
+					int depth = reader.Depth;
 					obj.xmlElementParser(reader, project);
+					// A parser that skipped its element already stands on the next node.
+					skipped = reader.NodeType != XmlNodeType.EndElement || reader.Depth != depth;
 				} else if (reader.NodeType == XmlNodeType.EndElement) {
-					reader.Read();
 					break;
 				}
 			}

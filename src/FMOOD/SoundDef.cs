@@ -21,8 +21,10 @@ namespace FMOOD {
 						break;
 					case "waveform":
 						// The waveform element is walked inline: only filename is read, and its
-						// end tag is consumed before leaving.
-						while(reader.Read()) {
+						// end tag is left for the caller to read past.
+						bool skipped = false;
+						while(skipped || reader.Read()) {
+							skipped = false;
 							if( reader.NodeType == XmlNodeType.Element)
 							{
 								switch( reader.Name )
@@ -32,12 +34,12 @@ namespace FMOOD {
 									break;
 								default:
 									reader.Skip ();
+									skipped = true;
 									break;
 								}
 							}
 							else if	( reader.NodeType == XmlNodeType.EndElement )
 							{
-								reader.Read();
 								break;
 							}
 						}
