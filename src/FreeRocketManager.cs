@@ -78,9 +78,9 @@ public static class FreeRocketManager
 				sw.Flush();
 				ms.Seek(0, System.IO.SeekOrigin.Begin);
 
-				// OpenWrite does not truncate; a shorter new zip leaves the old file's tail bytes
+				// Create truncates, so a shorter new zip leaves none of the old file's tail bytes
 				// in place.
-				using (System.IO.FileStream fs = System.IO.File.OpenWrite(zipPath))
+				using (System.IO.FileStream fs = System.IO.File.Create(zipPath))
 				{
 					if (!ZipUtil.PackFile(fileName, ms, fs))
 					{
