@@ -155,6 +155,7 @@ public class GameResources
 		if (version == null || version != Game.assetBundleVersion)
 		{
 			Debug.LogWarning("Wrong bundle version \"" + version + "\" expected \"" + Game.assetBundleVersion + "\".");
+			bundle.Unload(true);
 			try
 			{
 				File.Delete(path);

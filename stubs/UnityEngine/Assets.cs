@@ -272,6 +272,11 @@ namespace UnityEngine
 				return new TextAsset(bytes.ToArray()) { name = name };
 			}
 		}
+
+		public void Unload(bool unloadAllLoadedObjects)
+		{
+			archive.Dispose();
+		}
 	}
 
 	public struct Keyframe
