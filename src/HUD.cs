@@ -708,7 +708,7 @@ public class HUD : MonoBehaviour {
             // Left and right swap positions so each lean button stays on its side of the mirrored
             // cluster.
             SetPositionAndRotation(leanLeft, invertedLeanRight, leanLeftRotation - 90f);
-            SetPositionAndRotation(leanRight, invertedLeanLeft, leanLeftRotation - 90f);
+            SetPositionAndRotation(leanRight, invertedLeanLeft, leanRightRotation - 90f);
         } else {
             SetPositionAndRotation(leanLeft, leanLeftPos, leanLeftRotation);
             SetPositionAndRotation(leanRight, leanRightPos, leanRightRotation);
