@@ -115,7 +115,7 @@ public class HUDHelperAccelerate : MonoBehaviour
         PlayerBike bike = gameSystem.playerBike;
 
         // if there's no input, and the tutorial can be activated...
-        bool canActivate = !(controls.throttle || controls.brake || (bike && bike.hasCrashed) || LogicSystem.instance.levelFinished || bike.bikeNode.rocketEnabled);
+        bool canActivate = !(controls.throttle || controls.brake || (bike && bike.hasCrashed) || LogicSystem.instance.levelFinished || (bike && bike.bikeNode.rocketEnabled));
 
         float helpFadeInTime = this.fadeInAfterTime;
         if (GameSystem.instance.isPaused)
