@@ -83,12 +83,16 @@ public class InfiniteScroll : MonoBehaviour {
 
     public void Init() {
         firstIndex = 0;
+        currentPage = 1;
         // lastIndex is one past the loaded range: 4 per page gives 0 to 12.
         lastIndex = firstIndex + (itemsPerPage * numberOfPages);
 
-        // Unlike Update, Init neither checks the returned counts nor activates items.
+        // Unlike Update, Init does not check the returned counts.
         for (int numPage = 0; numPage < numberOfPages && populateItems != null; ++numPage) {
-            populateItems(itemsPerPage * numPage, itemsPerPage, pages[numPage]);
+            int result = populateItems(itemsPerPage * numPage, itemsPerPage, pages[numPage]);
+            for (int index = 0; index < pages[numPage].Count; index++) {
+                pages[numPage][index].SetActive(index < result);
+            }
         }
 
         SortItems();
@@ -174,7 +178,7 @@ public class InfiniteScroll : MonoBehaviour {
             scrollTopIndex = firstPage + Mathf.FloorToInt((panel.height / 2 - panel.clipOffset.y) / pageSize);
         } else {
             pageSize = cellSize.x * itemsPerPage;
-            scrollTopIndex = firstPage + Mathf.FloorToInt((panel.width / 2 - panel.clipOffset.x) / pageSize);
+            scrollTopIndex = firstPage + Mathf.FloorToInt((panel.width / 2 + panel.clipOffset.x) / pageSize);
         }
 
         // 25 items at 4 per page give last page 6; a total of 0 lifts this bound.
@@ -185,7 +189,7 @@ public class InfiniteScroll : MonoBehaviour {
             if (scrollTopIndex < lastPage || allowLoadMore) {
 
                 // Move pages to the end
-                for (int i = 0; lastIndex < totalNumberOfItems && scrollTopIndex > currentPage && velocity > 0 && i < 50; ++i) {
+                for (int i = 0; (allowLoadMore || lastIndex < totalNumberOfItems) && scrollTopIndex > currentPage && velocity > 0 && i < 50; ++i) {
 
                     List<GameObject> list = pages.First();
                     int result = populateItems(lastIndex, itemsPerPage, list);
@@ -243,8 +247,8 @@ public class InfiniteScroll : MonoBehaviour {
         }
 
         if (scrollBar != null) {
-            float maximumScroll = totalNumberOfItems * cellSize.y - panel.height;
-            float scrollOffset = firstIndex * cellSize.y - panel.clipOffset.y;
+            float maximumScroll = (arrangement == UIGrid.Arrangement.Vertical) ? totalNumberOfItems * cellSize.y - panel.height : totalNumberOfItems * cellSize.x - panel.width;
+            float scrollOffset = (arrangement == UIGrid.Arrangement.Vertical) ? firstIndex * cellSize.y - panel.clipOffset.y : firstIndex * cellSize.x + panel.clipOffset.x;
             scrollBar.alpha = 1;
             // value runs from 0 to 1: 100 items of 50 in a 400 panel give a range of 4600.
             scrollBar.value = scrollOffset / maximumScroll;
