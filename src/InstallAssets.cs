@@ -228,6 +228,11 @@ public class InstallAssets : MonoBehaviour
                     if (!string.IsNullOrEmpty(www.error))
                     {
                         Debug.LogError("Error installing asset: " + www.error);
+                        dotifyString = false;
+                        label.text = "Failed to install assets";
+                        errorLabel.text = "" + www.error;
+                        progressBar.fill = 0;
+                        yield break;
                     }
 
                     try
