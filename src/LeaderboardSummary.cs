@@ -373,7 +373,7 @@ public class LeaderboardSummary : MonoBehaviour
 		if (cachedBoardLeaders != null)
 		{
 			cachedBoardLeaders.Refresh(cachedBoardLeadersListener);
-			cachedBoardLeaders.Poll();
+			cachedBoardLeadersListener.Poll();
 		}
 
 		if (leaderboardUpdater != null)
