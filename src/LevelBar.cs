@@ -85,9 +85,10 @@ public class LevelBar : MonoBehaviour
         }
 
         // Detection of image change at phases of periodical anglar inteval
-        if (Mathf.Repeat(displayValue, interval) <= 0.00001f)
+        string phaseSprite = SpritByIndex((int)Mathf.Floor(displayValue / interval));
+        if (glowSprite.spriteName != phaseSprite)
         {
-            glowSprite.spriteName = SpritByIndex((int)Mathf.Floor(displayValue / interval));
+            glowSprite.spriteName = phaseSprite;
 		}
         
         // Animation stop condition:
