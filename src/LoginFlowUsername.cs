@@ -81,9 +81,10 @@ public class LoginFlowUsername : Popup
 	
 	protected override void Update()
 	{
-		if(!TouchScreenKeyboard.visible) 
+		if(!TouchScreenKeyboard.visible && storedUsername != null) 
 		{
 			inputField.value = storedUsername;
+			storedUsername = null;
 		}
 	}
 	
