@@ -70,7 +70,7 @@ public class MenuAnimation : MonoBehaviour
 				onFinished.Execute();
 			}
 		}
-		else
+		else if (onFinished != null)
 		{
 			anim.onFinished.Add(onFinished);
 		}
@@ -95,7 +95,13 @@ public class MenuAnimation : MonoBehaviour
 			var menuAnimation = obj.GetComponent<MenuAnimation>();
 			if (menuAnimation != null && menuAnimation.enabled)
 			{
-				topAnim = menuAnimation.Play(dir, delay, out longestAnimLength);
+				var ownLength = 0.0f;
+				var ownAnim = menuAnimation.Play(dir, delay, out ownLength);
+				if (topAnim == null || ownLength > longestAnimLength)
+				{
+					longestAnimLength = ownLength;
+					topAnim = ownAnim;
+				}
 			}
 			var t = obj.transform;
 			for (int childIdx = 0; childIdx < t.childCount; ++childIdx)
@@ -138,12 +144,27 @@ public class MenuAnimation : MonoBehaviour
 				clip = popInAnimation;
 				reverse = reversePopIn;
 				animDelay = popInDelay;
+				if (clip == null && popIsReversedPushAnimation)
+				{
+					clip = pushOutAnimation;
+					reverse = !reversePushOut;
+				}
 				break;
 			case Direction.PopOut:
 				clip = popOutAnimation;
 				reverse = reversePopOut;
 				animDelay = popOutDelay;
+				if (clip == null && popIsReversedPushAnimation)
+				{
+					clip = pushInAnimation;
+					reverse = !reversePushIn;
+				}
 				break;
+		}
+		if (clip == null)
+		{
+			animLength = 0.0f;
+			return null;
 		}
 		AddClip(clip);
 		var dirAnim = reverse ? AnimationOrTween.Direction.Reverse : AnimationOrTween.Direction.Forward;
