@@ -214,13 +214,18 @@ public class MenuSystem : MonoSingleton<MenuSystem>
     public bool PopUntil<UntilThisMenu>(Action<Menu> onFinished = null) where UntilThisMenu : Menu
     {
         int menusPopped = 0;
+        bool wasTransitioning = isTransitioning;
+        bool wasInputEnabled = inputEnabled;
+        // Set before the stack pop, since a pop without animation finishes synchronously.
+        isTransitioning = true;
+        inputEnabled = false;
         bool success = menuStack.PopUntil<UntilThisMenu>(out menusPopped, onFinished);
         // With nothing popped no transition runs and no completion would re-enable input, so the
-        // flags are left alone.
-        if(success && menusPopped > 0)
+        // flags are restored.
+        if(!(success && menusPopped > 0))
         {
-            isTransitioning = true;
-            inputEnabled = false;
+            isTransitioning = wasTransitioning;
+            inputEnabled = wasInputEnabled;
         }
         return success;
     }
