@@ -338,7 +338,7 @@ public class OneVsOneStrip : MonoBehaviour
     {
         first.opponentLabel.gameObject.SetActive(true);
         first.opponentShadowLabel.gameObject.SetActive(true);
-        first.opponentLabel.text = first.opponentShadowLabel.text = TranlationStr.m_YouSelf;
+        first.opponentLabel.text = first.opponentShadowLabel.text = opponent.name;
         first.opponentLabel.animation.Play();
         first.opponentShadowLabel.animation.Play();
 		if (hasOpponentPicture)
