@@ -72,7 +72,14 @@ public class PlateRenderManager : MonoSingleton<PlateRenderManager> {
 	public void CannotCareLessAboutPlate( string plateText ) {
 		if( !string.IsNullOrEmpty( plateText ) ) {
 			if( this.blobs.ContainsKey( plateText ) ) {
-				if( this.blobs[ plateText ].DecreaseCount() <= 0 ) {
+				var blob = this.blobs[ plateText ];
+				if( blob.DecreaseCount() <= 0 ) {
+					if( blob.plate != null ) {
+						GameObject.Destroy( blob.plate.gameObject );
+					}
+					if( blob.texture != null ) {
+						GameObject.Destroy( blob.texture );
+					}
 					this.blobs.Remove( plateText );
 				}
 			}
