@@ -85,8 +85,8 @@ public class Menu : MonoBehaviour {
     && PopupSystem.instance.IsEmpty()
     && !MenuSystem.instance.IsTransitioning()
     ) {
-      // Escape and Menu are exclusive in one frame, but Brake is checked separately, so Escape and
-      // Brake released together call DoBack twice.
+      // Escape, Menu and Brake are exclusive in one frame, so Escape and Brake released together
+      // call DoBack once.
       if (Input.GetKeyUp(KeyCode.Escape))
       {
         DoBack();
@@ -95,8 +95,7 @@ public class Menu : MonoBehaviour {
       {
         DoContextMenu();
       }
-
-      if (Drasania.Input.GetButtonUp("Brake"))
+      else if (Drasania.Input.GetButtonUp("Brake"))
         DoBack();
     }
   }

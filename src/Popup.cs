@@ -40,8 +40,8 @@ public class Popup : Menu
 		{
 			this.DoContextMenu();
 		}
-		// The brake button acts as a second back key, and it can fire in the same frame as escape.
-		if (Drasania.Input.GetButtonUp("Brake"))
+		// The brake button acts as a second back key, and is ignored in a frame where another key already acted.
+		else if (Drasania.Input.GetButtonUp("Brake"))
 		{
 			this.DoBack();
 		}

@@ -51,6 +51,12 @@ namespace Motocross.Tests
 				.Concat(then).ToArray();
 		}
 
+		/// <summary>From the start, Options and its gamepad settings, where buttons 0, 1, 3, 4, 11, 5 and 6 are taken for
+		/// Accelerate, Brake and the other actions in turn; Options stays open.</summary>
+		public static readonly string[] BindPad = new[] { "wait 3", "click MainMenu/Options", "wait 2", "click Options/GamepadSettings", "wait 2" }
+			.Concat(new[] { 0, 1, 3, 4, 11, 5, 6 }.SelectMany(button => new[] {
+				"key Joystick Button " + button + " down", "frames 2", "key Joystick Button " + button + " up", "wait 1" })).ToArray();
+
 		/// <summary>Throttle held to the finish, then the results.</summary>
 		public static readonly string[] FullThrottle = { "press Accelerate", "wait 14", "release Accelerate", "wait 6" };
 

@@ -61,5 +61,21 @@ namespace Motocross.Tests
 			Assert.Contains("\"自动\"", after);
 			Assert.Contains("\"Buttonmap:Unknown:Accelerate\":\"Joystick Button 3\"", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
 		}
+
+		[Fact]
+		public void EscapeAndThePadsBrakeReleasedTogetherGoBackOnce()
+		{
+			var script = new System.Collections.Generic.List<string>(GameRun.BindPad);
+			string[] escapeAndBrake = { "key Escape down", "key Joystick Button 1 down", "frames 1", "key Escape up", "key Joystick Button 1 up", "wait 2" };
+			script.AddRange(escapeAndBrake);
+			script.Add("tree");
+			script.AddRange(new[] { "click MainMenu/BuyRockets", "wait 2" });
+			script.AddRange(escapeAndBrake);
+			script.Add("quit");
+			string output = GameRun.Run(GameRun.NewDataFolder(), script.ToArray());
+
+			Assert.Contains(", MainMenu", output.Split("> tree")[1]);  // Options alone came off
+			Assert.DoesNotContain("Stack empty", output);  // the popup came off once
+		}
 	}
 }
