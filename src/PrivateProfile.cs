@@ -371,14 +371,18 @@ public class PrivateProfile: MonoSingleton<PrivateProfile>, Synchronizable
 			string eventEmailOnServer = (string) d["event email"];
 			string lastOptedEventOnServer = (string) d["last opted event"];
 
-			// The local jam round count is not overwritten by the server value even when the
-			// server's count is higher.
+			// The local jam round count takes the server value when the server's count is
+			// higher.
 			if (numPlayedJamRounds > numPlayedJamRoundsOnServer) {
 				conflict = true;
+			} else {
+				numPlayedJamRounds = numPlayedJamRoundsOnServer;
 			}
 			if (this.lastPlayedJamRound != null) {
 				if (lastPlayedJamRoundOnServer == null || this.lastPlayedJamRound > lastPlayedJamRoundOnServer) {
 					conflict = true;
+				} else {
+					lastPlayedJamRound = lastPlayedJamRoundOnServer;
 				}
 			} else {
 				lastPlayedJamRound = lastPlayedJamRoundOnServer;
