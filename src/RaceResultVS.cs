@@ -100,6 +100,9 @@ public class RaceResultVS : Menu
 	// Prevent accidental twitter click!
 	bool twitterButtonEnabled = false;
 
+	// Hotkeys act only after both keys have been seen released on this screen.
+	bool hotkeysReleased = false;
+
 	/// <summary>
 	/// Button animations stay hidden until Update sees the level finished, which also keeps the
 	/// hotkey row out of view during intro animations.
@@ -321,12 +324,20 @@ public class RaceResultVS : Menu
 		// Hotkeys
 		if (!MonoSingleton<MenuSystem>.instance.IsTransitioning())
 		{
-			if (Drasania.Input.GetButton("Restart"))
+			bool restartHeld = Drasania.Input.GetButton("Restart");
+			bool accelerateHeld = Drasania.Input.GetButton("Accelerate");
+			if (!hotkeysReleased)
 			{
+				hotkeysReleased = !restartHeld && !accelerateHeld;
+			}
+			else if (restartHeld)
+			{
+				hotkeysReleased = false;
 				OnClickRestart();
 			}
-			if (Drasania.Input.GetButton("Accelerate"))
+			else if (accelerateHeld)
 			{
+				hotkeysReleased = false;
 				OnClickNext();
 			}
 		}
@@ -338,6 +349,7 @@ public class RaceResultVS : Menu
 
 		// Allow button
 		twitterButtonEnabled = false;
+		hotkeysReleased = false;
 
 		// setup the header logo if we are in jam
 		if(MonoSingleton<GameSystem>.hasInstance && MonoSingleton<GameSystem>.instance.gameMode == GameSystem.GameMode.Jam)

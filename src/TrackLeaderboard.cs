@@ -80,6 +80,8 @@ public class TrackLeaderboard : Menu {
 	[RestoreFromStash]
 	private CachedEvent cachedEvent;
 	private bool isRaceResults;
+	// Hotkeys act only after both keys have been seen released on this screen.
+	private bool hotkeysReleased;
 	
 	private int divisionNumber;
 	private string divisionName;
@@ -300,6 +302,7 @@ public class TrackLeaderboard : Menu {
 	}
 
 	public override void OnEnter() {
+		hotkeysReleased = false;
 		RequireRefreshOnAllLeaderboards();
 		if (cachedEvent != null) {
 			EventManager eventManager = TurboNet.instance.eventManager;
@@ -859,11 +862,19 @@ public class TrackLeaderboard : Menu {
 		// Keyboard or pad shortcuts work only on race results and are ignored during menu
 		// transitions.
 		if (isRaceResults && !MenuSystem.instance.IsTransitioning()) {
-			if (Drasania.Input.GetButton("Restart"))
+			bool restartHeld = Drasania.Input.GetButton("Restart");
+			bool accelerateHeld = Drasania.Input.GetButton("Accelerate");
+			if (!hotkeysReleased)
 			{
+				hotkeysReleased = !restartHeld && !accelerateHeld;
+			}
+			else if (restartHeld)
+			{
+				hotkeysReleased = false;
 				OnClickRestart();
 			}
-			if (Drasania.Input.GetButton("Accelerate")) {
+			else if (accelerateHeld) {
+				hotkeysReleased = false;
 				OnClickContinue();
 			}
 		}

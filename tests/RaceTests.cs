@@ -94,6 +94,20 @@ namespace Motocross.Tests
 		}
 
 		[Fact]
+		public void ThePadsThrottleHeldOverTheFinishTakesNoResultsScreenAlong()
+		{
+			string output = GameRun.Run(GameRun.NewDataFolder(), GameRun.BindPad.Concat(new[] { "click Options/Back", "wait 2" })
+				.Concat(GameRun.ToTrack("Button0", "press Accelerate", "key Joystick Button 0 down", "wait 14", "release Accelerate", "wait 6",
+				"click AcedCongrats/Back", "wait 4", "tree", "key Joystick Button 0 up", "frames 5", "key Joystick Button 0 down", "wait 3",
+				"key Joystick Button 0 up", "wait 3", "tree", "quit")).ToArray());
+
+			string[] trees = output.Split("> tree");
+			Assert.Contains(", RaceResultVS", trees[1]);
+			Assert.Contains(", TrackLeaderboard", trees[2]);  // a press of Next goes one screen on
+			Assert.Single(Regex.Matches(output, "Loading Scene GameScene"));
+		}
+
+		[Fact]
 		public void ALockedBonusTrackTellsWhyInAPopup()
 		{
 			string output = GameRun.Run(GameRun.NewDataFolder(), GameRun.ToTrack("Button3", "tree", "quit"));
