@@ -15,10 +15,9 @@ public class RadicalRoutine{
 	}
 
 	// Static class methods
-	private static RadicalRoutine own = new RadicalRoutine();
 	public static IEnumerator Run(IEnumerator extendedCoRoutine) {
 		
-		return own.Execute(extendedCoRoutine);
+		return new RadicalRoutine().Execute(extendedCoRoutine);
 	}
 	
 	public static RadicalRoutine Create(IEnumerator extendedCoRoutine) {
