@@ -117,9 +117,8 @@ public class SimpleShadow : MonoBehaviour
         m_invWidthSlices = 1.0f / widthSlices;
 
         int numVertices = (m_lengthSlices + 1) * (m_widthSlices + 1);
-        // Sized as 3 * lengthSlices * (widthSlices + 1), which equals the 6 indices per quad
-        // written below only when widthSlices is 1.
-        int numIndices = 3 * m_lengthSlices * (m_widthSlices + 1);
+        // Sized as 6 * lengthSlices * widthSlices, matching the 6 indices per quad written below.
+        int numIndices = 6 * m_lengthSlices * m_widthSlices;
 
         m_uv = new Vector2[numVertices];
         m_vertices = new Vector3[numVertices];
