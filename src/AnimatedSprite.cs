@@ -85,7 +85,7 @@ public class AnimatedSprite : Sprite
         if (vertices == null)
             CreateQuadMesh();
 
-        Texture texture = renderer.material.mainTexture;
+        Texture texture = renderer.sharedMaterial.mainTexture;
         if (texture)
         {
             // Make the UVs scaled

@@ -171,8 +171,8 @@ public class Sprite : UnityEngine.MonoBehaviour
 
     protected virtual void SetSizeFromTexture()
     {
-        // Reading renderer.material creates a per-renderer material instance in Unity.
-        Texture tex = renderer.material.mainTexture;
+        // Reads the shared material so no per-renderer material instance is created.
+        Texture tex = renderer.sharedMaterial.mainTexture;
         if (nguiSprite != null)
         {
             // Atlas entry size wins over the texture size; with neither available the quad

@@ -245,7 +245,7 @@ public class TrackDoodadLayer : MonoBehaviour
 						// sprites share that material.
 						if (numDoodads == 0)
 						{
-							s.renderer.sharedMaterial.shader = shaderPrefab;
+							s.renderer.material.shader = shaderPrefab;
 							s.renderer.sharedMaterial.renderQueue = (int)renderPriority;
 							instanceMaterial = s.renderer.sharedMaterial;
 						}
