@@ -12,6 +12,8 @@ public class StartGate : MonoBehaviour
     /// </summary>
     private float angle = 65f;
 
+    private float startLineOffset = 0f;
+
     public void Setup(Track track, List<Bike> bikes)
     {
         // Destroy is deferred to the end of the frame, so old gates still exist while new ones are
@@ -34,7 +36,9 @@ public class StartGate : MonoBehaviour
         }
 
         Vector3 p = transform.localPosition;
-        p.y += track.GetHeightAtStartLine();
+        float h = track.GetHeightAtStartLine();
+        p.y += h - startLineOffset;
+        startLineOffset = h;
         transform.localPosition = p;
     }
 
