@@ -29,7 +29,7 @@ public class StoppieDisplay : MonoBehaviour
 
     /// <summary>
     /// Ignores times shorter than the one currently shown, so only a longer stoppie restarts the
-    /// display; currentTime resets when the sequence ends.
+    /// display; currentTime resets when the sequence ends or Hide is called.
     /// </summary>
     public void Show(float stoppieTime)
     {
@@ -47,6 +47,7 @@ public class StoppieDisplay : MonoBehaviour
     {
         StopAllCoroutines();
         label.alpha = 0f;
+        currentTime = 0f;
     }
     
     private IEnumerator ShowInternal(float  stoppieTime)
