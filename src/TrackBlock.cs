@@ -188,7 +188,7 @@ public class TrackBlock : MonoBehaviour {
 					}
 					// Checks every column under the block's footprint against the tilted plane, so
 					// bumps under it reject the spot.
-					int minIndex = Mathf.RoundToInt(x / track.scale.x) - doodads[i].extentPoints;
+					int minIndex = Mathf.RoundToInt(point.x / track.scale.x) - doodads[i].extentPoints;
 					int maxIndex = minIndex + 2 * doodads[i].extentPoints;
 					float maxHeightDiffFound = 0.0f;
 					bool reject = false;
