@@ -204,9 +204,10 @@ public class TrackDescriptor
 		int divisionIndex = trackIndex / 12;
 		int trackNumberInDivision = trackIndex % 12;
 	
-		TrackDescriptor descriptor = Divisions.instance.divisions[divisionIndex].tracks[trackNumberInDivision];
-		// This changes the shared descriptor held in Divisions, not a copy, so rockets stay off
-		// for that track afterwards.
+		TrackDescriptor original = Divisions.instance.divisions[divisionIndex].tracks[trackNumberInDivision];
+		TrackDescriptor descriptor = new TrackDescriptor(original);
+		descriptor.division = original.division;
+		// This changes a copy, so the shared descriptor held in Divisions keeps its rocket setting.
 		descriptor.allowRockets = false;
 
 		return descriptor;
