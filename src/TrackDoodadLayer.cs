@@ -180,7 +180,11 @@ public class TrackDoodadLayer : MonoBehaviour
 				TrackDoodad repeatedDoodad 	= doodads[ numDoodads - numStartLapDoodads];
 				TrackDoodad d 				= doodads[numDoodads++];
 
-				d = repeatedDoodad;
+				d.sprite = repeatedDoodad.sprite;
+				d.pos    = repeatedDoodad.pos;
+				d.color  = repeatedDoodad.color;
+				d.scale  = repeatedDoodad.scale;
+				d.type   = repeatedDoodad.type;
 				d.pos.x += repeatTrackLength;				
 				
 				// check if we're looping forever?
