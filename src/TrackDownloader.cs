@@ -25,6 +25,7 @@ public class TrackDownloader : Pollable
 
 	Action onSuccess;
 	Action<MutableDictionary> onSuccess2;
+	Action<string> onFailure2;
 	Action<string> onFailure;
 	TrackDescriptor trackDesc;
 	public float progress = 0f;
@@ -32,7 +33,7 @@ public class TrackDownloader : Pollable
 	public void DownloadTrackDescriptions(string division, Action<MutableDictionary> onSuccess, Action<string> onFailure)
 	{
 		this.onSuccess2 = onSuccess;
-		this.onFailure = onFailure;
+		this.onFailure2 = onFailure;
 		string url = urlDescriptions + division + ".json";
 		wwwTrackDescriptions = new WWW(url);
 	}
@@ -161,8 +162,8 @@ public class TrackDownloader : Pollable
 			progress = wwwTrackDescriptions.progress;
 			if (wwwTrackDescriptions.error != null)
 			{
-				if (onFailure != null)
-					onFailure(wwwTrackDescriptions.error);
+				if (onFailure2 != null)
+					onFailure2(wwwTrackDescriptions.error);
 				wwwTrackDescriptions = null;
 				return;
 			}
