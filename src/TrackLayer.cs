@@ -98,7 +98,7 @@ public class TrackLayer : MonoBehaviour
 					stream.Seek(0, SeekOrigin.Begin);
 
 					// A size of 0 or less means the zip has no entry with this extension. If both
-					// entries exist, the later one replaces the earlier track.
+					// entries exist, only the first one found is loaded.
 					int size = (int)ZipUtil.GetFileSize(entryName, stream, true);
 					if (size <= 0)
 						continue;
@@ -110,6 +110,7 @@ public class TrackLayer : MonoBehaviour
 						trackDataStream.Seek(0, SeekOrigin.Begin);
 						var trackData = TrackLoader.LoadStream(trackDataStream, ext);
 						track = CreateTrack(environmentInfo, trackDesc, trackData, seed, false, evnt);
+						break;
 					}
 				}
 			}
