@@ -63,14 +63,14 @@ public class TrackMesh : Track
 		
 		if (dirty) {
 			int verticesPerStrip = 2; // 2
-			int newNumberOfStrips = numberOfStripsForCamera + sideBufferSize;
+			int newNumberOfStrips = Mathf.Min(numberOfStripsForCamera + sideBufferSize, driveAreaIndices.Length / (verticesPerStrip * 2 * 3));
 			int indicesPerStrip = verticesPerStrip * 2 * 3; // 12
 			int indicesForVisibleAreaOfTrack = newNumberOfStrips * indicesPerStrip;
 			int indicesInTrack = driveAreaIndices.Length;
 			
 			// Clamps the first copied strip so the copy never reads past driveAreaIndices. With
 			// 100 strips in the track and 45 needed, the offset stays within 0..55; a track
-			// shorter than the visible area makes this negative.
+			// shorter than the visible area limits the strip count to the track, giving 0.
 			int copyOffset = Mathf.Min(Mathf.Max(0, stripOffset), indicesInTrack / indicesPerStrip - newNumberOfStrips);
 			
 			// Grows with 16 spare triangles of slack. Entries past the copied range keep older
