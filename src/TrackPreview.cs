@@ -44,6 +44,10 @@ public class TrackPreview : MonoBehaviour {
 		string trackName = DebugSettings.instance.startTrack;
 		TrackDescriptor trackDesc = null;
 		
+		if (Divisions.instance.divisions==null) {
+			Divisions.instance.LoadDefaults(false);
+		}
+		
 		// An empty name or "random" picks a random division and then a random track inside it, and
 		// that track's filename is matched below.
 		if ( string.IsNullOrEmpty(trackName) || trackName == "random" ) {
@@ -54,12 +58,6 @@ public class TrackPreview : MonoBehaviour {
 			trackName = trackDesc.filename;
 		}
 		
-		// This guard runs after the random pick above, which has already indexed the divisions
-		// list.
-		if (Divisions.instance.divisions==null) {
-			Divisions.instance.LoadDefaults(false);
-		}
-
 		foreach (DivisionDescriptor div in Divisions.instance.divisions)
 		{
 			foreach (TrackDescriptor track in div.tracks)

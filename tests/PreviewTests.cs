@@ -17,6 +17,9 @@ namespace Motocross.Tests
 			string unknown = GameRun.RunWith(data, "--scene TrackPreview --track nosuch", "frames 2", "tree", "quit");
 			Assert.Contains("No track found", unknown);
 			Assert.Contains("TrackPreview [TrackPreview]", GameRun.LastTree(unknown));  // logged, and the program goes on
+			string random = GameRun.RunWith(data, "--scene TrackPreview --track random", "frames 2", "tree", "quit");
+			Assert.DoesNotContain("NullReferenceException", random);
+			Assert.Contains("TrackMesh(Clone) [", GameRun.LastTree(random));
 			string saved = Path.Combine(data, "Annotations", "novice01-1.json");
 			Directory.CreateDirectory(Path.GetDirectoryName(saved));
 			File.WriteAllText(saved, "{\"annotations\":[]}");  // all signs removed earlier
