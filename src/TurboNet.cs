@@ -192,6 +192,8 @@ public sealed class TurboNet : MonoSingleton<TurboNet>
 		//clear state for next user
 
 		m_jamManager = null;
+		m_leaderboardManager = null;
+		m_challengeManager = null;
 		m_followManager = null;
 		m_followings = null;
 
