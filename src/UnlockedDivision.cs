@@ -25,7 +25,7 @@ public class UnlockedDivision : Menu
     {
         if( !SceneLoader.isLoading && !MonoSingleton<MenuSystem>.instance.IsTransitioning() && Drasania.Input.GetButtonUp("Accelerate") )
         {
-            DoBack(); 
+            base.DoBack(); 
         }
 
         base.Update();
