@@ -208,14 +208,14 @@ public class PlayerBikeNode: BikeNode
 	{
 		BikePhysics physics = bike.physics;
 
-		PhysicsBikeSprite rearWheelSprite = bikeSprites [(int)BikePart.Bike];
-		PhysicsBikeSprite rearAxleSprite = bikeSprites [(int)BikePart.RearWheel];
-		PhysicsBikeSprite frontAxleSprite = bikeSprites [(int)BikePart.FrontWheel];
+		PhysicsBikeSprite frameSprite = bikeSprites [(int)BikePart.Bike];
+		PhysicsBikeSprite rearWheelSprite = bikeSprites [(int)BikePart.RearWheel];
+		PhysicsBikeSprite frontWheelSprite = bikeSprites [(int)BikePart.FrontWheel];
 		PhysicsBikeSprite rearSuspensionSprite = bikeSprites [(int)BikePart.RearSuspension];
 		PhysicsBikeSprite frontSuspensionSprite = bikeSprites [(int)BikePart.FrontSuspension];
 		PhysicsBikeSprite frontSuspensionCoverSprite = bikeSprites [(int)BikePart.FrontSuspensionCover];
-		PhysicsBikeSprite assSprite = bikeSprites [(int)BikePart.Head];
-		PhysicsBikeSprite bikeSprite = bikeSprites [(int)BikePart.Body];
+		PhysicsBikeSprite headSprite = bikeSprites [(int)BikePart.Head];
+		PhysicsBikeSprite bodySprite = bikeSprites [(int)BikePart.Body];
 		PhysicsBikeSprite rightShoulderSprite = bikeSprites [(int)BikePart.RightShoulder];
 		PhysicsBikeSprite rightHandSprite = bikeSprites [(int)BikePart.RightHand];
 		PhysicsBikeSprite rightLegSprite = bikeSprites [(int)BikePart.RightLeg];
@@ -239,13 +239,13 @@ public class PlayerBikeNode: BikeNode
 		// be solved first.
 		this.headAnimation.Update (physics.GetPosition (PhysicsPart.Ass), rightArm.shoulder);
 
-		rearWheelSprite.UpdatePhysicsTransformFromMiddle (
+		frameSprite.UpdatePhysicsTransformFromMiddle (
 			physics.GetPosition (PhysicsPart.RearDamperAttachment),
 			physics.GetPosition (PhysicsPart.Fork));
-		rearAxleSprite.UpdatePhysicsTransformFromStart (
+		rearWheelSprite.UpdatePhysicsTransformFromStart (
 			physics.GetPosition (PhysicsPart.RearWheelCenter),
 			physics.GetPosition (PhysicsPart.RearWheelEdge));
-		frontAxleSprite.UpdatePhysicsTransformFromStart (
+		frontWheelSprite.UpdatePhysicsTransformFromStart (
 			physics.GetPosition (PhysicsPart.FrontWheelCenter),
 			physics.GetPosition (PhysicsPart.FrontWheelEdge));
 		rearSuspensionSprite.UpdatePhysicsTransformFromStart (
@@ -262,10 +262,10 @@ public class PlayerBikeNode: BikeNode
 				physics.GetPosition (PhysicsPart.FrontWheelCenter),
 				physics.GetPosition (PhysicsPart.HandleBar));
 
-		assSprite.UpdatePhysicsTransformFromStart (
+		headSprite.UpdatePhysicsTransformFromStart (
 			physics.GetPosition (PhysicsPart.Ass),
 			rightArm.shoulder);
-		bikeSprite.UpdatePhysicsTransformFromStart (
+		bodySprite.UpdatePhysicsTransformFromStart (
 			physics.GetPosition (PhysicsPart.Ass),
 			rightArm.shoulder);
 		rightShoulderSprite.UpdatePhysicsTransformFromEnd (
@@ -296,14 +296,14 @@ public class PlayerBikeNode: BikeNode
 
 	public void UpdateGraphics ()
 	{
-		PhysicsBikeSprite rearWheelSprite = bikeSprites [(int)BikePart.Bike];
-		PhysicsBikeSprite rearAxleSprite = bikeSprites [(int)BikePart.RearWheel];
-		PhysicsBikeSprite frontAxleSprite = bikeSprites [(int)BikePart.FrontWheel];
+		PhysicsBikeSprite frameSprite = bikeSprites [(int)BikePart.Bike];
+		PhysicsBikeSprite rearWheelSprite = bikeSprites [(int)BikePart.RearWheel];
+		PhysicsBikeSprite frontWheelSprite = bikeSprites [(int)BikePart.FrontWheel];
 		PhysicsBikeSprite rearSuspensionSprite = bikeSprites [(int)BikePart.RearSuspension];
 		PhysicsBikeSprite frontSuspensionSprite = bikeSprites [(int)BikePart.FrontSuspension];
 		PhysicsBikeSprite frontSuspensionCoverSprite = bikeSprites [(int)BikePart.FrontSuspensionCover];
-		PhysicsBikeSprite assSprite = bikeSprites [(int)BikePart.Head];
-		PhysicsBikeSprite bikeSprite = bikeSprites [(int)BikePart.Body];
+		PhysicsBikeSprite headSprite = bikeSprites [(int)BikePart.Head];
+		PhysicsBikeSprite bodySprite = bikeSprites [(int)BikePart.Body];
 		PhysicsBikeSprite rightShoulderSprite = bikeSprites [(int)BikePart.RightShoulder];
 		PhysicsBikeSprite rightHandSprite = bikeSprites [(int)BikePart.RightHand];
 		PhysicsBikeSprite rightLegSprite = bikeSprites [(int)BikePart.RightLeg];
@@ -313,9 +313,9 @@ public class PlayerBikeNode: BikeNode
 		PhysicsBikeSprite leftLegSprite = bikeSprites [(int)BikePart.LeftLeg];
 		PhysicsBikeSprite leftFootSprite = bikeSprites [(int)BikePart.LeftFoot];
 
+		frameSprite.UpdateSpriteTransform ();
 		rearWheelSprite.UpdateSpriteTransform ();
-		rearAxleSprite.UpdateSpriteTransform ();
-		frontAxleSprite.UpdateSpriteTransform ();
+		frontWheelSprite.UpdateSpriteTransform ();
 		rearSuspensionSprite.UpdateSpriteTransform ();
 
 		if (frontSuspensionSprite != null)
@@ -325,8 +325,8 @@ public class PlayerBikeNode: BikeNode
 			frontSuspensionCoverSprite.UpdateSpriteTransform ();
 
 		// The torso sprite also carries the head animation, so it uses the head variant.
-		assSprite.UpdateSpriteHeadTransform (headAnimation);
-		bikeSprite.UpdateSpriteTransform ();
+		headSprite.UpdateSpriteHeadTransform (headAnimation);
+		bodySprite.UpdateSpriteTransform ();
 		rightShoulderSprite.UpdateSpriteTransform ();
 		rightHandSprite.UpdateSpriteTransform ();
 		rightLegSprite.UpdateSpriteTransform ();
