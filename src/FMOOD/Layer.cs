@@ -221,9 +221,9 @@ namespace FMOOD {
 			int soundIndex = 0;
 			for (int i=0;i<sortedSounds.Length;i++) {
 				var sound = sortedSounds[i];
-				float souSndStart = sound.startPosition;
-				float souSndEnd = souSndStart + sound.length;
-				if (souSndStart <= parameter && parameter <= souSndEnd ) {
+				float soundStart = sound.startPosition;
+				float soundEnd = soundStart + sound.length;
+				if (soundStart <= parameter && parameter <= soundEnd ) {
 					// Alternating by sorted index puts two overlapping neighbours on different
 					// sources when two sources exist.
 					soundIndex = i % audioSources.Count;
