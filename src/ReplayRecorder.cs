@@ -132,11 +132,11 @@ public class ReplayRecorder
         fileWriter.Write(header.trackFilename != null ? header.trackFilename : "");
         fileWriter.Write(header.trackVersion);
         fileWriter.Write((byte)bike.bikeClass);
-        Engine faceless = bike.engine;
-        fileWriter.Write(faceless.idleRPM);
-        fileWriter.Write(Mathf.Max(faceless.maxRPMGround, faceless.maxRPMAir));
-        fileWriter.Write(faceless.minLoad);
-        fileWriter.Write(faceless.maxLoad);
+        Engine engine = bike.engine;
+        fileWriter.Write(engine.idleRPM);
+        fileWriter.Write(Mathf.Max(engine.maxRPMGround, engine.maxRPMAir));
+        fileWriter.Write(engine.minLoad);
+        fileWriter.Write(engine.maxLoad);
         fileWriter.Write(header.voice);
     }
 
