@@ -100,7 +100,7 @@ public class SVGHandler
 
   Mesh CreateMeshFromSVGPath(string data)
   {
-		string postDataa = string.Empty;
+		string postData = string.Empty;
 		
 		// Splits on whitespace, so commands and coordinate pairs must be separate tokens.
 		var segments = data.Split((char[])null);
@@ -123,7 +123,7 @@ public class SVGHandler
 				case "V":
 				case "v":
 					Debug.LogError("untested instruction: " + segments[i]);
-					postDataa += segments[i] + " ";
+					postData += segments[i] + " ";
 					previousCommand = segments[i];
 					break;
 
@@ -135,7 +135,7 @@ public class SVGHandler
 				case "L":
 				// Relative LineTo
 				case "l":
-					postDataa += segments[i] + " ";
+					postData += segments[i] + " ";
 					previousCommand = segments[i];
 					break;
 
