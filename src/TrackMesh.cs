@@ -63,8 +63,8 @@ public class TrackMesh : Track
 		
 		if (dirty) {
 			int verticesPerStrip = 2; // 2
-			int newNumberOfStrips = Mathf.Min(numberOfStripsForCamera + sideBufferSize, driveAreaIndices.Length / (verticesPerStrip * 2 * 3));
 			int indicesPerStrip = verticesPerStrip * 2 * 3; // 12
+			int newNumberOfStrips = Mathf.Min(numberOfStripsForCamera + sideBufferSize, driveAreaIndices.Length / indicesPerStrip);
 			int indicesForVisibleAreaOfTrack = newNumberOfStrips * indicesPerStrip;
 			int indicesInTrack = driveAreaIndices.Length;
 			
