@@ -33,8 +33,8 @@ public static class ColorUtil
 				break;
 			}
       		int overlayAlpha = (int)overlay[i].a;
-      		int finalAlpha = ((int)baseData[i].a * (255 - overlayAlpha) + overlayAlpha * 255) / 255;
       		int blendWeight = (int)baseData[i].a * (255 - overlayAlpha) + overlayAlpha * 255;
+      		int finalAlpha = blendWeight / 255;
       		// Both alphas zero: skipped to avoid dividing by zero, leaving the pixel unchanged.
       		if (finalAlpha == 0)
       		{
@@ -92,8 +92,8 @@ public static class ColorUtil
 				{
 					continue;
 				}
-	      		int finalAlpha = (dst[dstIndex].a * (255 - overlayAlpha) + overlayAlpha * 255) / 255;
 	      		int blendWeight = (int)dst[dstIndex].a * (255 - overlayAlpha) + overlayAlpha * 255;
+	      		int finalAlpha = blendWeight / 255;
 	      		dst[dstIndex].r = (byte)(((int)dst[dstIndex].r * dst[dstIndex].a * (255 - overlayAlpha) + (int)overlay[overlayIndex].r * overlayAlpha * 255) / blendWeight);
 	      		dst[dstIndex].g = (byte)(((int)dst[dstIndex].g * dst[dstIndex].a * (255 - overlayAlpha) + (int)overlay[overlayIndex].g * overlayAlpha * 255) / blendWeight);
 	      		dst[dstIndex].b = (byte)(((int)dst[dstIndex].b * dst[dstIndex].a * (255 - overlayAlpha) + (int)overlay[overlayIndex].b * overlayAlpha * 255) / blendWeight);
