@@ -16,14 +16,15 @@ namespace Motocross.Tests
 			{
 				string a = GameRun.NewDataFolder(), b = GameRun.NewDataFolder();
 				server.Run("player-a", a, ServerRun.SignIn("ridera"));
-				string login = File.ReadAllText(Path.Combine(a, "TurboNetLogin", "user.login"));
-				Assert.Contains("\"username\":\"ridera\"", login.Replace(" ", ""));
+				// The login is kept encrypted: no password in plain text.
+				Assert.DoesNotContain("password", File.ReadAllText(Path.Combine(a, "TurboNetLogin", "user.login")));
+				Assert.Equal("ridera", ZipUtil.LoadJSONEncrypted(Path.Combine(a, "TurboNetLogin", "user.login"))["username"]);
 				Assert.True(File.Exists(Path.Combine(a, "tu.msm2")), "server time synced and saved at start");
 
 				string taken = server.Run("player-b", b, ServerRun.SignIn("ridera").Concat(new[] {
 					"tree", "click 确认", "wait 1", "type inputField riderb", "wait 3", "click LoginFlowUsername/Done", "wait 5" }).ToArray());
 				Assert.Contains("Username is not valid", GameRun.LastTree(taken));
-				Assert.Contains("riderb", File.ReadAllText(Path.Combine(b, "TurboNetLogin", "user.login")));
+				Assert.Equal("riderb", ZipUtil.LoadJSONEncrypted(Path.Combine(b, "TurboNetLogin", "user.login"))["username"]);
 
 				// A restart signs in to Play Games by itself: under_10_seconds, queued as it is sent, is taken at once.
 				server.Run("player-a", a, GameRun.ToTrack("Button0", GameRun.FullThrottle));

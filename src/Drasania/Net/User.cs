@@ -109,7 +109,8 @@ namespace Drasania.Net
 
 				// Creates the parent directory so the first save into a new folder succeeds.
 				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filepath));
-				JSON.SaveToFile(filepath, dict);
+				// Encrypted like the private profile, so the password is not kept in plain text.
+				ZipUtil.SaveJSONEncrypted(dict, filepath);
 			}
 			catch (Exception err)
 			{
@@ -132,7 +133,8 @@ namespace Drasania.Net
 
 				text = System.IO.File.ReadAllText(filepath);
 
-				Dictionary<string, object> dict = JSON.DeserializeString(text);
+				// A login saved in plain JSON before logins were encrypted is still read.
+				Dictionary<string, object> dict = text.StartsWith("{") ? JSON.DeserializeString(text) : ZipUtil.LoadJSONEncrypted(filepath);
 
 				User user = new User();
 				user.userId = dict.GetRequiredValue<string>("userId");
