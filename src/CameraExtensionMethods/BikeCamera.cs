@@ -86,6 +86,7 @@ public class BikeCamera : MonoBehaviour
 			
 		cameraTransform = transform;
 		this.track = track;
+        isStadium = (string)environmentInfo["environment"] == "stadium";
 		UpdateSettingsFromScreenSize();
 
 		cameraPosition = GetStartPosition();
@@ -99,7 +100,6 @@ public class BikeCamera : MonoBehaviour
 		zoomRotation = Quaternion.Euler(zoomRotationEuler);
 		cameraOffsetWithZoom = cameraOffset;
 		UpdateTransformPosition();
-        isStadium = (string)environmentInfo["environment"] == "stadium";
 		
 		if (DebugSettings.instance.landscapeScreenshot)
 		{
@@ -138,8 +138,7 @@ public class BikeCamera : MonoBehaviour
 		translationBias = Vector3.Lerp(translationBiasStandard, translationBiasWidescreen, t);
 		zoomOffset = Vector3.Lerp(zoomOffsetStandard, zoomOffsetWidescreen, t);
 		cameraOffset = Vector3.Lerp(cameraOffsetStandard, cameraOffsetWidescreen, t);
-		// This is false on the first call from Setup because isStadium is assigned afterwards, so
-		// the stadium zoom extra is only added on later calls.
+		// Setup assigns isStadium before its call, so the stadium zoom extra follows the current track.
 		if (isStadium)
 		{
 			zoomOffset += Vector3.Lerp(extraStadiumZoomOffsetStandard, extraStadiumZoomOffsetWidescreen, t);
