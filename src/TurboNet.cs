@@ -46,7 +46,7 @@ public sealed class TurboNet : MonoSingleton<TurboNet>
 	public string facebookAppId { get { return "YOUR_FACEBOOK_APP_ID"; }}
 	public User user { get; private set; }
 	public Drasania.Net.DummyFriendManager gameCenterFriendManager { get; private set; }
-	public Drasania.Net.DummyFriendManager googlePlayFriendManager { get; private set; }
+	public Drasania.Net.DummyFriendManager googlePlayFriendManager { get; set; }
 
 	
 	public string TurbonetUrl { get { return TNRequestHandler.turbonetUrl; } }

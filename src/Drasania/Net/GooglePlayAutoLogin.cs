@@ -30,7 +30,7 @@ namespace Drasania.Net {
 		}
 
 		protected override void SetTurboNetFriendManager (TurboNet turboNet, string friendsFile) {
-			var manager = new DummyFriendManager(turboNet.user);
+			turboNet.googlePlayFriendManager = DummyFriendManager.Load(friendsFile, turboNet.user);
 		}
 
 		protected override CredentialsVerification VerifyCredentials () {
