@@ -2,10 +2,10 @@ using UnityEngine;
 
 public class EnabledOnIOS : MonoBehaviour {
     /// <summary>
-    /// Deactivates its object once, at Start, with no platform check.
+    /// Deactivates its object once, at Start, on every platform but iOS.
     /// </summary>
     private void Start() {
-        if (gameObject != null) {
+        if (gameObject != null && Application.platform != RuntimePlatform.IPhonePlayer) {
             gameObject.SetActive(false);
         }
     }
