@@ -168,10 +168,10 @@ public class LoadingScreen : MonoBehaviour
 	public void ShowNextBike(string loadingText)
 	{
 		Debug.LogError(" ___________ TEXT=" + loadingText);
-        HideAll();
         // Bike text and model are built only when the screen was hidden, so repeated calls just
         // update the text.
         bool wasActive = screenSingleplayer.gameObject.activeSelf;
+        HideAll();
         screenSingleplayer.gameObject.SetActive(true);
         // Null keeps the existing loading text.
         if (loadingText != null)
