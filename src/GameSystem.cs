@@ -20,6 +20,8 @@ public class GameSystem : MonoSingleton<GameSystem> {
 	public readonly List<Bike> allBikes = new List<Bike>();
 	/// <summary>Read-only, warranted by SC</summary>
 	public readonly List<ReplayBike> replayBikes = new List<ReplayBike>();
+	/// <summary>Each opponent's replay bike; an opponent whose replay did not load has none.</summary>
+	private readonly Dictionary<OpponentDetails, ReplayBike> opponentBikes = new Dictionary<OpponentDetails, ReplayBike>();
 
 	/// <summary>Readonly</summary>
 	public TrackDescriptor currentTrackDescriptor { get; private set; }
@@ -802,9 +804,8 @@ public class GameSystem : MonoSingleton<GameSystem> {
 				Debug.LogError("REPLAY LOADING IS NOT IMPLEMENTED FOR THIS GAME MODE.");
 			}
 
-			// A missing replay returns from the whole method, so opponents after the first failed
-			// load get no bike at all.
-			if (replayBike == null) return;
+			// A missing replay leaves only this opponent without a bike.
+			if (replayBike == null) continue;
 
 			float minBikeZBounds = GetMinBikeZBounds();
 			float maxBikeZBounds = GetMaxBikeZBounds();
@@ -824,6 +825,7 @@ public class GameSystem : MonoSingleton<GameSystem> {
 			replayBike.Setup(track, environmentInfo, 0);
 
 			replayBikes.Add(replayBike);
+			opponentBikes[opponent] = replayBike;
 			allBikes.Add(replayBike);
 
 			if (shadowMaterial != null) {
@@ -1201,8 +1203,7 @@ public class GameSystem : MonoSingleton<GameSystem> {
 		ReleasePreloadedMenu(ref preloadedUnlockedDivision);
 		ReleasePreloadedMenu(ref preloadedRaceResultVS);
 		MenuSystem menuSystem = MenuSystem.instance;
-		// This anonymous handler is added on every call and never removed, so each finished race
-		// adds another preload on the next empty menu stack.
+		// The menu stack calls this handler once, when it next empties, and then clears it.
 		menuSystem.onBecomeEmptyDelegate += delegate {
 			PreloadRaceResults(currentTrackDescriptor);
 			ShowHUD(true);
@@ -1270,10 +1271,9 @@ public class GameSystem : MonoSingleton<GameSystem> {
 			scores[0] = new RaceResultVS.Score {name = PublicProfile.GetMe().name, time = playerTime, profile = PublicProfile.GetMe()};
 			for (int i = 0; i < opponents.Length; ++i) {
 				OpponentDetails opponent = opponents[i];
-				// This assumes replayBikes[i] belongs to opponents[i]; LoadReplays stops at the
-				// first replay that fails to load, and ReplayRace appends the player's own replay,
-				// so the two lists can drift apart.
-				float? time = replayBikes[i].replay.opponentFinishTime;
+				// An opponent whose replay did not load has no time.
+				ReplayBike opponentBike;
+				float? time = opponentBikes.TryGetValue(opponent, out opponentBike) ? opponentBike.replay.opponentFinishTime : null;
 				scores[1 + i] = new RaceResultVS.Score {name = opponent.name, time = time, profile = opponent.profile};
 			}
 			// A rider without a finish time sorts last.

@@ -81,12 +81,15 @@ namespace Motocross.Tests
 			return server;
 		}
 
-		/// <summary>Three players with a time and its replay (a career ghost, zipped as the game does) on level 1.</summary>
+		/// <summary>Three players with a time and its replay (a career ghost, zipped as the game does) on level 1;
+		/// rival2's blob is zipped as well but holds no replay.</summary>
 		static void PostOpponents(ServerRun server)
 		{
 			var blob = new MemoryStream();
 			using (var replay = File.OpenRead(Path.Combine(Content(), "Tracks", "novice01.zip", "novice01.replay")))
 				ZipUtil.PackFile("blob", replay, blob);
+			var broken = new MemoryStream();
+			ZipUtil.PackFile("blob", new MemoryStream(new byte[64]), broken);
 			for (int i = 1; i <= 3; i++)
 			{
 				var user = SignIn(server, "rival" + i);
@@ -94,7 +97,7 @@ namespace Motocross.Tests
 				string uuid = Guid.NewGuid().ToString("N");
 				var board = new[] { "jam-r7-l1" };
 				Post(server, "sethighscore", new { boardId = board, score = 20000L + i * 1000, UUID = uuid, blobless = false }, user);
-				Post(server, "uploadhighscoreblob", new { boardId = board, UUID = uuid }, user, blob.ToArray());
+				Post(server, "uploadhighscoreblob", new { boardId = board, UUID = uuid }, user, (i == 2 ? broken : blob).ToArray());
 			}
 		}
 
@@ -125,6 +128,9 @@ namespace Motocross.Tests
 				Assert.True(File.Exists(Path.Combine(data, "temp", "Jam", "Tracks", "jam-r7-l1")));
 				Assert.Contains("\"rival3\"", trees[2]);
 				Assert.Contains("\"rival1\"", trees[2]);
+				// The results rank every rival; rival2, whose replay did not load, has no time.
+				Assert.Matches("\"rival3\"\\s+time \\[UILabel\\] \"0:\\d\\d\\.\\d+\"", trees[3]);
+				Assert.Matches("\"rival2\"\\s+time \\[UILabel\\] \"N/A\"", trees[3]);
 				string me = SignIn(server, "rider").GetProperty("userId").GetString();
 				var store = JsonDocument.Parse(File.ReadAllText(Path.Combine(server.DataDir, "store.json"))).RootElement;
 				Assert.True(store.GetProperty("scores").GetProperty("jam-r7-l1").TryGetProperty(me, out _));
