@@ -165,7 +165,11 @@ public class PropertyListSerializer : MonoBehaviour
         if (node.Name == "string")
             value.val = node.InnerText;
         else if (node.Name == "integer")
-            value.val = Int32.Parse(node.InnerText); //Hopefully this is 32-bits
+        {
+            // An int where it fits, else a long, such as one this class saved.
+            long integer = Int64.Parse(node.InnerText);
+            value.val = (integer >= Int32.MinValue && integer <= Int32.MaxValue) ? (object)(int)integer : integer;
+        }
         else if (node.Name == "real")
             value.val = float.Parse(node.InnerText, System.Globalization.CultureInfo.InvariantCulture);
         else if (node.Name == "date")

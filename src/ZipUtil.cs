@@ -95,11 +95,15 @@ public static class ZipUtil
                 zipOutput.Password = SecurityUtil.GetPassword();
                 if (File.Exists(zipPath))
                 {
-                    // The file at zipPath goes through FastDecrypt before ZipFile reads it,
-                    // matching the FastEncrypt applied to the path at the end.
-                    SecurityUtil.FastDecrypt(zipPath);
-                    using (var fileStream = File.OpenRead(zipPath))
+                    // The file at zipPath is decrypted into memory before ZipFile reads it, so it
+                    // stays encrypted on disk if anything below fails.
+                    using (var fileStream = new MemoryStream())
                     {
+                        using (var encrypted = File.OpenRead(zipPath))
+                        {
+                            SecurityUtil.FastDecrypt(encrypted, fileStream);
+                        }
+                        fileStream.Seek(0, SeekOrigin.Begin);
                         ZipFile zipFile = new ZipFile(fileStream);
                         // fileStream is closed by its using block, not by ZipFile.
                         zipFile.IsStreamOwner = false;
@@ -172,9 +176,13 @@ public static class ZipUtil
                 zipOutput.Password = SecurityUtil.GetPassword();
                 if (File.Exists(zipPath))
                 {
-                    SecurityUtil.FastDecrypt(zipPath);
-                    using (var fileStream = File.OpenRead(zipPath))
+                    using (var fileStream = new MemoryStream())
                     {
+                        using (var encrypted = File.OpenRead(zipPath))
+                        {
+                            SecurityUtil.FastDecrypt(encrypted, fileStream);
+                        }
+                        fileStream.Seek(0, SeekOrigin.Begin);
                         ZipFile zipFile = new ZipFile(fileStream);
                         zipFile.IsStreamOwner = false;
                         zipFile.Password = SecurityUtil.GetPassword();

@@ -39,7 +39,7 @@ namespace Motocross.Tests
 			{
 				var plist = new Dictionary<string, object>
 				{
-					["name"] = "rider", ["score"] = 12, ["speed"] = 2.5f,
+					["name"] = "rider", ["score"] = 12, ["played"] = 5000000000L, ["speed"] = 2.5f,
 					["list"] = new List<object> { true, "x", new Dictionary<string, object> { ["deep"] = 1.25f } },
 					["sub"] = new Dictionary<string, object> { ["ints"] = new List<object> { 1, 2 } },
 				};
@@ -49,6 +49,7 @@ namespace Motocross.Tests
 
 				Assert.Equal("rider", read["name"]);
 				Assert.Equal(12, read["score"]);
+				Assert.Equal(5000000000L, read["played"]);
 				Assert.Equal(2.5f, read["speed"]);
 				var list = (List<object>)read["list"];
 				Assert.Equal(true, list[0]);
@@ -140,6 +141,13 @@ namespace Motocross.Tests
 			Assert.True(ZipUtil.UnpackFile("b.txt", zip, F("b.out")));
 			Assert.Equal("second", File.ReadAllText(F("b.out")));
 			Assert.False(ZipUtil.UnpackFile("a.txt", zip, F("a.out")));
+
+			// An archive that does not read takes no entry and stays encrypted on disk as it was.
+			var corrupt = new MemoryStream();
+			SecurityUtil.FastEncrypt(new MemoryStream(Encoding.ASCII.GetBytes("not a zip")), corrupt);
+			File.WriteAllBytes(zip, corrupt.ToArray());
+			Assert.False(ZipUtil.AppendZip("c.txt", new MemoryStream(Encoding.ASCII.GetBytes("third")), zip));
+			Assert.Equal(corrupt.ToArray(), File.ReadAllBytes(zip));
 		}
 
 		sealed class Counted : IDisposable
