@@ -151,13 +151,18 @@ namespace Motocross.Tests
 		public void AfterTheFinishTheRecordedRunPlaysBackAndRestartRacesAgain()
 		{
 			string output = GameRun.Run(GameRun.NewDataFolder(), GameRun.ToTrack("Button0", GameRun.FullThrottle)
-				.Concat(new[] { "tree", "click AcedCongrats/Back", "wait 2", "click RaceResultVS/Restart", "wait 3", "tree", "quit" }).ToArray());
+				.Concat(new[] { "tree", "click AcedCongrats/Back", "wait 2", "click RaceResultVS/Restart", "wait 3", "tree" })
+				.Concat(GameRun.FullThrottle).Concat(new[] { "click RaceResultVS/Restart", "wait 3" }).Concat(GameRun.FullThrottle).Append("quit").ToArray());
 
 			string[] trees = output.Split("> tree");
 			Assert.Contains("Deleting replay", trees[0]);
 			Assert.Equal(2, Regex.Matches(trees[1], @"\nReplayBike \[ReplayBike\]").Count);
 			Assert.DoesNotContain("\nPlayerBike [", trees[1]);
 			Assert.Contains("\nPlayerBike [", trees[2]);
+			// The ace race restarts in place, from the start line: the third run is ridden to the finish too.
+			var times = Regex.Matches(output, @"TIME = (\S+)").Select(m => m.Groups[1].Value).ToList();
+			Assert.Equal(3, times.Count);
+			Assert.All(times, time => Assert.InRange(float.Parse(time, System.Globalization.CultureInfo.InvariantCulture), 5f, 9.6f));
 		}
 
 		[Fact]

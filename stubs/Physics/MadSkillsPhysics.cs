@@ -45,7 +45,7 @@ public static class MadSkillsPhysics
 
 	public static void AddBike(PlayerBike newBike) { bike = newBike; }
 
-	/// <summary>Puts the bike at rest with its wheels on the ground at (x, y).</summary>
+	/// <summary>Puts the bike at rest with its wheels on the ground at (x, y), and hands the new pose to the bike.</summary>
 	public static void ResetBike(PlayerBike target, float x, float y, bool atStart)
 	{
 		bike = target;
@@ -61,6 +61,7 @@ public static class MadSkillsPhysics
 		bike.physics.firstTime = true;
 		WriteParticles();
 		bike.physics.FixedUpdate();
+		bike.ResetBike();
 	}
 
 	public static void UseRocket(PlayerBike target) { rocketLeft = RocketTime; }
